@@ -1,0 +1,11 @@
+namespace ObneFen.Cloud.Client.Controllers.Readiness;
+
+/// <summary>
+/// None means no benchmark result is available yet.
+/// </summary>
+public enum ClientControllerBenchmarkSource
+{
+    None,
+    Cache,
+    Fresh
+}

@@ -1,0 +1,11 @@
+namespace ObneFen.Cloud.Data.Processing
+{
+    public enum NodeAssignmentMode
+    {
+        /// <summary>
+        /// Balanced is 0 and is therefore the default mode.
+        /// </summary>
+        Balanced,
+        Queued
+    }
+}
