@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Builder;
+
+namespace CloudStandIn;
+
+public static class SignInEndpoints
+{
+    public static void Map(WebApplication app, StandInOptions options)
+    {
+    }
+}

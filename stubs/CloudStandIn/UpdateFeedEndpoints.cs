@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Builder;
+
+namespace CloudStandIn;
+
+public static class UpdateFeedEndpoints
+{
+    public static void Map(WebApplication app, StandInOptions options)
+    {
+    }
+}
