@@ -86,9 +86,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 						return 0;
 					}
 
-					// Any result other than Authenticated ends the run; the pending-update check
+					// Any result other than Started ends the run; the pending-update check
 					// comes first so an update hand-off is not reported as a failure.
-					if (startupResult != ClientRuntimeStartupResult.Authenticated)
+					if (startupResult != ClientRuntimeStartupResult.Started)
 					{
 						if (host.IsUpdateInstallPending)
 						{
