@@ -144,7 +144,8 @@ internal sealed class ClientRuntimeBootstrap
             updateLauncher.Launch,
             () => DateTime.UtcNow);
 
-        var applicationViewModel = new ApplicationViewModel(logger, settings, settingsManager, startupRegistration, PlatformSupportProfile.Detect());
+        var applicationViewModel = new ApplicationViewModel(logger, settings, settingsManager, startupRegistration, PlatformSupportProfile.Detect(),
+            connection, updateCheckCoordinator);
         var host = new ClientRuntimeHost(
             applicationViewModel,
             settings,

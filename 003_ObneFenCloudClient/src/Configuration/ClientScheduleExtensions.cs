@@ -11,4 +11,13 @@ public static class ClientScheduleExtensions
         schedule.UtcOffsetMinutes = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes;
         return schedule;
     }
+
+    /// <summary>
+    /// Whether the schedule lets the client process at the given local time: an empty schedule
+    /// sets no restriction, else any window containing the time allows it.
+    /// </summary>
+    public static bool AllowsProcessingAt(this ClientSchedule schedule, DateTime localNow)
+    {
+        return schedule.Windows.Count == 0 || schedule.Windows.Any(window => window.Contains(localNow));
+    }
 }

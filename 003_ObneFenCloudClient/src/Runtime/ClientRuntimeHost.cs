@@ -9,6 +9,7 @@ using ObneFen.Cloud.Client.Controllers.Readiness;
 using ObneFen.Cloud.Client.Interfaces;
 using ObneFen.Cloud.Client.Update;
 using ObneFen.Cloud.Client.ViewModels;
+using ObneFen.Cloud.Client.ViewModels.Schedule;
 using ObneFen.Cloud.Data.Client;
 using ObneFen.Cloud.Data.Controllers;
 using ObneFen.Cloud.Data.Processing;
@@ -417,19 +418,21 @@ public sealed class ClientRuntimeHost
     }
 
     /// <summary>
-    /// Pauses or resumes processing of pushed tasks.
+    /// Pauses processing: the client stays connected, pushed tasks are refused until resumed.
     /// </summary>
-    public void SetProcessingPaused(bool paused)
+    public void PauseProcessing() => SetProcessingPaused(true);
+
+    /// <summary>
+    /// Resumes processing after <see cref="PauseProcessing"/>.
+    /// </summary>
+    public void ResumeProcessing() => SetProcessingPaused(false);
+
+    private void SetProcessingPaused(bool paused)
     {
         isProcessingPaused = paused;
         UpdateClientStatus();
         RaiseControllerReadinessChanged();
     }
-
-    /// <summary>
-    /// Sends the client's schedule (from the settings) to the gateway.
-    /// </summary>
-    public Task UpdateScheduleAsync() => connection.UpdateScheduleAsync(LoadSchedule());
 
     #endregion
 
@@ -782,7 +785,7 @@ public sealed class ClientRuntimeHost
     /// </summary>
     private bool IsProcessingAllowedNow() => !isProcessingPaused && LoadSchedule().AllowsProcessingAt(DateTime.Now);
 
-    private ClientSchedule LoadSchedule() => ClientScheduleSetting.Parse(settings.ScheduleData);
+    private ClientSchedule LoadSchedule() => ClientScheduleData.Read(settings.ScheduleData);
 
     private void OnConnectionStateChanged(ReconnectionState state)
     {

@@ -80,6 +80,15 @@ public sealed class UpdateCheckCoordinator
     /// </summary>
     private bool CanCheck() => mSettings.AutoCheckForUpdates;
 
+    /// <summary>
+    /// Runs one check now, whatever the schedule and the automatic-check switch say, and returns its result.
+    /// </summary>
+    public async System.Threading.Tasks.Task<UpdateCheckResult> CheckNowAsync(System.Threading.CancellationToken ct)
+    {
+        await CheckAsync(ct).ConfigureAwait(false);
+        return mLastResult!;
+    }
+
     private async System.Threading.Tasks.Task CheckAsync(System.Threading.CancellationToken ct)
     {
         // The install track is read on every check rather than cached.

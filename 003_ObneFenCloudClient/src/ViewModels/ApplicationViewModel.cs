@@ -1,7 +1,9 @@
+using ObneFen.Cloud.Client.Communication;
 using ObneFen.Cloud.Client.Configuration;
 using ObneFen.Cloud.Client.Interfaces;
 using ObneFen.Cloud.Client.Platform;
 using ObneFen.Cloud.Client.Runtime;
+using ObneFen.Cloud.Client.Update;
 using ObneFen.Cloud.Data.Client;
 using ObneFen.Common.Settings.Interfaces;
 
@@ -20,8 +22,12 @@ public class ApplicationViewModel
         CloudClientSettings settings,
         ISettingsManager settingsManager,
         IStartupRegistrationService startupRegistrationService,
-        PlatformSupportProfile platformSupportProfile)
+        PlatformSupportProfile platformSupportProfile,
+        ConnectionService connectionService,
+        UpdateCheckCoordinator updateCheckCoordinator)
     {
+        ConnectionService = connectionService;
+        UpdateCheckCoordinator = updateCheckCoordinator;
         Logger = logger;
         Settings = settings;
         SettingsManager = settingsManager;
@@ -39,6 +45,12 @@ public class ApplicationViewModel
     public ISettingsManager SettingsManager { get; }
 
     public IStartupRegistrationService StartupRegistrationService { get; }
+
+    /// <summary>The gateway connection (the settings window sends the schedule through it).</summary>
+    internal ConnectionService ConnectionService { get; }
+
+    /// <summary>The periodic client update check (the settings window runs one on demand).</summary>
+    public UpdateCheckCoordinator UpdateCheckCoordinator { get; }
 
     /// <summary>What the running platform supports.</summary>
     public PlatformSupportProfile PlatformSupportProfile { get; }
