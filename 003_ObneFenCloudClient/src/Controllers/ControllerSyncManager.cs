@@ -153,7 +153,7 @@ internal class ControllerSyncManager : IDisposable
 
                 logger.Information(
                     "Controller {Name} mismatch: install {InstalledVersion} ({InstalledSize} bytes, blob={InstalledBlob}, runtime={InstalledRuntime}) -> server {ServerVersion} ({ServerSize} bytes, blob={ServerBlob}, runtime={ServerRuntime})",
-                    controller.Name, installed.Version, controller.Version, installed.ArchiveSizeBytes, controller.ArchiveSizeBytes, installed.ArchiveBlobId, controller.ArchiveBlobId, installed.RuntimeTarget, controller.RuntimeTarget);
+                    controller.Name, installed.Version, installed.ArchiveSizeBytes, installed.ArchiveBlobId, installed.RuntimeTarget, controller.Version, controller.ArchiveSizeBytes, controller.ArchiveBlobId, controller.RuntimeTarget);
 
                 // On failure the old record stays in installedControllers and in the manifest, so
                 // the same mismatch is retried on the next sync.
@@ -263,7 +263,7 @@ internal class ControllerSyncManager : IDisposable
         }
 
         logger.Warning("Server returned empty available-controller list for {Count} consecutive syncs; treating as authoritative.",
-            consecutiveEmptyAvailableSyncs, installedControllers.Count);
+            consecutiveEmptyAvailableSyncs);
         // Reset after accepting, so a later empty run starts counting again from zero.
         consecutiveEmptyAvailableSyncs = 0;
         return false;

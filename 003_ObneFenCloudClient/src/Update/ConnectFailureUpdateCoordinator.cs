@@ -151,7 +151,7 @@ public sealed class ConnectFailureUpdateCoordinator
                 _logger.Debug(
                     "Update on connect-failure skipped ({Reason}): cooldown active " +
                     "({Elapsed:F1}s since last attempt, min {Min:F0}s).",
-                    reason, (now - last).TotalSeconds);
+                    reason, (now - last).TotalSeconds, MIN_INTERVAL.TotalSeconds);
                 return false;
             }
 
@@ -211,7 +211,7 @@ public sealed class ConnectFailureUpdateCoordinator
                 // throttled just like any other skipped attempt.
                 _logger.Warning(
                     "Update on connect-failure: launching {File} failed (already running, missing file, or bad args).",
-                    downloaded.Version, check.CurrentVersion);
+                    downloaded.InstallerPath);
                 return false;
             }
 

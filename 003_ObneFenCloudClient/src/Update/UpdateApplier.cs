@@ -41,12 +41,12 @@ public sealed class UpdateApplier
         if (string.IsNullOrWhiteSpace(feedBaseUrl))
             return null;
 
-        string track = selfContained ? "win-self" : "win-shared";
+        string track = $"{UpdateChecker.ResolveCurrentPlatform() ?? "win"}-{(selfContained ? "self" : "shared")}";
         string appcastUrl = $"{feedBaseUrl.TrimEnd('/')}/{track}";
 
         var checker = new Ed25519Checker(SecurityMode.OnlyVerifySoftwareDownloads,
-                                         "ED25519_PUBLIC_KEY_PLACEHOLDER",
-                                         "PUBLIC_KEY_FILE_PLACEHOLDER",
+                                         UpdateSecurity.Ed25519PublicKey,
+                                         null,
                                          false,
                                          26214400);
         var updater = new SparkleUpdater(appcastUrl, checker);
