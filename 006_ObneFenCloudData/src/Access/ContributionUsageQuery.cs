@@ -8,7 +8,7 @@ namespace ObneFen.Cloud.Data.Access;
 /// <summary>
 /// Query parameters for contribution usage reports.
 /// </summary>
-[MemoryPackable(GenerateType.Normal)]
+[MemoryPackable(GenerateType.Object)]
 public partial class ContributionUsageQuery : ModelBase
 {
     /// <summary>UTC start of the date range. Null = no lower bound.</summary>

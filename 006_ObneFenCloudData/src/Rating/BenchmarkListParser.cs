@@ -47,7 +47,8 @@ public static class BenchmarkListParser
         {
             // A root that is not an object with a "data" array yields an empty list rather than an
             // error.
-            if (!document.RootElement.TryGetProperty("data", out JsonElement rows)
+            if ((document.RootElement.ValueKind != JsonValueKind.Object)
+                || !document.RootElement.TryGetProperty("data", out JsonElement rows)
                 || (rows.ValueKind != JsonValueKind.Array))
             {
                 return System.Array.Empty<BenchmarkReference>();
@@ -103,7 +104,9 @@ public static class BenchmarkListParser
         JsonElement row,
         string      property )
     {
-        return row.TryGetProperty(property, out JsonElement value)
+        // A row that is not an object has no name, so it is skipped like a nameless one.
+        return (row.ValueKind == JsonValueKind.Object)
+            && row.TryGetProperty(property, out JsonElement value)
             && (value.ValueKind == JsonValueKind.String)
                 ? value.GetString()
                 : null;

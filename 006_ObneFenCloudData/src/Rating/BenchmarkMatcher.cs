@@ -13,12 +13,12 @@ public static class BenchmarkMatcher
 
     /// <summary>
     /// Token Jaccard at or above which a fuzzy match is reported as
-    /// <see cref="MatchConfidence.High"/>.
+    /// <see cref="MatchConfidence.Strong"/>.
     /// </summary>
     public const double STRONG_THRESHOLD = 0.6;
 
     /// <summary>
-    /// Token Jaccard at or above which a fuzzy match is reported as <see cref="MatchConfidence.Low"/>;
+    /// Token Jaccard at or above which a fuzzy match is reported as <see cref="MatchConfidence.Fuzzy"/>;
     /// below this nothing is matched.
     /// </summary>
     public const double FUZZY_THRESHOLD = 0.4;
@@ -103,11 +103,11 @@ public static class BenchmarkMatcher
             return null;
         }
 
-        // Scores in [0.4, 0.6) are reported as Low and scores of 0.6 or above as High; an exact
+        // Scores in [0.4, 0.6) are reported as Fuzzy and scores of 0.6 or above as Strong; an exact
         // dictionary hit has already returned as Exact.
         MatchConfidence confidence = best.Value.Score >= STRONG_THRESHOLD
-            ? MatchConfidence.High
-            : MatchConfidence.Low;
+            ? MatchConfidence.Strong
+            : MatchConfidence.Fuzzy;
 
         return new BenchmarkMatch(best.Value.Reference, confidence);
     }
