@@ -29,9 +29,15 @@ public static class ValueUtils
     public static bool Is(this string? me, string? other) => string.Equals(me, other, StringComparison.Ordinal);
 
     /// <summary>
+    /// True when the values differ by at most <see cref="DefaultDoubleDeltaTolerance"/>. (A separate overload: with an
+    /// optional tolerance the struct overload below would be picked for two arguments.)
+    /// </summary>
+    public static bool Is(this double me, double other) => me.Is(other, DefaultDoubleDeltaTolerance);
+
+    /// <summary>
     /// True when the values differ by at most <paramref name="tolerance"/>.
     /// </summary>
-    public static bool Is(this double me, double other, double tolerance = DefaultDoubleDeltaTolerance)
+    public static bool Is(this double me, double other, double tolerance)
     {
         if (me.Equals(other))
             return true;
@@ -40,9 +46,14 @@ public static class ValueUtils
     }
 
     /// <summary>
+    /// Two nulls are equal; otherwise as <see cref="Is(double, double)"/>.
+    /// </summary>
+    public static bool Is(this double? me, double? other) => me.Is(other, DefaultDoubleDeltaTolerance);
+
+    /// <summary>
     /// Two nulls are equal; otherwise as <see cref="Is(double, double, double)"/>.
     /// </summary>
-    public static bool Is(this double? me, double? other, double tolerance = DefaultDoubleDeltaTolerance)
+    public static bool Is(this double? me, double? other, double tolerance)
     {
         if (me is null || other is null)
             return me is null && other is null;
