@@ -19,11 +19,11 @@ public sealed class ClientEngine
     /// <summary>
     /// Initializes a new instance of the <see cref="ClientEngine"/> class.
     /// </summary>
-    /// <param name="settings">Typed native-client settings (identity URL, client id).</param>
     /// <param name="tokenService">Token lifecycle service that performs the login.</param>
+    /// <param name="settings">Typed native-client settings (identity URL, client id).</param>
     /// <param name="desktopSession">Tells whether the system browser may be used.</param>
     /// <param name="logger">Logger.</param>
-    public ClientEngine(CloudClientSettings settings, TokenService tokenService, IDesktopSessionService desktopSession, ILogger logger)
+    public ClientEngine(TokenService tokenService, CloudClientSettings settings, IDesktopSessionService desktopSession, ILogger logger)
     {
         this.settings = settings;
         this.tokenService = tokenService;

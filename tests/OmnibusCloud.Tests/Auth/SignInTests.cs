@@ -44,7 +44,7 @@ public sealed class SignInTests : IAsyncLifetime
     {
         var settings = new CloudClientSettings(new NoSave()) { IdentityUrl = identityUrl, ServerUrl = identityUrl, OidcClientId = TestSignIn.ClientId };
         var tokens = TestSignIn.NewTokenService();
-        var engine = new ClientEngine(settings, tokens, new Desktop(browser), Log.Logger);
+        var engine = new ClientEngine(tokens, settings, new Desktop(browser), Log.Logger);
         return (new ClientRuntimeSessionCoordinator(new NoSave(), settings, Store(), tokens, engine), tokens);
     }
 
