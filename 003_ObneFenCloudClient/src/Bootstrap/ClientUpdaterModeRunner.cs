@@ -4,7 +4,7 @@ using ObneFen.Cloud.Client.Resources.Strings;
 namespace ObneFen.Cloud.Client.Bootstrap;
 
 /// <summary>
-/// Runs the downloaded update installer with the captured arguments, as the <c>--updater-mode</c> sub-process.
+/// Runs the downloaded update installer with the captured arguments, as the <c>--mode update</c> sub-process.
 /// It waits for the client processes in the caller's install folder to exit, runs the installer, and
 /// relaunches the client.
 /// </summary>

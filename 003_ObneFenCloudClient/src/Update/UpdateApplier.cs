@@ -45,8 +45,8 @@ public sealed class UpdateApplier
         string appcastUrl = $"{feedBaseUrl.TrimEnd('/')}/{track}";
 
         var checker = new Ed25519Checker(SecurityMode.OnlyVerifySoftwareDownloads,
-                                         "ED25519_PUBLIC_KEY_PLACEHOLDER",
-                                         "PUBLIC_KEY_FILE_PLACEHOLDER",
+                                         UpdateSecurity.Ed25519PublicKey,
+                                         string.Empty,
                                          false,
                                          26214400);
         var updater = new SparkleUpdater(appcastUrl, checker);

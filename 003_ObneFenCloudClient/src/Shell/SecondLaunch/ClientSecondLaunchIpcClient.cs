@@ -20,7 +20,7 @@ internal static class ClientSecondLaunchIpcClient
         {
             using var client = new NamedPipeClientStream(
                 ".",
-                ClientSecondLaunchPipeConnection.PipeName,
+                ClientSecondLaunchIpcConstants.PIPE_NAME,
                 PipeDirection.Out,
                 PipeOptions.Asynchronous);
 

@@ -50,7 +50,7 @@ internal sealed class ClientSecondLaunchIpcServer : IDisposable
             // One server instance at a time, so connections are served one after another, each on
             // a fresh pipe.
             using var server = new NamedPipeServerStream(
-                ClientSecondLaunchPipeConnection.PipeName,
+                ClientSecondLaunchIpcConstants.PIPE_NAME,
                 PipeDirection.In,
                 maxNumberOfServerInstances: 1,
                 PipeTransmissionMode.Byte,
