@@ -605,7 +605,7 @@ internal sealed class ClientDesktopShell : IDisposable
         ClientStatus status = _applicationVm.TrayVm.Status;
         // A faulted runtime counts as reconnecting, so a connected status shows the warning icon.
         bool isReconnecting = _runtimeHost.State == ClientRuntimeHostState.Faulted
-            || _runtimeHost.ConnectionState is ReconnectionState.Reconnecting or ReconnectionState.WaitingRetry;
+            || _runtimeHost.ConnectionState is ReconnectionState.Reconnecting or ReconnectionState.AwaitingRetry;
 
         string iconName = status switch
         {
