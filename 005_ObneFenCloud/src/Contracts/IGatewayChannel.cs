@@ -27,7 +27,8 @@ namespace ObneFen.Cloud.Contracts
         event Action<NodeTaskBatchDelivery> NodeTaskBatchReceived;
 
         /// <summary>
-        /// Raised by the gateway to cancel a task (by task id) this client is running.
+        /// Raised by the gateway to cancel a task this client is running; the argument is the task's
+        /// <see cref="NodeTaskDelivery.JobId"/>, the key the engine runs and cancels it by.
         /// </summary>
         event Action<Guid> NodeCancelReceived;
 

@@ -119,7 +119,7 @@ internal static class ClientControllerReadinessModelBuilder
             // "encode" results from 09:00 and 10:00 collapse to the 10:00 one.
             var resultsByActivity = benchmarkResults
                 .GroupBy(r => r.ActivityName, StringComparer.Ordinal)
-                .ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.MeasuredAtUtc).First(), StringComparer.Ordinal);
+                .ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.RunAtUtc).First(), StringComparer.Ordinal);
 
             // An empty activity list never counts as complete. That case is reported as
             // NotApplicable instead, and its BenchmarkSource stays None.
