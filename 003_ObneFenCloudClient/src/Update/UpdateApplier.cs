@@ -46,7 +46,7 @@ public sealed class UpdateApplier
 
         var checker = new Ed25519Checker(SecurityMode.OnlyVerifySoftwareDownloads,
                                          UpdateSecurity.Ed25519PublicKey,
-                                         null,
+                                         string.Empty,
                                          false,
                                          26214400);
         var updater = new SparkleUpdater(appcastUrl, checker);
