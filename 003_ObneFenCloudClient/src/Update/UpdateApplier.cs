@@ -41,7 +41,7 @@ public sealed class UpdateApplier
         if (string.IsNullOrWhiteSpace(feedBaseUrl))
             return null;
 
-        string track = $"{UpdateChecker.ResolveCurrentPlatform() ?? "win"}-{(selfContained ? "self" : "shared")}";
+        string track = selfContained ? "win-self" : "win-shared";
         string appcastUrl = $"{feedBaseUrl.TrimEnd('/')}/{track}";
 
         var checker = new Ed25519Checker(SecurityMode.OnlyVerifySoftwareDownloads,
