@@ -672,32 +672,65 @@ public sealed class ClientRuntimeHost
         _ = RunNodeTaskAsync(delivery);
     }
 
+    /// <summary>
+    /// Runs a batch (in parallel when the gateway allows it), reports the progress after each task
+    /// and the batch result at the end.
+    /// </summary>
     private async void OnNodeTaskBatchReceived(NodeTaskBatchDelivery batch)
     {
-        DateTime started = DateTime.UtcNow;
-        NodeTaskResult[] results = await Task.WhenAll(batch.Tasks.Select(ProcessNodeTaskAsync));
+        int completed = 0;
+
+        async Task<NodeTaskResult> RunAndReportProgressAsync(NodeTaskDelivery delivery)
+        {
+            NodeTaskResult result = await ProcessNodeTaskAsync(delivery);
+            await connection.ReportNodeTaskProgressAsync(new NodeTaskProgress
+            {
+                BatchId = batch.BatchId,
+                JobId = batch.JobId,
+                CompletedTasks = Interlocked.Increment(ref completed),
+                TotalTasks = batch.Tasks.Length
+            });
+            return result;
+        }
 
         try
         {
+            NodeTaskResult[] results;
+            if (batch.CanRunInParallelOnClient)
+            {
+                results = await Task.WhenAll(batch.Tasks.Select(RunAndReportProgressAsync));
+            }
+            else
+            {
+                var sequential = new List<NodeTaskResult>(batch.Tasks.Length);
+                foreach (NodeTaskDelivery delivery in batch.Tasks)
+                    sequential.Add(await RunAndReportProgressAsync(delivery));
+                results = sequential.ToArray();
+            }
+
             await connection.ReportNodeTaskBatchCompletedAsync(new NodeTaskBatchResult
             {
                 BatchId = batch.BatchId,
+                JobId = batch.JobId,
                 Results = results
             });
         }
         catch (Exception exception)
         {
-            logger.Warning(exception, "Reporting batch {BatchId} failed (started {Started:O})", batch.BatchId, started);
+            logger.Warning(exception, "Batch {BatchId} could not be reported", batch.BatchId);
         }
     }
 
-    private void OnNodeCancelReceived(Guid taskId)
+    /// <summary>
+    /// Cancels the running task with that id; an id naming a job cancels that job's running tasks.
+    /// </summary>
+    private void OnNodeCancelReceived(Guid id)
     {
-        if (!runningTasks.ContainsKey(taskId))
-            return;
-
-        logger.Information("Cancelling task {TaskId} on the gateway's request", taskId);
-        WitEngineNode.Instance.Cancel(taskId);
+        foreach (NodeTaskDelivery delivery in runningTasks.Values.Where(d => d.TaskId == id || d.JobId == id))
+        {
+            logger.Information("Cancelling task {TaskId} on the gateway's request", delivery.TaskId);
+            WitEngineNode.Instance.Cancel(delivery.TaskId);
+        }
     }
 
     private async Task RunNodeTaskAsync(NodeTaskDelivery delivery)
