@@ -12,8 +12,8 @@ namespace ObneFen.Common.Settings;
 /// <c>[Setting]</c> properties loaded: first the defaults from a plain settings file shipped beside the program, then the
 /// stored values of the setting's scope (<see cref="SettingsScope.SpecificUser"/>: the per-user file;
 /// <see cref="SettingsScope.System"/>: the machine-wide file, then the fallback file), then the run's overrides.
-/// <see cref="Save"/> writes each scope whose values changed; a machine-wide file that cannot be written is replaced by the
-/// fallback file.
+/// <see cref="Save"/> writes each scope whose values changed (values still as loaded from the defaults are not written);
+/// a machine-wide file that cannot be written is replaced by the fallback file.
 /// </summary>
 /// <remarks>
 /// Defaults file: one <c>Name = Value</c> per line, optional <c>[Group]</c> lines, <c>#</c> or <c>;</c> comments; a name is
@@ -30,6 +30,7 @@ public class SettingsManager : ISettingsManager
     private readonly Dictionary<string, string?> defaults;
     private readonly Dictionary<string, string> overrides;
     private readonly Dictionary<SettingsScope, Dictionary<string, string?>> stored = new();
+    private readonly Dictionary<string, string?> loaded = new(StringComparer.Ordinal);
 
     /// <param name="defaultsFilePath">Plain settings file with the defaults (may be missing).</param>
     /// <param name="userFilePath">Per-user store, for <see cref="SettingsScope.SpecificUser"/>.</param>
@@ -90,10 +91,9 @@ public class SettingsManager : ISettingsManager
                 var store = stored[setting.Scope];
 
                 if (store.TryGetValue(key, out var text) || TryGetDefault(setting.Group, property.Name, out text))
-                {
                     SetValue(container, property, text);
-                    store[key] = ToText(property.GetValue(container));
-                }
+
+                loaded[key] = ToText(property.GetValue(container));
 
                 if (TryGetOverride(setting.Group, property.Name, out var overrideText))
                     SetValue(container, property, overrideText);
@@ -132,6 +132,12 @@ public class SettingsManager : ISettingsManager
                             else
                                 continue;
                         }
+
+                        // A value never stored and still as loaded (a default) stays out of the store, so a later
+                        // default shipped with the program still applies.
+                        if (!store.ContainsKey(key) && loaded.TryGetValue(key, out var loadedText)
+                            && string.Equals(text, loadedText, StringComparison.Ordinal))
+                            continue;
 
                         current[key] = text;
                     }

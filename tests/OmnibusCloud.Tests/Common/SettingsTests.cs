@@ -45,7 +45,9 @@ public class SettingsTests
 
         var reloaded = new TestSettings(Manager());
         Assert.Equal(("http://127.0.0.1:5000", 30, true), (reloaded.ServerUrl, reloaded.HeartbeatIntervalSeconds, reloaded.ShowAuthAdvancedOptions));
-        Assert.Contains("Advanced.HeartbeatIntervalSeconds", File.ReadAllText(Path.Combine(folder, "user", "settings.json")));
+        var userFile = File.ReadAllText(Path.Combine(folder, "user", "settings.json"));
+        Assert.Contains("Advanced.HeartbeatIntervalSeconds", userFile);
+        Assert.DoesNotContain("ServerUrl", userFile);
         Assert.DoesNotContain("Advanced.", File.ReadAllText(Path.Combine(folder, "system", "settings.json")));
         Directory.Delete(folder, true);
     }
