@@ -12,7 +12,7 @@ public static class AttributeUtils
     /// must carry exactly one.
     /// </summary>
     public static string GetOperatorType<TOperator>(
-        Type                        type)
+        this Type                   type)
         where TOperator: OperatorAttribute
     {
         return type.

@@ -48,4 +48,28 @@ public static class ServicesUtils
         // from the registering module, not this one.
         me.AddSingleton<IResources>(new ResourcesBase<TResource>(Assembly.GetCallingAssembly()));
     }
+
+    /// <summary>
+    /// The service types registered in the collection that are a TService, each once, in registration order.
+    /// </summary>
+    public static IReadOnlyList<Type>            GetAllTypes<TService>(
+        this IServiceCollection      me)
+    {
+        return me.Select(descriptor => descriptor.ServiceType).
+            Where(type => typeof(TService).IsAssignableFrom(type)).
+            Distinct().
+            ToList();
+    }
+
+    /// <summary>
+    /// The instances registered as TService (e.g. the resources added by AddResources).
+    /// </summary>
+    public static IEnumerable<TService>          GetAllInstances<TService>(
+        this IServiceCollection      me)
+    {
+        return me.Where(descriptor => descriptor.ServiceType == typeof(TService) && !descriptor.IsKeyedService).
+            Select(descriptor => descriptor.ImplementationInstance).
+            OfType<TService>().
+            ToList();
+    }
 }

@@ -158,7 +158,7 @@ public sealed class WitEngineNode : IWitEngineNode
     /// <param name="jobId">The unique identifier for this processing job.</param>
     /// <param name="activity">The activity to process.</param>
     /// <param name="pool">The variable pool containing input variables.</param>
-    /// <param name="returnVariables">Named-variable filter — only variables whose <c>Variable</c> name appears in this list are returned. Null = all visible name-bearing variables.</param>
+    /// <param name="returnVariables">Named-variable filter — only variables whose <c>Name</c> appears in this list are returned. Null = all visible name-bearing variables.</param>
     /// <returns>A tuple containing the processing status and the resulting variables (subject to the filter).</returns>
     public async Task<(IWitProcessingStatus status, IReadOnlyList<IWitVariable> variables)> Process(
         Guid jobId,
@@ -171,7 +171,7 @@ public sealed class WitEngineNode : IWitEngineNode
         ProcessingManager.RegisterJob(jobId);
         try
         {
-            IWitProcessingStatus status = await ControllerManager.Process(Id, jobId, activity, null, pool);
+            IWitProcessingStatus status = await ControllerManager.Process(Id, jobId, activity, null, pool, true);
 
             IReadOnlyList<IWitVariable> variables;
             if (returnVariables is not null)
@@ -179,12 +179,12 @@ public sealed class WitEngineNode : IWitEngineNode
                 // Variables without a name are never returned; with an empty filter list nothing
                 // is returned, which differs from a null filter.
                 variables = pool.Where(v =>
-                    v.Variable is not null &&
-                    returnVariables.Contains(v.Variable)).ToList();
+                    v.Name is not null &&
+                    returnVariables.Contains(v.Name)).ToList();
             }
             else
             {
-                variables = pool.Where(v => v.Variable is not null).ToList();
+                variables = pool.Where(v => v.Name is not null).ToList();
             }
 
             return (status, variables);
