@@ -48,8 +48,10 @@ public static class SerializationCore
     /// <summary>
     /// Registers the formatters as soon as this assembly is used.
     /// </summary>
+#pragma warning disable CA2255 // a library initializer on purpose: no pool is read before the formatters exist
     [ModuleInitializer]
     internal static void Initialize() => EnsureRegistered();
+#pragma warning restore CA2255
 
     /// <summary>
     /// The type named <paramref name="fullName"/> in the last loaded assembly named <paramref name="assemblyName"/>.

@@ -20,7 +20,7 @@ internal sealed class WitVariableObjectFormatter : MemoryPackFormatter<WitVariab
 
         writer.WriteObjectHeader(2);
         writer.WriteString(value.Name);
-        writer.WriteValue(ref content);
+        writer.WriteValue(in content);
     }
 
     public override void Deserialize(ref MemoryPackReader reader, scoped ref WitVariableObject? value)
