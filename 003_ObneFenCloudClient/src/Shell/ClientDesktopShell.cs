@@ -168,7 +168,7 @@ internal sealed class ClientDesktopShell : IDisposable
         desktop.ShutdownMode = ShutdownMode.OnLastWindowClose;
 
         ClientSecondLaunchPolicyDecision decision = ClientSecondLaunchPolicyRouter.Resolve(
-            clientRunning: true,
+            isDuplicateInstance: true,
             intent: intent);
 
         StackPanel panel = new()
@@ -609,9 +609,9 @@ internal sealed class ClientDesktopShell : IDisposable
 
         string iconName = status switch
         {
-            ClientStatus.Disconnected => "idle.ico",
-            ClientStatus.Active => isReconnecting ? "ok-warn.ico" : "ok.ico",
-            ClientStatus.Running => "work.ico",
+            ClientStatus.Offline => "idle.ico",
+            ClientStatus.Online => isReconnecting ? "ok-warn.ico" : "ok.ico",
+            ClientStatus.Processing => "work.ico",
             _ => isReconnecting ? "ok-warn.ico" : "idle.ico"
         };
 

@@ -23,7 +23,7 @@ internal static class ClientDesktopShellStateRouter
                 IsLoginWindowVisible = canShowDesktopShell,
                 HasTrayIcon = hasTrayIcon
             },
-            ClientRuntimeHostState.Idle or ClientRuntimeHostState.Starting or ClientRuntimeHostState.Running => new ClientDesktopShellTransition
+            ClientRuntimeHostState.AuthenticatedReady or ClientRuntimeHostState.StartingRuntime or ClientRuntimeHostState.Active => new ClientDesktopShellTransition
             {
                 HideLoginWindow = isLoginWindowVisible,
                 EnsureTrayIcon = canShowDesktopShell && canUseTrayIcon && !hasTrayIcon,

@@ -435,13 +435,13 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
             return false;
 
         // A result counts as meaningful unless it matches the default placeholder exactly: zero
-        // iterations, zero elapsed, a rate within 0.0001 of 1, and unit "ops/s". For example, rate
-        // 1.00005 with zero iterations and elapsed and "ops/s" is not meaningful, while rate 1.001
+        // iterations, zero elapsed, a rate within 0.0001 of 1, and unit "task@v0". For example, rate
+        // 1.00005 with zero iterations and elapsed and "task@v0" is not meaningful, while rate 1.001
         // is.
         return result.Iterations != 0
             || result.Elapsed != TimeSpan.Zero
             || !(Math.Abs(result.Rate - 1d) < 0.0001)
-            || !string.Equals(result.Unit, "ops/s", StringComparison.Ordinal);
+            || !string.Equals(result.Unit, "task@v0", StringComparison.Ordinal);
     }
 
     private static string GetProcessingStatusText(ClientControllerReadinessSnapshot snapshot)
@@ -451,7 +451,7 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
         if (!snapshot.IsServerEligible || snapshot.IsProcessingAllowedNow)
             return string.Empty;
 
-        return "untuk acun";
+        return "Обработка сейчас не разрешена";
     }
 
     private static string GetUpdatePendingText(ClientControllerReadinessSnapshot snapshot)

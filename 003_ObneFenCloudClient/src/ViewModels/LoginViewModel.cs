@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using ObneFen.Cloud.Client.Interfaces;
 using ObneFen.Cloud.Client.Platform.Startup;
 using ObneFen.Cloud.Client.Runtime;
+using ObneFen.Cloud.Client.Update;
 using ObneFen.Cloud.Client.Views;
 
 using ObneFen.Common.Aspects;
@@ -118,9 +119,9 @@ namespace ObneFen.Cloud.Client.ViewModels
                     ServerUrl,
                     IdentityUrl);
 
-                // Any result other than Succeeded is reported as the same failure text; success
+                // Any result other than Started is reported as the same failure text; success
                 // clears the message.
-                StatusMessage = result == ClientInteractiveSessionResult.Succeeded
+                StatusMessage = result == ClientInteractiveSessionResult.Started
                     ? string.Empty
                     : "Authentication failed. Check server URL and try again.";
             }
@@ -346,6 +347,11 @@ namespace ObneFen.Cloud.Client.ViewModels
         /// changes.
         /// </summary>
         public string Copyright => $"\u00a9 {DateTime.Now.Year} {BrandName}";
+
+        /// <summary>
+        /// Version of the running client, shown under the hero texts.
+        /// </summary>
+        public string AppVersion => ClientVersionInfo.Full();
 
         /// <summary>
         /// True when the advanced authentication options are enabled in the client settings.

@@ -22,7 +22,7 @@ public partial class AdvancedAuthDialog : Window
         DataContextChanged += (_, _) =>
         {
             if (DataContext is AdvancedAuthDialogViewModel viewModel)
-                viewModel.RequestClose += () => Close();
+                viewModel.RequestClose += () => Close(viewModel.DialogResult);
         };
     }
 }

@@ -18,7 +18,7 @@ public partial class SettingsWindow : Window
     /// </summary>
     private async void OnBrowseControllerStorageClick(object? sender, RoutedEventArgs args)
     {
-        if (null == DataContext)
+        if (DataContext is not SettingsViewModel viewModel)
             return;
 
         FolderPickerOpenOptions options = new FolderPickerOpenOptions
@@ -29,10 +29,10 @@ public partial class SettingsWindow : Window
 
         // Suggests a start location only when a path is set. A path that cannot be resolved yields
         // null and leaves the picker's default.
-        if (!string.IsNullOrWhiteSpace(DataContext.ControllerStoragePath))
+        if (!string.IsNullOrWhiteSpace(viewModel.ControllerStoragePath))
         {
             options.SuggestedStartLocation = await StorageProvider
-                .TryGetFolderFromPathAsync(DataContext.ControllerStoragePath);
+                .TryGetFolderFromPathAsync(viewModel.ControllerStoragePath);
         }
 
         // AllowMultiple is false, so only the first folder matters. Cancelling returns an empty
@@ -43,12 +43,12 @@ public partial class SettingsWindow : Window
         string? path = folder?.TryGetLocalPath();
 
         if (null != path && !string.IsNullOrWhiteSpace(path))
-            DataContext.ControllerStoragePath = path;
+            viewModel.ControllerStoragePath = path;
     }
 
     private async void OnBrowseActivityTempDirectoryClick(object? sender, RoutedEventArgs args)
     {
-        if (null == DataContext)
+        if (DataContext is not SettingsViewModel viewModel)
             return;
 
         FolderPickerOpenOptions options = new FolderPickerOpenOptions
@@ -59,10 +59,10 @@ public partial class SettingsWindow : Window
 
         // Same rules as the controller storage picker: no path means the default location, and
         // cancelling changes nothing.
-        if (!string.IsNullOrWhiteSpace(DataContext.ActivityTempDirectory))
+        if (!string.IsNullOrWhiteSpace(viewModel.ActivityTempDirectory))
         {
             options.SuggestedStartLocation = await StorageProvider
-                .TryGetFolderFromPathAsync(DataContext.ActivityTempDirectory);
+                .TryGetFolderFromPathAsync(viewModel.ActivityTempDirectory);
         }
 
         IStorageFolder? folder = (await StorageProvider.OpenFolderPickerAsync(options))
@@ -70,7 +70,7 @@ public partial class SettingsWindow : Window
         string? path = folder?.TryGetLocalPath();
 
         if (null != path && !string.IsNullOrWhiteSpace(path))
-            DataContext.ActivityTempDirectory = path;
+            viewModel.ActivityTempDirectory = path;
     }
 
     /// <summary>

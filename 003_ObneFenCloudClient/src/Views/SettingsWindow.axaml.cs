@@ -1,6 +1,7 @@
 using System;
 using Avalonia.Controls;
 using Avalonia.Input.Platform;
+using Avalonia.Platform.Storage;
 using ObneFen.Cloud.Client.ViewModels;
 using ObneFen.Common.Settings;
 
@@ -25,6 +26,16 @@ public partial class SettingsWindow : Window
     public SettingsWindow()
     {
         InitializeComponent();
+    }
+
+    // ========================================
+    // Methods
+    // ========================================
+
+    /// <summary>Shows a save outcome such as "Settings saved." under the buttons.</summary>
+    public void SetSaveStatus(string status)
+    {
+        SaveStatusText.Text = status;
     }
 
     // ========================================
