@@ -47,7 +47,7 @@ namespace ObneFen.Cloud.Client.ViewModels.Schedule
             for (int i = 0; i < 7; i++)
             {
                 Heatmap.Add(new ScheduleDayCellViewModel(applicationVm, i, DayNames[i], palette.HeatOnBackground,
-                    palette.HeatOnForeground, palette.OffBackground, palette.OffForeground, false));
+                    palette.HeatOnForeground, palette.OffBackground, palette.OffForeground, false, () => { }, interactive: false));
             }
 
             mAddWindowCommand = new RelayCommand(_ => AddNewWindow());

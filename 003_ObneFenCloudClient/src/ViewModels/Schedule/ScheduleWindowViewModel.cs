@@ -37,7 +37,7 @@ namespace ObneFen.Cloud.Client.ViewModels.Schedule
                 // toggle calls Notify, which tells the owning section about the change.
                 Days.Add(new ScheduleDayCellViewModel(applicationVm, i, DayNames[i],
                     palette.ToggleOnBackground, palette.ToggleOnForeground, palette.OffBackground,
-                    palette.OffForeground, i < days.Length && days[i], () => Notify(), isToggle: true));
+                    palette.OffForeground, i < days.Length && days[i], () => Notify(), interactive: true));
             }
 
             mDeleteCommand = new RelayCommand(_ => mOnDelete(this));
