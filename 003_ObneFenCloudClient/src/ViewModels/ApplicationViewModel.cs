@@ -43,7 +43,9 @@ public class ApplicationViewModel
     /// <summary>What the running platform supports.</summary>
     public PlatformSupportProfile PlatformSupportProfile { get; }
 
-    // TrayVm (TrayViewModel) and SettingsVm (SettingsViewModel) join with the windows (issue 7).
+    public TrayViewModel TrayVm { get; private set; } = null!;
+
+    public SettingsViewModel SettingsVm { get; private set; } = null!;
 
     public LoginViewModel LoginVm { get; private set; } = null!;
 
@@ -66,9 +68,12 @@ public class ApplicationViewModel
     /// </summary>
     internal void CreateViewModels()
     {
+        TrayVm = new TrayViewModel(this);
         LoginVm = new LoginViewModel(this);
+        SettingsVm = new SettingsViewModel(this);
         ControllersVm = new ControllersViewModel(this);
 
+        TrayVm.AttachRuntimeHost();
         LoginVm.AttachRuntimeHost();
         ControllersVm.AttachRuntimeHost();
     }

@@ -73,10 +73,7 @@ public class TrayViewModel : ViewModelBase<ApplicationViewModel>
     /// </summary>
     private void TogglePause()
     {
-        if (ApplicationVm.RuntimeHost.IsProcessingPaused)
-            ApplicationVm.RuntimeHost.ResumeProcessing();
-        else
-            ApplicationVm.RuntimeHost.PauseProcessing();
+        ApplicationVm.RuntimeHost.SetProcessingPaused(!ApplicationVm.RuntimeHost.IsProcessingPaused);
 
         Refresh();
     }
