@@ -19,6 +19,7 @@ internal sealed class ControllerEngineLoader
     private readonly CloudClientSettings settings;
     private readonly BlobCacheService blobCache;
     private readonly ILogger logger;
+    private readonly SerilogLoggerFactory loggerFactory;
     private readonly ConcurrentDictionary<Guid, string> loadErrors = new();
 
     /// <summary>
@@ -31,6 +32,7 @@ internal sealed class ControllerEngineLoader
         this.settings = settings;
         blobCache = blobCacheService;
         this.logger = logger;
+        loggerFactory = new SerilogLoggerFactory(logger);
     }
 
     /// <summary>
@@ -58,7 +60,6 @@ internal sealed class ControllerEngineLoader
             string tempRoot = CloudClientPathResolver.ResolveActivityTempDirectory(settings);
             tempStorage ??= new WitTempStorage(tempRoot);
             var blobService = new WitBlobServiceAdapter(blobCache);
-            using var loggerFactory = new SerilogLoggerFactory(logger);
 
             WitEngineNode.Instance.Reload(
                 useIsolatedContext: true,

@@ -300,9 +300,12 @@ public sealed class ClientRuntimeHost
         if (IsUpdateInstallPending)
             throw new InvalidOperationException("The gateway could not be reached; a client update is being installed.");
 
-        connectRetryTask = new ScheduledTask("ConnectRetry", async token =>
+        // The retry connects with the runtime's token, not the retry task's own, which stopping
+        // the retry cancels.
+        CancellationToken runtimeToken = runtimeCancellation.Token;
+        connectRetryTask = new ScheduledTask("ConnectRetry", async _ =>
         {
-            if (await TryConnectAsync(token))
+            if (await TryConnectAsync(runtimeToken))
                 connectRetryTask?.Stop();
         }, ConnectRetryInterval, logger);
         connectRetryTask.Start(runtimeCancellation.Token);
