@@ -120,7 +120,7 @@ sealed class BlobConnectionCoordinator
     }
 
     /// <summary>The transport connects over WebSocket, so an http/https gateway URL is mapped to ws/wss.</summary>
-    private static string ToWebSocketUrl(string url)
+    internal static string ToWebSocketUrl(string url)
     {
         if (url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
         {
