@@ -59,7 +59,7 @@ public sealed class GatewayCatalog
         var variable = (IWitVariable)(create != null ? create.Invoke(null, [name])! : Activator.CreateInstance(type, name)!);
         var valueType = ValueType(type);
 
-        if (value.ValueKind != JsonValueKind.Undefined && !variable.SetValue(value.Deserialize(valueType)!))
+        if (value.ValueKind != JsonValueKind.Undefined && !variable.SetValue(valueType == typeof(object) ? Plain(value)! : value.Deserialize(valueType)!))
         {
             throw new InvalidOperationException($"{type.Name} {name} refused the value {value}");
         }
@@ -155,6 +155,17 @@ public sealed class GatewayCatalog
             .OfType<Assembly>()
             .ToArray();
     });
+
+    /// <summary>A JSON value as a plain CLR value, for variables holding any object.</summary>
+    private static object? Plain(JsonElement value) => value.ValueKind switch
+    {
+        JsonValueKind.Number => value.TryGetInt64(out var whole) ? whole : value.GetDouble(),
+        JsonValueKind.String => value.GetString(),
+        JsonValueKind.True => true,
+        JsonValueKind.False => false,
+        JsonValueKind.Null => null,
+        _ => value.GetRawText(),
+    };
 
     private static Type ValueType(Type variableType)
     {
