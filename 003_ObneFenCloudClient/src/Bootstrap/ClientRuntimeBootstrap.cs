@@ -125,7 +125,7 @@ internal sealed class ClientRuntimeBootstrap
         var blobCache = new BlobCacheService(
             connection.GetBlobChannelAsync,
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DATA_FOLDER_NAME, "blob-cache"),
-            loggerFactory.CreateLogger<BlobCacheService>(),
+            Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<BlobCacheService>(loggerFactory),
             settings.BlobChunkedTransferThresholdBytes > 0 ? settings.BlobChunkedTransferThresholdBytes : 8 * 1024 * 1024,
             settings.BlobDownloadChunkBytes,
             transferActivityTracker);

@@ -420,16 +420,9 @@ public sealed class ClientRuntimeHost
     }
 
     /// <summary>
-    /// Pauses processing: the client stays connected, pushed tasks are refused until resumed.
+    /// Pauses or resumes processing: the client stays connected, pushed tasks are refused while paused.
     /// </summary>
-    public void PauseProcessing() => SetProcessingPaused(true);
-
-    /// <summary>
-    /// Resumes processing after <see cref="PauseProcessing"/>.
-    /// </summary>
-    public void ResumeProcessing() => SetProcessingPaused(false);
-
-    private void SetProcessingPaused(bool paused)
+    public void SetProcessingPaused(bool paused)
     {
         isProcessingPaused = paused;
         UpdateClientStatus();

@@ -41,6 +41,7 @@ public static class SerializationCore
         MemoryPackFormatterProvider.Register(new WitTypedFormatter<IWitVariablesCollection>());
         MemoryPackFormatterProvider.Register(new WitTypedFormatter<object>());
         MemoryPackFormatterProvider.Register(new WitVariableObjectFormatter());
+        MemoryPackFormatterProvider.Register(new OSPlatformFormatter());
 
         s_registered = true;
     }

@@ -30,7 +30,7 @@ public sealed class RuntimeHostTests : IDisposable
         ClientRuntimeHost host = run.CreateHost();
 
         Assert.Equal(ClientRuntimeStartupResult.Started, await host.StartInitialSessionAsync(CancellationToken.None));
-        Assert.Equal(ClientRuntimeHostState.Active, host.State);
+        Assert.True(host.State == ClientRuntimeHostState.Active, host.LastFailureText);
 
         JsonElement client = await run.WaitForClientAsync(c => HasSample(c, "loadedControllers") && HasSample(c, "benchmarkResults"));
         JsonElement benchmark = client.GetProperty("benchmarkResults")[0];
