@@ -35,8 +35,8 @@ public sealed class ProcessingManager : IWitProcessingManager
 
     public void ReleaseJob(Guid jobId)
     {
-        if (_jobs.TryRemove(jobId, out var job))
-            job.Cancellation.Dispose();
+        // not disposed: a Cancel racing with the release must not throw (the source holds no timer)
+        _jobs.TryRemove(jobId, out _);
     }
 
     public void Cancel(Guid jobId)
