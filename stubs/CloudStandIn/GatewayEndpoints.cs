@@ -19,7 +19,8 @@ public static class GatewayEndpoints
         var blobs = new GatewayBlobStore(options.BlobsFolder);
         var catalog = new GatewayCatalog(options.ControllersFolder, blobs);
 
-        app.Map("/gateway", async context =>
+        // The gateway URL may be the server's base URL or its /gateway path.
+        RequestDelegate gateway = async context =>
         {
             if (!context.WebSockets.IsWebSocketRequest)
             {
@@ -37,9 +38,11 @@ public static class GatewayEndpoints
             }
 
             using var socket = await context.WebSockets.AcceptWebSocketAsync();
-            var session = new GatewaySession(socket, state, catalog, blobs, $"{context.Request.Scheme}://{context.Request.Host}/gateway");
+            var session = new GatewaySession(socket, state, catalog, blobs, $"{context.Request.Scheme}://{context.Request.Host}{context.Request.Path}");
             await session.RunAsync(context.RequestAborted);
-        });
+        };
+        app.Map("/gateway", gateway);
+        app.Map("/", gateway);
 
         app.MapGet("/standin/clients", () => Results.Json(state.Clients, GatewayJson.Options));
         app.MapGet("/standin/controllers", () => Results.Json(catalog.List(), GatewayJson.Options));
