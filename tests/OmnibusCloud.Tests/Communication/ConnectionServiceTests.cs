@@ -152,6 +152,28 @@ public sealed class ConnectionServiceTests(GatewayFixture gateway) : IClassFixtu
     }
 
     [Fact]
+    public async Task Chunk_download_gets_a_fresh_channel_after_losing_one()
+    {
+        var (connection, _) = await RegisterAsync();
+        var losses = 0;
+        var cache = new BlobCacheService(async () =>
+        {
+            // The third channel request (the first chunk) finds the channel gone once.
+            if (Interlocked.Increment(ref losses) == 3)
+                throw new System.Net.WebSockets.WebSocketException("lost");
+            return await connection.GetBlobChannelAsync();
+        }, Directory.CreateTempSubdirectory("blob-cache").FullName, NullLogger.Instance, chunkedTransferThresholdBytes: 100);
+        var data = new byte[300];
+        Random.Shared.NextBytes(data);
+
+        var path = await cache.GetLocalPathAsync(await cache.UploadBytesAsync(data, "retry.bin"));
+
+        Assert.Equal(data, await File.ReadAllBytesAsync(path));
+        Assert.Equal(4, losses);
+        await connection.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task Pushed_task_raises_NodeTaskReceived_and_its_result_reaches_the_gateway()
     {
         var (connection, identity) = await RegisterAsync();
