@@ -13,7 +13,6 @@ namespace ObneFen.Communication.Client
     using System.Linq;
     using System.Net;
     using System.Net.WebSockets;
-    using System.Reflection;
     using System.Threading;
     using System.Threading.Tasks;
 
