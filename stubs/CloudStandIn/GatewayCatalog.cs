@@ -21,7 +21,7 @@ public sealed class GatewayCatalog
     private const string MANIFEST_FILENAME = "controller.json";
     private readonly string? _folder;
     private readonly GatewayBlobStore _blobs;
-    private readonly ConcurrentDictionary<Guid, Assembly[]> _loaded = new();
+    private readonly ConcurrentDictionary<Guid, ControllerLoadContext> _contexts = new();
 
     public GatewayCatalog(string? folder, GatewayBlobStore blobs)
     {
@@ -139,22 +139,29 @@ public sealed class GatewayCatalog
             ?? throw new InvalidOperationException($"No {contract.Name} type {typeName} in the controllers");
     }
 
-    /// <summary>Extracts an archive once and loads the assemblies that the stand-in does not share.</summary>
-    private Assembly[] Load(Guid blobId, string archivePath) => _loaded.GetOrAdd(blobId, _ =>
+    /// <summary>Extracts an archive once and gives the assemblies of its own (those the stand-in does not share).</summary>
+    private Assembly[] Load(Guid blobId, string archivePath)
     {
-        var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cloud-standin-controllers", blobId.ToString("N"));
-
-        if (!Directory.Exists(folder))
+        var context = _contexts.GetOrAdd(blobId, _ =>
         {
-            ZipFile.ExtractToDirectory(archivePath, folder, true);
-        }
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cloud-standin-controllers", blobId.ToString("N"));
 
-        var context = new ControllerLoadContext(folder);
-        return Directory.GetFiles(folder, "*.dll", SearchOption.AllDirectories)
-            .Select(dll => context.LoadOwn(dll))
-            .OfType<Assembly>()
-            .ToArray();
-    });
+            if (!Directory.Exists(folder))
+            {
+                ZipFile.ExtractToDirectory(archivePath, folder, true);
+            }
+
+            return new ControllerLoadContext(folder);
+        });
+
+        lock (context)
+        {
+            return Directory.GetFiles(context.Folder, "*.dll", SearchOption.AllDirectories)
+                .Select(dll => context.LoadOwn(dll))
+                .OfType<Assembly>()
+                .ToArray();
+        }
+    }
 
     /// <summary>A JSON value as a plain CLR value, for variables holding any object.</summary>
     private static object? Plain(JsonElement value) => value.ValueKind switch
@@ -195,10 +202,23 @@ public sealed class GatewayCatalog
     /// <summary>Loads a controller's own assemblies; everything the stand-in already has is shared.</summary>
     private sealed class ControllerLoadContext(string folder) : AssemblyLoadContext("standin-" + System.IO.Path.GetFileName(folder))
     {
+        public string Folder => folder;
+
+        /// <summary>
+        /// The copy of the assembly loaded last in this process (the one SerializationCore resolves types in, e.g. when
+        /// a client engine runs in the same process), else the archive's file loaded here; null for a shared assembly.
+        /// </summary>
         public Assembly? LoadOwn(string path)
         {
             var name = AssemblyName.GetAssemblyName(path);
-            return Shared(name) != null ? null : LoadFromAssemblyPath(path);
+
+            if (Shared(name) != null)
+            {
+                return null;
+            }
+
+            return AppDomain.CurrentDomain.GetAssemblies().Concat(All.SelectMany(context => context.Assemblies))
+                .LastOrDefault(assembly => assembly.GetName().Name == name.Name) ?? LoadFromAssemblyPath(path);
         }
 
         protected override Assembly? Load(AssemblyName assemblyName)
