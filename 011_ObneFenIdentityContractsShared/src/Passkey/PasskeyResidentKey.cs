@@ -14,13 +14,13 @@ namespace ObneFen.Identity.Contracts.Shared.Passkey;
 public enum PasskeyResidentKey
 {
     /// <summary>
-    /// EnumMember gives the lowercase token; JsonStringEnumConverter must honor it for the wire
-    /// value to match.
+    /// EnumMember gives the lowercase token; JsonStringEnumConverter reads only JsonStringEnumMemberName,
+    /// so each member carries both for the wire value to match.
     /// </summary>
-    [EnumMember(Value = "discouraged")]
+    [EnumMember(Value = "discouraged"), JsonStringEnumMemberName("discouraged")]
     Discouraged,
-    [EnumMember(Value = "preferred")]
+    [EnumMember(Value = "preferred"), JsonStringEnumMemberName("preferred")]
     Preferred,
-    [EnumMember(Value = "required")]
+    [EnumMember(Value = "required"), JsonStringEnumMemberName("required")]
     Required
 }

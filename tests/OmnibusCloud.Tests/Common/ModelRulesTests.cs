@@ -7,6 +7,7 @@ using ObneFen.Common.Values;
 using ObneFen.Engine.Data.Benchmark;
 using ObneFen.Engine.Data.Capabilities;
 using ObneFen.Engine.Interfaces;
+using ObneFen.Identity.Contracts.Shared.Passkey;
 using Xunit;
 
 namespace OmnibusCloud.Tests.Common;
@@ -94,5 +95,6 @@ public class ModelRulesTests
         Assert.True(client.Is(clientCopy));
         Assert.True(submission.Is(submissionCopy));
         Assert.IsType<int>(submissionCopy.Parameters!.Items[0].Value);
+        Assert.Equal("\"required\"", System.Text.Json.JsonSerializer.Serialize(PasskeyResidentKey.Required));
     }
 }
