@@ -94,8 +94,8 @@ public class App : Application
                     consoleDiagnosticsEnabled);
             }
             
-            // Intents from a later launch are marshalled to the UI thread and always trigger a
-            // restart, whatever the intent holds.
+            // Intents from a later launch are marshalled to the UI thread and routed to the window
+            // they ask for.
             secondLaunchIpcServer = new ClientSecondLaunchIpcServer(OnSecondLaunchIntentReceivedAsync);
             runtimeHost.RestartRequested += OnRestartRequested;
             runtimeHost.UpdateInstallLaunched += OnUpdateInstallLaunched;
@@ -185,7 +185,7 @@ public class App : Application
         // dispatcher.
         return PosixSignalRegistration.Create(
             signal,
-            _ => Dispatcher.UIThread.Post(() => shell?.RequestShutdown()));
+            _ => Dispatcher.UIThread.Post(() => shell?.RequestExitOnSignal(signal.ToString())));
     }
 
     private void OnRestartRequested()
@@ -198,7 +198,7 @@ public class App : Application
     /// </summary>
     private void OnUpdateInstallLaunched(DownloadedUpdate installer)
     {
-        Dispatcher.UIThread.Post(() => shell?.RequestShutdown());
+        Dispatcher.UIThread.Post(() => shell?.RequestExitToApplyClientUpdate(installer.Version));
     }
 
     private void OnDesktopExit(object? sender, ControlledApplicationLifetimeExitEventArgs e)
@@ -256,7 +256,7 @@ public class App : Application
         Dispatcher.UIThread.Post(
             () =>
             {
-                shell?.RequestRestartToApplyControllerUpdate();
+                shell?.HandleSecondLaunchIntent(intent);
             });
         
         return Task.CompletedTask;
