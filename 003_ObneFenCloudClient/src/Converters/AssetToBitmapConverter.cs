@@ -3,13 +3,13 @@ using System.Globalization;
 using System.IO;
 using Avalonia.Data.Converters;
 using Avalonia.Media.Imaging;
-using ObneFen.Cloud.Client.Views.Converters;
+using Avalonia.Platform;
 
 namespace ObneFen.Cloud.Client.Converters;
 
 /// <summary>
-/// Converts an image reference to a Bitmap: avares:// assets go through <see cref="UriBitmapConverter"/>, a file path is
-/// read from disk. Returns null for blank values and images that cannot be loaded.
+/// Converts an image reference to a Bitmap: an avares:// asset through Avalonia's asset loader, anything else as a
+/// file path (or file:// URI) read from disk. Returns null for blank values and images that cannot be loaded.
 /// </summary>
 public sealed class AssetToBitmapConverter : IValueConverter
 {
@@ -18,11 +18,14 @@ public sealed class AssetToBitmapConverter : IValueConverter
         if (value is not string text || string.IsNullOrWhiteSpace(text))
             return null;
 
-        if (text.StartsWith("avares://", StringComparison.OrdinalIgnoreCase))
-            return UriBitmapConverter.Instance.Convert(text, targetType, parameter, culture);
-
         try
         {
+            if (text.StartsWith("avares://", StringComparison.OrdinalIgnoreCase))
+            {
+                using var stream = AssetLoader.Open(new Uri(text));
+                return new Bitmap(stream);
+            }
+
             string path = Uri.TryCreate(text, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : text;
 
             return File.Exists(path) ? new Bitmap(path) : null;
