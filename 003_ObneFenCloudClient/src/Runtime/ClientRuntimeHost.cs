@@ -9,6 +9,7 @@ using ObneFen.Cloud.Client.Controllers.Readiness;
 using ObneFen.Cloud.Client.Interfaces;
 using ObneFen.Cloud.Client.Update;
 using ObneFen.Cloud.Client.ViewModels;
+using ObneFen.Cloud.Client.ViewModels.Schedule;
 using ObneFen.Cloud.Data.Client;
 using ObneFen.Cloud.Data.Controllers;
 using ObneFen.Cloud.Data.Processing;
@@ -417,19 +418,21 @@ public sealed class ClientRuntimeHost
     }
 
     /// <summary>
-    /// Pauses or resumes processing of pushed tasks.
+    /// Pauses processing: the client stays connected, pushed tasks are refused until resumed.
     /// </summary>
-    public void SetProcessingPaused(bool paused)
+    public void PauseProcessing() => SetProcessingPaused(true);
+
+    /// <summary>
+    /// Resumes processing after <see cref="PauseProcessing"/>.
+    /// </summary>
+    public void ResumeProcessing() => SetProcessingPaused(false);
+
+    private void SetProcessingPaused(bool paused)
     {
         isProcessingPaused = paused;
         UpdateClientStatus();
         RaiseControllerReadinessChanged();
     }
-
-    /// <summary>
-    /// Sends the client's schedule (from the settings) to the gateway.
-    /// </summary>
-    public Task UpdateScheduleAsync() => connection.UpdateScheduleAsync(LoadSchedule());
 
     #endregion
 
@@ -669,32 +672,65 @@ public sealed class ClientRuntimeHost
         _ = RunNodeTaskAsync(delivery);
     }
 
+    /// <summary>
+    /// Runs a batch (in parallel when the gateway allows it), reports the progress after each task
+    /// and the batch result at the end.
+    /// </summary>
     private async void OnNodeTaskBatchReceived(NodeTaskBatchDelivery batch)
     {
-        DateTime started = DateTime.UtcNow;
-        NodeTaskResult[] results = await Task.WhenAll(batch.Tasks.Select(ProcessNodeTaskAsync));
+        int completed = 0;
+
+        async Task<NodeTaskResult> RunAndReportProgressAsync(NodeTaskDelivery delivery)
+        {
+            NodeTaskResult result = await ProcessNodeTaskAsync(delivery);
+            await connection.ReportNodeTaskProgressAsync(new NodeTaskProgress
+            {
+                BatchId = batch.BatchId,
+                JobId = batch.JobId,
+                CompletedTasks = Interlocked.Increment(ref completed),
+                TotalTasks = batch.Tasks.Length
+            });
+            return result;
+        }
 
         try
         {
+            NodeTaskResult[] results;
+            if (batch.CanRunInParallelOnClient)
+            {
+                results = await Task.WhenAll(batch.Tasks.Select(RunAndReportProgressAsync));
+            }
+            else
+            {
+                var sequential = new List<NodeTaskResult>(batch.Tasks.Length);
+                foreach (NodeTaskDelivery delivery in batch.Tasks)
+                    sequential.Add(await RunAndReportProgressAsync(delivery));
+                results = sequential.ToArray();
+            }
+
             await connection.ReportNodeTaskBatchCompletedAsync(new NodeTaskBatchResult
             {
                 BatchId = batch.BatchId,
+                JobId = batch.JobId,
                 Results = results
             });
         }
         catch (Exception exception)
         {
-            logger.Warning(exception, "Reporting batch {BatchId} failed (started {Started:O})", batch.BatchId, started);
+            logger.Warning(exception, "Batch {BatchId} could not be reported", batch.BatchId);
         }
     }
 
-    private void OnNodeCancelReceived(Guid taskId)
+    /// <summary>
+    /// Cancels the running task with that id; an id naming a job cancels that job's running tasks.
+    /// </summary>
+    private void OnNodeCancelReceived(Guid id)
     {
-        if (!runningTasks.ContainsKey(taskId))
-            return;
-
-        logger.Information("Cancelling task {TaskId} on the gateway's request", taskId);
-        WitEngineNode.Instance.Cancel(taskId);
+        foreach (NodeTaskDelivery delivery in runningTasks.Values.Where(d => d.TaskId == id || d.JobId == id))
+        {
+            logger.Information("Cancelling task {TaskId} on the gateway's request", delivery.TaskId);
+            WitEngineNode.Instance.Cancel(delivery.TaskId);
+        }
     }
 
     private async Task RunNodeTaskAsync(NodeTaskDelivery delivery)
@@ -782,7 +818,7 @@ public sealed class ClientRuntimeHost
     /// </summary>
     private bool IsProcessingAllowedNow() => !isProcessingPaused && LoadSchedule().AllowsProcessingAt(DateTime.Now);
 
-    private ClientSchedule LoadSchedule() => ClientScheduleSetting.Parse(settings.ScheduleData);
+    private ClientSchedule LoadSchedule() => ClientScheduleData.Read(settings.ScheduleData);
 
     private void OnConnectionStateChanged(ReconnectionState state)
     {
