@@ -1,3 +1,4 @@
+using Xunit;
 using ObneFen.Cloud.Client;
 using ObneFen.Cloud.Client.Bootstrap;
 using ObneFen.Cloud.Client.Shell.SecondLaunch;

@@ -1,3 +1,4 @@
+using Xunit;
 using ObneFen.Cloud.Client.Bootstrap;
 
 namespace OmnibusCloud.Tests.Start;
