@@ -360,7 +360,7 @@ public sealed class ClientRuntimeHost
             UpdateClientStatus();
 
             // The first sync runs in the background so the host is Active at once.
-            _ = Task.Run(SyncControllersAsync, CancellationToken.None);
+            _ = Task.Run(() => SyncControllersAsync(), CancellationToken.None);
             return true;
         }
         catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
@@ -459,7 +459,7 @@ public sealed class ClientRuntimeHost
     /// <summary>
     /// Syncs the controllers with the gateway's catalogue now.
     /// </summary>
-    public Task CheckControllersNowAsync() => SyncControllersAsync();
+    public Task CheckControllersNowAsync() => SyncControllersAsync(waitForRunningSync: true);
 
     /// <summary>
     /// Benchmarks every activity of one loaded controller and reports the results.
@@ -491,10 +491,11 @@ public sealed class ClientRuntimeHost
     /// <summary>
     /// Gets the catalogue, installs/updates/removes controllers, reloads the engine when anything
     /// changed, reports the loaded set and benchmarks controllers that have no results yet.
+    /// Automatic syncs are skipped while one runs; a requested one waits for it and then runs.
     /// </summary>
-    private async Task SyncControllersAsync()
+    private async Task SyncControllersAsync(bool waitForRunningSync = false)
     {
-        if (!await controllerLock.WaitAsync(0))
+        if (!await controllerLock.WaitAsync(waitForRunningSync ? Timeout.Infinite : 0))
             return;
 
         try
@@ -839,7 +840,7 @@ public sealed class ClientRuntimeHost
         UpdateConnectionState(state);
 
         if (refreshPolicy.ShouldRefreshOn(state))
-            _ = Task.Run(SyncControllersAsync);
+            _ = Task.Run(() => SyncControllersAsync());
 
         if (state == ReconnectionState.Failed)
         {
