@@ -182,10 +182,14 @@ public class App : Application
     private PosixSignalRegistration RegisterSignalHandler(PosixSignal signal)
     {
         // Signal callbacks run off the UI thread, so the shutdown request is posted to the
-        // dispatcher.
+        // dispatcher; the default handling is cancelled so the process lives until the shell exits.
         return PosixSignalRegistration.Create(
             signal,
-            _ => Dispatcher.UIThread.Post(() => shell?.RequestExitOnSignal(signal.ToString())));
+            context =>
+            {
+                context.Cancel = true;
+                Dispatcher.UIThread.Post(() => shell?.RequestExitOnSignal(signal.ToString()));
+            });
     }
 
     private void OnRestartRequested()

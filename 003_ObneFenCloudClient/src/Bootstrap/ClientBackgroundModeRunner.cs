@@ -112,8 +112,8 @@ namespace ObneFen.Cloud.Client.Bootstrap
 
 					if (System.OperatingSystem.IsLinux() || System.OperatingSystem.IsMacOS())
 					{
-						sigtermRegistration = PosixSignalRegistration.Create(PosixSignal.SIGTERM, _ => RequestShutdown("SIGTERM"));
-						sighupRegistration = PosixSignalRegistration.Create(PosixSignal.SIGHUP, _ => RequestShutdown("SIGHUP"));
+						sigtermRegistration = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; RequestShutdown("SIGTERM"); });
+						sighupRegistration = PosixSignalRegistration.Create(PosixSignal.SIGHUP, context => { context.Cancel = true; RequestShutdown("SIGHUP"); });
 					}
 
 					if (!string.IsNullOrWhiteSpace(shutdownTriggerFilePath))
