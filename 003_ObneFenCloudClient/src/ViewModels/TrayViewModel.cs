@@ -57,8 +57,8 @@ public class TrayViewModel : ViewModelBase<ApplicationViewModel>
         ConnectionStateText = host.ConnectionStateText;
         IsPaused = host.IsProcessingPaused;
         PauseResumeLabel = IsPaused ? "Resume" : "Pause";
-        ClientName = ApplicationVm.Settings.ClientName ?? string.Empty;
-        ServerAddress = ApplicationVm.Settings.ServerUrl ?? string.Empty;
+        ClientName = ApplicationVm.ClientName;
+        ServerAddress = ApplicationVm.ServerAddress;
         PauseResumeCommand.RaiseCanExecuteChanged();
         Status = host.ClientStatus;
     }
