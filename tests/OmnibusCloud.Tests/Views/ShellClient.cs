@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using CloudStandIn;
 using Microsoft.AspNetCore.Builder;
 using ObneFen.Cloud.Client.Bootstrap;
 using ObneFen.Cloud.Client.Runtime;
@@ -94,11 +95,26 @@ internal sealed class ShellClient : IAsyncDisposable
         WriteBrowser(Path.Combine(home, "bin"));
 
         bool ownsStandIn = standIn is null;
-        var (app, url) = standIn ?? await TestSignIn.StartStandInAsync();
+        var (app, url) = standIn ?? await StartStandInAsync(home);
         var client = new ShellClient(home, app, url, ownsStandIn);
 
         await client.Host.StartInitialSessionAsync(CancellationToken.None);
         return client;
+    }
+
+    /// <summary>
+    /// The stand-in on a free loopback port, its catalogue holding the sample controller's archive.
+    /// </summary>
+    private static async Task<(WebApplication App, string Url)> StartStandInAsync(string home)
+    {
+        var catalog = Directory.CreateDirectory(Path.Combine(home, "catalog")).FullName;
+        const string archive = "ObneFen.Controller.Sample.zip";
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "SampleController", archive), Path.Combine(catalog, archive), true);
+
+        int port = TestSignIn.FreePort();
+        var app = StandInServer.Build(["--port", port.ToString(), "--controllers", catalog, "--blobs", Path.Combine(home, "blobs")]);
+        await app.StartAsync();
+        return (app, $"http://127.0.0.1:{port}");
     }
 
     /// <summary>The window of type <typeparamref name="T"/> the shell has open, if any.</summary>
