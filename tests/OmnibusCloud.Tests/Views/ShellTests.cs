@@ -85,27 +85,97 @@ public sealed class ShellTests
     [Fact]
     public Task Settings_SavedValuesReadBack_StatusShown() => ViewsTestApp.Run(async () =>
     {
-        string home;
-        await using (var client = await StartAsync())
-        {
-            home = client.Home;
-            client.App.TrayVm.OpenSettingsCommand.Execute(null);
-            var window = Window<SettingsWindow>()!;
-            var settings = client.App.SettingsVm;
+        await using var client = await StartAsync();
+        client.App.TrayVm.OpenSettingsCommand.Execute(null);
+        var window = Window<SettingsWindow>()!;
+        var settings = client.App.SettingsVm;
 
-            settings.ClientName = "render-box";
-            settings.ControllerCheckIntervalMinutes = 7;
-            settings.AllowLocalFilesystemAccess = true;
-            settings.SaveCommand.Execute(null);
+        settings.ClientName = "render-box";
+        settings.ControllerCheckIntervalMinutes = 7;
+        settings.AllowLocalFilesystemAccess = true;
+        settings.SaveCommand.Execute(null);
 
-            Assert.Equal("Settings saved.", window.FindControl<TextBlock>("SaveStatusText")!.Text);
-        }
+        Assert.Equal("Settings saved.", window.FindControl<TextBlock>("SaveStatusText")!.Text);
+        var next = client.Run.CreateHost().ApplicationViewModel.SettingsVm;
+        next.LoadFromSettings();
+        Assert.Equal("render-box", next.ClientName);
+        Assert.Equal(7, next.ControllerCheckIntervalMinutes);
+        Assert.True(next.AllowLocalFilesystemAccess);
+    });
 
-        await using var next = await StartAsync(home);
-        next.App.SettingsVm.LoadFromSettings();
+    [Fact]
+    public Task ScheduleWindowAddedInEditor_ReachesStandIn() => ViewsTestApp.Run(async () =>
+    {
+        await using var client = await StartAsync();
+        await client.LoginAsync();
+        client.App.TrayVm.OpenSettingsCommand.Execute(null);
+        var settings = client.App.SettingsVm;
 
-        Assert.Equal("render-box", next.App.SettingsVm.ClientName);
-        Assert.Equal(7, next.App.SettingsVm.ControllerCheckIntervalMinutes);
-        Assert.True(next.App.SettingsVm.AllowLocalFilesystemAccess);
+        // A new window is Monday to Friday, 09:00 to 17:00.
+        settings.Schedule.AddWindowCommand.Execute(null);
+        settings.SaveCommand.Execute(null);
+
+        var schedule = (await client.Run.WaitForClientAsync(c =>
+            c.GetProperty("schedule").GetProperty("windows").GetArrayLength() == 5)).GetProperty("schedule");
+        Assert.All(schedule.GetProperty("windows").EnumerateArray(),
+            w => Assert.StartsWith("09:00", w.GetProperty("startTime").GetString()));
+        Assert.Equal((int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes, schedule.GetProperty("utcOffsetMinutes").GetInt32());
+        settings.LoadFromSettings();
+        Assert.Equal(new[] { true, true, true, true, true, false, false }, settings.Schedule.Windows.Single().GetDays());
+    });
+
+    [Fact]
+    public Task ControllersWindow_ListsSample_FiltersAndSearches_RunsBenchmark() => ViewsTestApp.Run(async () =>
+    {
+        await using var client = await StartAsync();
+        await client.LoginAsync();
+        var controllers = client.App.ControllersVm;
+        await Until(() => controllers.Controllers.Any(c => c.Status == BenchmarkStatus.Completed));
+
+        client.App.TrayVm.OpenControllersCommand.Execute(null);
+
+        Assert.Same(controllers, Window<ControllersWindow>()?.DataContext);
+        var sample = Assert.Single(controllers.VisibleControllers);
+        var activity = Assert.Single(sample.Activities);
+        Assert.Equal("SampleSum", activity.ActivityName);
+        Assert.True(activity.HasMeaningfulBenchmark);
+
+        controllers.SetFilterCommand!.Execute("Error");
+        Assert.Empty(controllers.VisibleControllers);
+        controllers.SetFilterCommand.Execute("All");
+        controllers.SearchText = "samplesum";
+        Assert.Single(controllers.VisibleControllers);
+        controllers.SearchText = "no such controller";
+        Assert.Empty(controllers.VisibleControllers);
+        controllers.SearchText = string.Empty;
+
+        string before = (await client.Run.ClientAsync())!.Value.GetProperty("benchmarkResults")[0].GetProperty("runAtUtc").GetString()!;
+        controllers.VisibleControllers.Single().RunBenchmarkCommand!.Execute(null);
+
+        await client.Run.WaitForClientAsync(c => c.GetProperty("benchmarkResults")[0].GetProperty("runAtUtc").GetString() != before);
+        await Until(() => !controllers.IsBenchmarking);
+        Assert.True(controllers.VisibleControllers.Single().Activities.Single().Rate > 0);
+    });
+
+    [Fact]
+    public Task Pause_StopsNewTasks_Resume_LetsThemRun() => ViewsTestApp.Run(async () =>
+    {
+        await using var client = await StartAsync();
+        await client.LoginAsync();
+        await Until(() => client.App.ControllersVm.Controllers.Any(c => c.Status == BenchmarkStatus.Completed));
+        var tray = client.App.TrayVm;
+
+        tray.PauseResumeCommand.Execute(null);
+
+        Assert.Equal("Resume", tray.PauseResumeLabel);
+        var paused = (await client.Run.TaskAsync(await client.Run.PushSumAsync(1, 2))).GetProperty("outcome");
+        Assert.False(paused.GetProperty("success").GetBoolean());
+
+        tray.PauseResumeCommand.Execute(null);
+
+        Assert.Equal("Pause", tray.PauseResumeLabel);
+        var resumed = (await client.Run.TaskAsync(await client.Run.PushSumAsync(1, 2))).GetProperty("outcome");
+        Assert.True(resumed.GetProperty("success").GetBoolean(), resumed.ToString());
+        Assert.Equal(3, resumed.GetProperty("returnedValues")[0].GetProperty("value").GetDouble());
     });
 }
