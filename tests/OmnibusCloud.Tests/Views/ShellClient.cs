@@ -37,12 +37,16 @@ internal sealed class ShellClient : IAsyncDisposable
 
     static ShellClient()
     {
-        Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => OpenedWindows.Add(window));
+        Avalonia.Controls.Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => OpenedWindows.Add(window));
     }
 
     private ShellClient(HostRun run)
     {
         Run = run;
+
+        // The user folders must exist: .NET gives an empty path for a missing one.
+        Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")!);
+        Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!);
 
         foreach (var name in EnvironmentNames)
             savedEnvironment[name] = Environment.GetEnvironmentVariable(name);
