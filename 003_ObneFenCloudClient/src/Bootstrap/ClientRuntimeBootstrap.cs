@@ -67,6 +67,8 @@ internal sealed class ClientRuntimeBootstrap
     /// </summary>
     public ClientRuntimeHost CreateHost()
     {
+        // The per-user roots must exist, or the folder lookups below come back empty.
+        ClientUserFolders.EnsureExist();
         string userDirectory = UserDataDirectory;
         Directory.CreateDirectory(userDirectory);
 

@@ -39,7 +39,7 @@ public sealed class HostRun : IAsyncDisposable
         foreach (string variable in FolderVariables)
         {
             run.savedVariables[variable] = Environment.GetEnvironmentVariable(variable);
-            Environment.SetEnvironmentVariable(variable, Path.Combine(run.Root, variable));
+            Environment.SetEnvironmentVariable(variable, Directory.CreateDirectory(Path.Combine(run.Root, variable)).FullName);
         }
 
         Directory.CreateDirectory(run.CatalogFolder);
