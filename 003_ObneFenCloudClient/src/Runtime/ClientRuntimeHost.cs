@@ -384,6 +384,8 @@ public sealed class ClientRuntimeHost
             if (!isRuntimeStarted)
                 return;
 
+            // A runtime that never got connected stays Faulted after the stop, so the run ends as failed.
+            bool wasFaulted = State == ClientRuntimeHostState.Faulted;
             SetState(ClientRuntimeHostState.Stopping);
             isRuntimeStarted = false;
 
@@ -410,7 +412,7 @@ public sealed class ClientRuntimeHost
             runtimeCancellation = null;
 
             UpdateConnectionState(ReconnectionState.Disconnected);
-            SetState(ClientRuntimeHostState.Stopped);
+            SetState(wasFaulted ? ClientRuntimeHostState.Faulted : ClientRuntimeHostState.Stopped);
             UpdateClientStatus();
         }
         finally

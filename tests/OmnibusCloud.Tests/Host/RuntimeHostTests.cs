@@ -2,7 +2,9 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using ObneFen.Cloud.Client.Bootstrap;
 using ObneFen.Cloud.Client.Runtime;
+using ObneFen.Cloud.Data.Client;
 using ObneFen.Engine;
+using OmnibusCloud.Tests.Auth;
 using OmnibusCloud.Tests.Engine;
 using Xunit;
 
@@ -129,5 +131,40 @@ public sealed class RuntimeHostTests : IDisposable
 
         Assert.Equal(0, await exit.WaitAsync(TimeSpan.FromSeconds(30)));
         Assert.Contains("Shutdown trigger file detected", await File.ReadAllTextAsync(diagnostics));
+    }
+
+    [Fact]
+    public async Task OutsideTheSchedule_PushedTaskIsRefused()
+    {
+        await using HostRun run = await HostRun.StartAsync(signedIn: true);
+        TimeOnly later = TimeOnly.FromDateTime(DateTime.Now.AddHours(2));
+        run.Overrides["--ScheduleData"] = JsonSerializer.Serialize(new[] { new { DayOfWeek = (DayOfWeek?)null, StartTime = later, EndTime = later.AddMinutes(30) } });
+        ClientRuntimeHost host = run.CreateHost();
+        await host.StartInitialSessionAsync(CancellationToken.None);
+        await run.WaitForClientAsync(c => HasSample(c, "loadedControllers"));
+
+        JsonElement outcome = (await run.TaskAsync(await run.PushSumAsync(1, 2))).GetProperty("outcome");
+        Assert.False(outcome.GetProperty("success").GetBoolean());
+        Assert.Equal(ClientStatus.Inactive, host.ClientStatus);
+
+        await host.StopRuntimeIfStartedAsync();
+    }
+
+    [Fact]
+    public async Task BackgroundRunner_ExitsOneWhenTheGatewayNeverAnswered()
+    {
+        await using HostRun run = await HostRun.StartAsync(signedIn: true);
+        string trigger = Path.Combine(run.Root, "stop");
+        string diagnostics = Path.Combine(run.Root, "diagnostics.json");
+        run.Overrides["--ServerUrl"] = $"http://127.0.0.1:{TestSignIn.FreePort()}/gateway";
+        run.Overrides[ClientRuntimeBootstrap.SHUTDOWN_TRIGGER_OPTION] = trigger;
+        run.Overrides[ClientRuntimeBootstrap.DIAGNOSTICS_FILE_OPTION] = diagnostics;
+
+        Task<int> exit = new ClientBackgroundModeRunner(run.Overrides).RunAsync();
+        for (DateTime end = DateTime.UtcNow.AddSeconds(60); !File.Exists(diagnostics) || !(await File.ReadAllTextAsync(diagnostics)).Contains("\"Faulted\""); await Task.Delay(200))
+            Assert.True(DateTime.UtcNow < end, "The host never reported Faulted.");
+        await File.WriteAllTextAsync(trigger, "");
+
+        Assert.Equal(1, await exit.WaitAsync(TimeSpan.FromSeconds(30)));
     }
 }
