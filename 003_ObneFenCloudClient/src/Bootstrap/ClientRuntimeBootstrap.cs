@@ -67,6 +67,8 @@ internal sealed class ClientRuntimeBootstrap
     /// </summary>
     public ClientRuntimeHost CreateHost()
     {
+        // The per-user roots must exist, or the folder lookups below come back empty.
+        ClientUserFolders.EnsureExist();
         string userDirectory = UserDataDirectory;
         Directory.CreateDirectory(userDirectory);
 
@@ -125,7 +127,7 @@ internal sealed class ClientRuntimeBootstrap
         var blobCache = new BlobCacheService(
             connection.GetBlobChannelAsync,
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DATA_FOLDER_NAME, "blob-cache"),
-            loggerFactory.CreateLogger<BlobCacheService>(),
+            Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<BlobCacheService>(loggerFactory),
             settings.BlobChunkedTransferThresholdBytes > 0 ? settings.BlobChunkedTransferThresholdBytes : 8 * 1024 * 1024,
             settings.BlobDownloadChunkBytes,
             transferActivityTracker);

@@ -9,7 +9,6 @@ using ObneFen.Cloud.Client.Controllers.Readiness;
 using ObneFen.Cloud.Client.Interfaces;
 using ObneFen.Cloud.Client.Update;
 using ObneFen.Cloud.Client.ViewModels;
-using ObneFen.Cloud.Client.ViewModels.Schedule;
 using ObneFen.Cloud.Data.Client;
 using ObneFen.Cloud.Data.Controllers;
 using ObneFen.Cloud.Data.Processing;
@@ -301,9 +300,12 @@ public sealed class ClientRuntimeHost
         if (IsUpdateInstallPending)
             throw new InvalidOperationException("The gateway could not be reached; a client update is being installed.");
 
-        connectRetryTask = new ScheduledTask("ConnectRetry", async token =>
+        // The retry connects with the runtime's token, not the retry task's own, which stopping
+        // the retry cancels.
+        CancellationToken runtimeToken = runtimeCancellation.Token;
+        connectRetryTask = new ScheduledTask("ConnectRetry", async _ =>
         {
-            if (await TryConnectAsync(token))
+            if (await TryConnectAsync(runtimeToken))
                 connectRetryTask?.Stop();
         }, ConnectRetryInterval, logger);
         connectRetryTask.Start(runtimeCancellation.Token);
@@ -358,7 +360,7 @@ public sealed class ClientRuntimeHost
             UpdateClientStatus();
 
             // The first sync runs in the background so the host is Active at once.
-            _ = Task.Run(SyncControllersAsync, CancellationToken.None);
+            _ = Task.Run(() => SyncControllersAsync(), CancellationToken.None);
             return true;
         }
         catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
@@ -382,6 +384,8 @@ public sealed class ClientRuntimeHost
             if (!isRuntimeStarted)
                 return;
 
+            // A runtime that never got connected stays Faulted after the stop, so the run ends as failed.
+            bool wasFaulted = State == ClientRuntimeHostState.Faulted;
             SetState(ClientRuntimeHostState.Stopping);
             isRuntimeStarted = false;
 
@@ -408,7 +412,7 @@ public sealed class ClientRuntimeHost
             runtimeCancellation = null;
 
             UpdateConnectionState(ReconnectionState.Disconnected);
-            SetState(ClientRuntimeHostState.Stopped);
+            SetState(wasFaulted ? ClientRuntimeHostState.Faulted : ClientRuntimeHostState.Stopped);
             UpdateClientStatus();
         }
         finally
@@ -418,16 +422,9 @@ public sealed class ClientRuntimeHost
     }
 
     /// <summary>
-    /// Pauses processing: the client stays connected, pushed tasks are refused until resumed.
+    /// Pauses or resumes processing: the client stays connected, pushed tasks are refused while paused.
     /// </summary>
-    public void PauseProcessing() => SetProcessingPaused(true);
-
-    /// <summary>
-    /// Resumes processing after <see cref="PauseProcessing"/>.
-    /// </summary>
-    public void ResumeProcessing() => SetProcessingPaused(false);
-
-    private void SetProcessingPaused(bool paused)
+    public void SetProcessingPaused(bool paused)
     {
         isProcessingPaused = paused;
         UpdateClientStatus();
@@ -464,7 +461,7 @@ public sealed class ClientRuntimeHost
     /// <summary>
     /// Syncs the controllers with the gateway's catalogue now.
     /// </summary>
-    public Task CheckControllersNowAsync() => SyncControllersAsync();
+    public Task CheckControllersNowAsync() => SyncControllersAsync(waitForRunningSync: true);
 
     /// <summary>
     /// Benchmarks every activity of one loaded controller and reports the results.
@@ -496,10 +493,11 @@ public sealed class ClientRuntimeHost
     /// <summary>
     /// Gets the catalogue, installs/updates/removes controllers, reloads the engine when anything
     /// changed, reports the loaded set and benchmarks controllers that have no results yet.
+    /// Automatic syncs are skipped while one runs; a requested one waits for it and then runs.
     /// </summary>
-    private async Task SyncControllersAsync()
+    private async Task SyncControllersAsync(bool waitForRunningSync = false)
     {
-        if (!await controllerLock.WaitAsync(0))
+        if (!await controllerLock.WaitAsync(waitForRunningSync ? Timeout.Infinite : 0))
             return;
 
         try
@@ -818,14 +816,33 @@ public sealed class ClientRuntimeHost
     /// </summary>
     private bool IsProcessingAllowedNow() => !isProcessingPaused && LoadSchedule().AllowsProcessingAt(DateTime.Now);
 
-    private ClientSchedule LoadSchedule() => ClientScheduleData.Read(settings.ScheduleData);
+    /// <summary>
+    /// The schedule from the <c>ScheduleData</c> setting (the JSON array of its time windows, as the
+    /// settings window writes it); blank or unreadable means no restriction.
+    /// </summary>
+    private ClientSchedule LoadSchedule()
+    {
+        try
+        {
+            return new ClientSchedule
+            {
+                Windows = string.IsNullOrWhiteSpace(settings.ScheduleData)
+                    ? []
+                    : System.Text.Json.JsonSerializer.Deserialize<List<TimeWindow>>(settings.ScheduleData) ?? []
+            };
+        }
+        catch (System.Text.Json.JsonException)
+        {
+            return new ClientSchedule();
+        }
+    }
 
     private void OnConnectionStateChanged(ReconnectionState state)
     {
         UpdateConnectionState(state);
 
         if (refreshPolicy.ShouldRefreshOn(state))
-            _ = Task.Run(SyncControllersAsync);
+            _ = Task.Run(() => SyncControllersAsync());
 
         if (state == ReconnectionState.Failed)
         {
