@@ -55,7 +55,13 @@ public class ApplicationViewModel
     /// <summary>What the running platform supports.</summary>
     public PlatformSupportProfile PlatformSupportProfile { get; }
 
-    // TrayVm, LoginVm, SettingsVm and ControllersVm join with the windows' view models (issue 7).
+    public TrayViewModel TrayVm { get; private set; } = null!;
+
+    public LoginViewModel LoginVm { get; private set; } = null!;
+
+    public SettingsViewModel SettingsVm { get; private set; } = null!;
+
+    public ControllersViewModel ControllersVm { get; private set; } = null!;
 
     /// <summary>The client's current status.</summary>
     public ClientStatus Status => RuntimeHost?.ClientStatus ?? ClientStatus.Offline;
@@ -74,5 +80,13 @@ public class ApplicationViewModel
     /// </summary>
     internal void CreateViewModels()
     {
+        TrayVm = new TrayViewModel(this);
+        LoginVm = new LoginViewModel(this);
+        SettingsVm = new SettingsViewModel(this);
+        ControllersVm = new ControllersViewModel(this);
+
+        TrayVm.AttachRuntimeHost();
+        LoginVm.AttachRuntimeHost();
+        ControllersVm.AttachRuntimeHost();
     }
 }

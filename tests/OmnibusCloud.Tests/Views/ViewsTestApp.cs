@@ -13,7 +13,7 @@ namespace OmnibusCloud.Tests.Views;
 public sealed class ViewsTestApp : Application
 {
     public static readonly HeadlessUnitTestSession Session =
-        HeadlessUnitTestSession.StartNew(typeof(ViewsTestApp), AvaloniaTestIsolationLevel.PerAssembly);
+        HeadlessUnitTestSession.StartNew(typeof(ViewsTestApp), AvaloniaTestIsolationLevel.PerTest);
 
     public override void Initialize()
     {
