@@ -83,6 +83,25 @@ public sealed class ShellTests
     }
 
     [Fact]
+    public Task StartWithUserSession_RegistersAutostartAndSaves() => ViewsTestApp.Run(async () =>
+    {
+        await using var client = await StartAsync();
+        var login = client.App.LoginVm;
+        string entry = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")!, "autostart", "obnefen-cloud-client.desktop");
+
+        login.StartWithUserSession = true;
+
+        Assert.True(File.Exists(entry));
+        Assert.Equal("Enabled", login.StartupRegistrationStatusText);
+        Assert.True(client.Run.CreateHost().ApplicationViewModel.Settings.StartWithUserSession);
+
+        login.StartWithUserSession = false;
+
+        Assert.False(File.Exists(entry));
+        Assert.Equal("Disabled", login.StartupRegistrationStatusText);
+    });
+
+    [Fact]
     public Task Settings_SavedValuesReadBack_StatusShown() => ViewsTestApp.Run(async () =>
     {
         await using var client = await StartAsync();
