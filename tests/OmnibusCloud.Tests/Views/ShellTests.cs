@@ -123,6 +123,24 @@ public sealed class ShellTests
     });
 
     [Fact]
+    public Task Settings_SaveFailure_ShowsErrorNotSavedStatus() => ViewsTestApp.Run(async () =>
+    {
+        await using var client = await StartAsync();
+        client.App.TrayVm.OpenSettingsCommand.Execute(null);
+        var window = Window<SettingsWindow>()!;
+        // A folder where the user's settings file goes makes the save fail.
+        string file = Path.Combine(ClientRuntimeBootstrap.UserDataDirectory, "settings.json");
+        File.Delete(file);
+        Directory.CreateDirectory(file);
+
+        client.App.SettingsVm.ClientName = "render-box";
+        client.App.SettingsVm.SaveCommand.Execute(null);
+
+        Assert.NotEmpty(client.App.SettingsVm.SaveErrorText);
+        Assert.True(string.IsNullOrEmpty(window.FindControl<TextBlock>("SaveStatusText")!.Text));
+    });
+
+    [Fact]
     public Task ScheduleWindowAddedInEditor_ReachesStandIn() => ViewsTestApp.Run(async () =>
     {
         await using var client = await StartAsync();
