@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Input.Platform;
 using ObneFen.Cloud.Auth.Sessions;
 using ObneFen.Cloud.Client.Bootstrap;
 using ObneFen.Cloud.Client.Runtime;
@@ -115,6 +116,8 @@ public sealed class ShellTests
         settings.SaveCommand.Execute(null);
 
         Assert.Equal("Settings saved.", window.FindControl<TextBlock>("SaveStatusText")!.Text);
+        settings.CopyTextCommand.Execute(settings.ControllerStoragePath);
+        Assert.Equal(settings.ControllerStoragePath, await window.Clipboard!.TryGetTextAsync());
         var next = client.Run.CreateHost().ApplicationViewModel.SettingsVm;
         next.LoadFromSettings();
         Assert.Equal("render-box", next.ClientName);
