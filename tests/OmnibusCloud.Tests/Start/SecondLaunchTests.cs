@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Xunit;
 using ObneFen.Cloud.Client;
 using ObneFen.Cloud.Client.Bootstrap;
@@ -36,5 +37,22 @@ public sealed class SecondLaunchTests
         first!.Dispose();
         using IDisposable? afterRelease = ClientInstanceMutex.Create(name, out bool isNewAfterRelease);
         Assert.True(isNewAfterRelease);
+    }
+
+    [Fact]
+    public async Task A_second_background_launch_exits_1_through_the_supervisor()
+    {
+        using IDisposable? running = ClientInstanceMutex.Create(Program.MUTEX_NAME, out _);
+        var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "OmnibusCloud"), "--launch-mode background")
+        {
+            RedirectStandardError = true
+        };
+
+        using Process launch = Process.Start(start)!;
+        string error = await launch.StandardError.ReadToEndAsync().WaitAsync(TimeSpan.FromSeconds(60));
+        await launch.WaitForExitAsync();
+
+        Assert.Equal(1, launch.ExitCode);
+        Assert.Contains($"Another instance of {Program.MUTEX_NAME} is already running.", error);
     }
 }
