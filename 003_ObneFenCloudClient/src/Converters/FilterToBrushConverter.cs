@@ -8,7 +8,7 @@ namespace ObneFen.Cloud.Client.Converters;
 
 /// <summary>
 /// Colours a filter chip: the bound value is the active filter, the parameter is "&lt;Filter&gt;:Background" or
-/// "&lt;Filter&gt;:Foreground". The chip's name also matches the filter it selects (Idle = Waiting, Error = Failed).
+/// "&lt;Filter&gt;:Foreground".
 /// </summary>
 public sealed class FilterToBrushConverter : IValueConverter
 {
@@ -19,17 +19,12 @@ public sealed class FilterToBrushConverter : IValueConverter
         var chip = parts[0];
         var property = parts.Length > 1 ? parts[1] : "Background";
 
-        var isActive = Matches(active, chip);
+        var isActive = string.Equals(active, chip, StringComparison.OrdinalIgnoreCase);
 
         return property == "Foreground"
             ? new SolidColorBrush(Color.Parse(isActive ? "#FFFFFFFF" : "#FF5F5E5A"))
             : new SolidColorBrush(Color.Parse(isActive ? "#FF1F1E1B" : "#00FFFFFF"));
     }
-
-    private static bool Matches(string active, string chip) =>
-        string.Equals(active, chip, StringComparison.OrdinalIgnoreCase)
-        || (chip == "Idle" && string.Equals(active, "Waiting", StringComparison.OrdinalIgnoreCase))
-        || (chip == "Error" && string.Equals(active, "Failed", StringComparison.OrdinalIgnoreCase));
 
     public object ConvertBack(object value, Type targetType, object parameter,
         CultureInfo culture) => throw new NotSupportedException();
