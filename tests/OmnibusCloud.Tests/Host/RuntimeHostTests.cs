@@ -167,4 +167,24 @@ public sealed class RuntimeHostTests : IDisposable
 
         Assert.Equal(1, await exit.WaitAsync(TimeSpan.FromSeconds(30)));
     }
+
+    [Fact]
+    public async Task ArchiveWithoutAssemblies_IsRejectedAndNothingIsInstalled()
+    {
+        await using HostRun run = await HostRun.StartAsync(signedIn: true);
+        File.Delete(Path.Combine(run.CatalogFolder, SampleName + ".zip"));
+        using (var archive = System.IO.Compression.ZipFile.Open(Path.Combine(run.CatalogFolder, "Broken.zip"), System.IO.Compression.ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(archive.CreateEntry("controller.json").Open()))
+            writer.Write("{\"name\":\"Broken\",\"assemblyName\":\"Broken\"}");
+        ClientRuntimeHost host = run.CreateHost();
+        await host.StartInitialSessionAsync(CancellationToken.None);
+
+        await host.CheckControllersNowAsync();
+
+        Assert.Empty(host.GetControllerReadinessSnapshot());
+        Assert.Empty(Directory.GetDirectories(run.Overrides["--ControllerStoragePath"]));
+        Assert.Equal(0, (await run.ClientAsync())!.Value.GetProperty("loadedControllers").GetArrayLength());
+
+        await host.StopRuntimeIfStartedAsync();
+    }
 }
