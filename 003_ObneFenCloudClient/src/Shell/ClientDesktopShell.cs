@@ -553,6 +553,8 @@ internal sealed class ClientDesktopShell : IDisposable
         // Shown only after the menu, tooltip and icon are set, so the first appearance is
         // complete.
         _trayIcon.IsVisible = true;
+        // Avalonia realises a tray icon only once it is among the application's tray icons.
+        TrayIcon.SetIcons(Avalonia.Application.Current!, new TrayIcons { _trayIcon });
         _trayIcon.Clicked += OnTrayClicked;
         RaiseDiagnosticsStateChanged();
     }
