@@ -60,7 +60,8 @@ public sealed class RuntimeHostTests : IDisposable
         await run.WaitForClientAsync(c => HasSample(c, "loadedControllers") && HasSample(c, "benchmarkResults"));
 
         Guid taskId = await run.PushSumAsync(1, 2, delayMilliseconds: 60_000);
-        await Task.Delay(1000);
+        for (DateTime end = DateTime.UtcNow.AddSeconds(30); host.ClientStatus != ClientStatus.Processing; await Task.Delay(100))
+            Assert.True(DateTime.UtcNow < end, "The task never started.");
         using (var response = await run.Http.PostAsync(run.Url + "/standin/cancel",
                    JsonContent.Create(new { TaskId = taskId })))
             response.EnsureSuccessStatusCode();
