@@ -9,6 +9,7 @@ using ObneFen.Cloud.Client.Controllers.Readiness;
 using ObneFen.Cloud.Client.Interfaces;
 using ObneFen.Cloud.Client.Update;
 using ObneFen.Cloud.Client.ViewModels;
+using ObneFen.Cloud.Client.ViewModels.Schedule;
 using ObneFen.Cloud.Data.Client;
 using ObneFen.Cloud.Data.Controllers;
 using ObneFen.Cloud.Data.Processing;
@@ -820,22 +821,7 @@ public sealed class ClientRuntimeHost
     /// The schedule from the <c>ScheduleData</c> setting (the JSON array of its time windows, as the
     /// settings window writes it); blank or unreadable means no restriction.
     /// </summary>
-    private ClientSchedule LoadSchedule()
-    {
-        try
-        {
-            return new ClientSchedule
-            {
-                Windows = string.IsNullOrWhiteSpace(settings.ScheduleData)
-                    ? []
-                    : System.Text.Json.JsonSerializer.Deserialize<List<TimeWindow>>(settings.ScheduleData) ?? []
-            };
-        }
-        catch (System.Text.Json.JsonException)
-        {
-            return new ClientSchedule();
-        }
-    }
+    private ClientSchedule LoadSchedule() => ClientScheduleData.Read(settings.ScheduleData);
 
     private void OnConnectionStateChanged(ReconnectionState state)
     {
