@@ -1,3 +1,5 @@
+// CloudStandIn: a plain stand-in for the cloud this client talks to. This file: building the web application
+// (sign-in, gateway, update feed parts) and reading its command line. Not the real cloud.
 using Microsoft.AspNetCore.Builder;
 
 namespace CloudStandIn;
