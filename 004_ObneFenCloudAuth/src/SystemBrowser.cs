@@ -8,23 +8,13 @@ namespace ObneFen.Cloud.Auth;
 public static class SystemBrowser
 {
 	/// <summary>
-	/// Opens <paramref name="url"/> with the OS default handler: shell execute on Windows,
-	/// <c>open</c> on macOS, <c>xdg-open</c> elsewhere.
+	/// Opens <paramref name="url"/> with the OS default handler (shell execute: <c>open</c> on macOS,
+	/// <c>xdg-open</c> on Linux).
 	/// </summary>
 	/// <param name="url">Address to open.</param>
 	public static Task OpenAsync(string url)
 	{
-		ProcessStartInfo startInfo;
-
-		if (OperatingSystem.IsWindows())
-			startInfo = new ProcessStartInfo(url) { UseShellExecute = true };
-		else
-		{
-			startInfo = new ProcessStartInfo(OperatingSystem.IsMacOS() ? "open" : "xdg-open") { UseShellExecute = false };
-			startInfo.ArgumentList.Add(url);
-		}
-
-		using Process? process = Process.Start(startInfo);
+		using Process? process = Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 		return Task.CompletedTask;
 	}
 }

@@ -77,7 +77,7 @@ public sealed class TokenService
 			return FailInteractive("No browser is available for sign-in.");
 
 		using CancellationTokenSource timeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-		timeout.CancelAfter(InteractiveTimeout);
+		timeout.CancelAfter(INTERACTIVE_TIMEOUT);
 
 		try
 		{
@@ -432,11 +432,6 @@ public sealed class TokenService
 	public Func<string, Task>? BrowserLauncher { get; set; } = SystemBrowser.OpenAsync;
 
 	/// <summary>
-	/// Gets or sets how long an interactive attempt waits for the user (five minutes unless replaced).
-	/// </summary>
-	public TimeSpan InteractiveTimeout { get; set; } = TimeSpan.FromMinutes(5);
-
-	/// <summary>
 	/// Gets or sets the client-facing text saying why the last interactive attempt failed; null after a success.
 	/// </summary>
 	/// <remarks>Set from outside when an attempt is refused before it reaches this service.</remarks>
@@ -450,6 +445,11 @@ public sealed class TokenService
 	private const string SCOPE                      = "openid offline_access";
 	private const int    DEFAULT_EXPIRES_IN_SECONDS = 300;
 	private const int    EXPIRY_MARGIN_SECONDS      = 30;
+
+	/// <summary>
+	/// How long an interactive attempt waits for the user.
+	/// </summary>
+	private static readonly TimeSpan INTERACTIVE_TIMEOUT = TimeSpan.FromMinutes(5);
 
 	/// <summary>
 	/// One client for every token service: requests are short and the handler pools connections.

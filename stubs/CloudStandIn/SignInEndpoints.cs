@@ -2,7 +2,7 @@
 // OpenID-style discovery document, an authorize endpoint that approves at once (no user, no consent) and
 // redirects to the client's loopback redirect_uri with a code and the state, a token endpoint that checks
 // the PKCE verifier, issues opaque access and refresh tokens, rotates the refresh token on each use and
-// refuses a revoked or already used one, and a revocation endpoint. Tokens live in memory only.
+// refuses a revoked or already used one. Tokens live in memory only.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
@@ -15,7 +15,6 @@ public static class SignInEndpoints
 {
     public const string AuthorizePath = "/connect/authorize";
     public const string TokenPath = "/connect/token";
-    public const string RevocationPath = "/connect/revocation";
 
     private static readonly TimeSpan CodeLifetime = TimeSpan.FromMinutes(5);
     private static readonly TimeSpan AccessTokenLifetime = TimeSpan.FromMinutes(10);
@@ -37,7 +36,6 @@ public static class SignInEndpoints
                 ["issuer"] = issuer,
                 ["authorization_endpoint"] = issuer + AuthorizePath,
                 ["token_endpoint"] = issuer + TokenPath,
-                ["revocation_endpoint"] = issuer + RevocationPath,
                 ["response_types_supported"] = new[] { "code" },
                 ["grant_types_supported"] = new[] { "authorization_code", "refresh_token" },
                 ["code_challenge_methods_supported"] = new[] { "S256" },
@@ -45,14 +43,6 @@ public static class SignInEndpoints
         });
         app.MapGet(AuthorizePath, Authorize);
         app.MapPost(TokenPath, TokenAsync);
-        app.MapPost(RevocationPath, async (HttpRequest request) =>
-        {
-            var form = await request.ReadFormAsync();
-            var token = form["token"].ToString();
-            RevokeRefreshToken(token);
-            AccessTokens.TryRemove(token, out _);
-            return Results.Ok();
-        });
     }
 
     /// <summary>True for an access token this stand-in issued that has not expired or been revoked.</summary>

@@ -1,13 +1,13 @@
-using System.Buffers;
 using MemoryPack;
 using ObneFen.Common.Abstract;
 using ObneFen.Common.Values;
+using ObneFen.Engine.Data.Serialization;
 
 namespace ObneFen.Cloud.Data.Processing;
 
 /// <summary>
-/// One named value of a job's parameters or results. On the wire the value carries its type name, then the value
-/// serialized by that type.
+/// One named value of a job's parameters or results. On the wire the value carries its type (the <see cref="object"/>
+/// formatter of <see cref="SerializationCore"/>).
 /// </summary>
 [MemoryPackable]
 public partial class JobValueSnapshot : ModelBase
@@ -45,43 +45,24 @@ public partial class JobValueSnapshot : ModelBase
 }
 
 /// <summary>
-/// Writes an <see cref="object"/> member as its type name followed by the value serialized by that type.
+/// Hands an <see cref="object"/> member to the <see cref="object"/> formatter <see cref="SerializationCore"/> registers,
+/// registering it first.
 /// </summary>
 internal sealed class TypedValueFormatterAttribute : MemoryPackCustomFormatterAttribute<object>
 {
-    public override IMemoryPackFormatter<object> GetFormatter() => TypedValueFormatter.Instance;
+    public override IMemoryPackFormatter<object> GetFormatter()
+    {
+        SerializationCore.EnsureRegistered();
+        return TypedValueFormatter.Instance;
+    }
 
     private sealed class TypedValueFormatter : MemoryPackFormatter<object>
     {
         public static readonly TypedValueFormatter Instance = new();
 
-        public override void Serialize<TBufferWriter>(ref MemoryPackWriter<TBufferWriter> writer, scoped ref object? value)
-        {
-            if (value is null)
-            {
-                writer.WriteString(null);
-                return;
-            }
+        public override void Serialize<TBufferWriter>(ref MemoryPackWriter<TBufferWriter> writer, scoped ref object? value) =>
+            writer.WriteValue(value);
 
-            var type = value.GetType();
-            writer.WriteString(type.AssemblyQualifiedName);
-            writer.WriteValue(type, value);
-        }
-
-        public override void Deserialize(ref MemoryPackReader reader, scoped ref object? value)
-        {
-            var typeName = reader.ReadString();
-
-            if (typeName is null)
-            {
-                value = null;
-                return;
-            }
-
-            var type = Type.GetType(typeName, throwOnError: true)!;
-            object? read = null;
-            reader.ReadValue(type, ref read);
-            value = read;
-        }
+        public override void Deserialize(ref MemoryPackReader reader, scoped ref object? value) => reader.ReadValue(ref value);
     }
 }

@@ -31,6 +31,9 @@ public class SettingsManager : ISettingsManager
     private readonly Dictionary<string, string> overrides;
     private readonly Dictionary<SettingsScope, Dictionary<string, string?>> stored = new();
     private readonly Dictionary<string, string?> loaded = new(StringComparer.Ordinal);
+    private readonly string userFilePath;
+    private readonly string systemFilePath;
+    private readonly string? systemFallbackFilePath;
 
     /// <param name="defaultsFilePath">Plain settings file with the defaults (may be missing).</param>
     /// <param name="userFilePath">Per-user store, for <see cref="SettingsScope.SpecificUser"/>.</param>
@@ -46,10 +49,9 @@ public class SettingsManager : ISettingsManager
         string? systemFallbackFilePath = null,
         IReadOnlyDictionary<string, string>? overrides = null)
     {
-        DefaultsFilePath = defaultsFilePath;
-        UserFilePath = userFilePath;
-        SystemFilePath = systemFilePath;
-        SystemFallbackFilePath = systemFallbackFilePath;
+        this.userFilePath = userFilePath;
+        this.systemFilePath = systemFilePath;
+        this.systemFallbackFilePath = systemFallbackFilePath;
 
         defaults = ReadDefaults(defaultsFilePath);
 
@@ -69,14 +71,6 @@ public class SettingsManager : ISettingsManager
                 stored[SettingsScope.System][pair.Key] = pair.Value;
         }
     }
-
-    public string? DefaultsFilePath { get; }
-
-    public string UserFilePath { get; }
-
-    public string SystemFilePath { get; }
-
-    public string? SystemFallbackFilePath { get; }
 
     /// <summary>
     /// Loads the container's settings and keeps it for <see cref="Save"/>.
@@ -149,7 +143,7 @@ public class SettingsManager : ISettingsManager
                 if (scope == SettingsScope.System)
                     WriteSystemStore(current);
                 else
-                    WriteStore(UserFilePath, current);
+                    WriteStore(userFilePath, current);
 
                 stored[scope] = current;
             }
@@ -160,11 +154,11 @@ public class SettingsManager : ISettingsManager
     {
         try
         {
-            WriteStore(SystemFilePath, values);
+            WriteStore(systemFilePath, values);
         }
-        catch (Exception ex) when ((ex is UnauthorizedAccessException || ex is IOException) && SystemFallbackFilePath is not null)
+        catch (Exception ex) when ((ex is UnauthorizedAccessException || ex is IOException) && systemFallbackFilePath is not null)
         {
-            WriteStore(SystemFallbackFilePath, values);
+            WriteStore(systemFallbackFilePath, values);
         }
     }
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using ObneFen.Common.Abstract;
+using ObneFen.Common.Collections;
 
 namespace ObneFen.Common.Values;
 
@@ -98,28 +99,7 @@ public static class ValueUtils
             return other is ModelBase otherModel && model.Is(otherModel);
 
         if (me is IEnumerable sequence && me is not string)
-        {
-            if (other is not IEnumerable otherSequence || other is string)
-                return false;
-
-            var left = sequence.GetEnumerator();
-            var right = otherSequence.GetEnumerator();
-
-            while (true)
-            {
-                var hasLeft = left.MoveNext();
-                var hasRight = right.MoveNext();
-
-                if (hasLeft != hasRight)
-                    return false;
-
-                if (!hasLeft)
-                    return true;
-
-                if (!left.Current.Check(right.Current))
-                    return false;
-            }
-        }
+            return other is IEnumerable otherSequence && other is not string && sequence.Cast<object?>().Is(otherSequence.Cast<object?>());
 
         return me.Equals(other);
     }

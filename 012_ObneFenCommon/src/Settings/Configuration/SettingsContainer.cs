@@ -12,16 +12,9 @@ public class SettingsContainer
 {
     public SettingsContainer(ISettingsManager manager)
     {
-        Manager = manager;
-
         if (manager is SettingsManager settingsManager)
             settingsManager.Register(this);
     }
-
-    /// <summary>
-    /// The manager that persists this container.
-    /// </summary>
-    protected ISettingsManager Manager { get; }
 
     /// <summary>
     /// The container's settings with their attribute.
