@@ -19,22 +19,6 @@ public partial class ResultPasskeyInfo : ResultBase<ResultPasskeyInfo>
     [MemoryPackOrder(3)]
     public PasskeyInfo[] Passkeys { get; init; } = Array.Empty<PasskeyInfo>();
 
-    /// <summary>
-    /// Creates a successful result with the passkey list.
-    /// </summary>
-    /// <param name="passkeys">Registered passkeys of the user.</param>
-    /// <param name="message">Optional informational message.</param>
-    /// <param name="reauthRequired">True if the caller must re-authenticate.</param>
-    public static ResultPasskeyInfo Success(PasskeyInfo[] passkeys, string? message = null,
-        bool reauthRequired = false) =>
-        new()
-        {
-            Status = ResultStatus.Success,
-            ErrorMessage = message,
-            ReauthRequired = reauthRequired,
-            Passkeys = passkeys,
-        };
-
     /// <inheritdoc />
     public override bool Is(ObneFen.Common.Abstract.ModelBase? modelBase, double tolerance = ObneFen.Common.Values.ValueUtils.DefaultDoubleDeltaTolerance) =>
         modelBase is ResultPasskeyInfo that &&
