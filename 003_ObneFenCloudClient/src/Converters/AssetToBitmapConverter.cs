@@ -3,37 +3,36 @@ using System.Globalization;
 using System.IO;
 using Avalonia.Data.Converters;
 using Avalonia.Media.Imaging;
-using Avalonia.Platform;
+using ObneFen.Cloud.Client.Views.Converters;
 
 namespace ObneFen.Cloud.Client.Converters;
 
 /// <summary>
-/// Converts an image reference to a Bitmap: an avares:// asset through Avalonia's asset loader, anything else as a
-/// file path (or file:// URI) read from disk. Returns null for blank values and images that cannot be loaded.
+/// Converts an image reference to a Bitmap: a file path (or file:// URI) is read from disk, anything else (an
+/// avares:// asset) goes to <see cref="UriBitmapConverter"/>. Returns null for blank values and images that cannot be loaded.
 /// </summary>
 public sealed class AssetToBitmapConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is not string text || string.IsNullOrWhiteSpace(text))
-            return null;
-
-        try
+        if (value is string text)
         {
-            if (text.StartsWith("avares://", StringComparison.OrdinalIgnoreCase))
-            {
-                using var stream = AssetLoader.Open(new Uri(text));
-                return new Bitmap(stream);
-            }
-
             string path = Uri.TryCreate(text, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : text;
 
-            return File.Exists(path) ? new Bitmap(path) : null;
+            if (File.Exists(path))
+            {
+                try
+                {
+                    return new Bitmap(path);
+                }
+                catch
+                {
+                    return null;
+                }
+            }
         }
-        catch
-        {
-            return null;
-        }
+
+        return UriBitmapConverter.Instance.Convert(value, targetType, parameter, culture);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter,

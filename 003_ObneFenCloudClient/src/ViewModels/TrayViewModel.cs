@@ -55,10 +55,7 @@ public class TrayViewModel : ViewModelBase<ApplicationViewModel>
         var host = ApplicationVm.RuntimeHost;
         StatusText = host.ClientStatusText;
         ConnectionStateText = host.ConnectionStateText;
-        IsPaused = host.IsProcessingPaused;
-        PauseResumeLabel = IsPaused ? "Resume" : "Pause";
-        ClientName = ApplicationVm.ClientName;
-        ServerAddress = ApplicationVm.ServerAddress;
+        PauseResumeLabel = host.IsProcessingPaused ? "Resume" : "Pause";
         PauseResumeCommand.RaiseCanExecuteChanged();
         Status = host.ClientStatus;
     }
@@ -117,9 +114,6 @@ public class TrayViewModel : ViewModelBase<ApplicationViewModel>
     [Notify] public string StatusText { get; private set; } = string.Empty;
     [Notify] public string ConnectionStateText { get; private set; } = string.Empty;
     [Notify] public string PauseResumeLabel { get; private set; } = "Pause";
-    [Notify] public bool IsPaused { get; private set; }
-    [Notify] public string ClientName { get; private set; } = string.Empty;
-    [Notify] public string ServerAddress { get; private set; } = string.Empty;
     public bool IsLoggingOut { get; private set; }
 
     #endregion

@@ -37,10 +37,7 @@ public sealed class HostRun : IAsyncDisposable
     {
         var run = new HostRun();
         foreach (string variable in FolderVariables)
-        {
-            run.savedVariables[variable] = Environment.GetEnvironmentVariable(variable);
-            Environment.SetEnvironmentVariable(variable, Directory.CreateDirectory(Path.Combine(run.Root, variable)).FullName);
-        }
+            run.SetVariable(variable, Directory.CreateDirectory(Path.Combine(run.Root, variable)).FullName);
 
         Directory.CreateDirectory(run.CatalogFolder);
         File.Copy(Path.Combine(AppContext.BaseDirectory, "SampleController", "ObneFen.Controller.Sample.zip"),
@@ -65,6 +62,13 @@ public sealed class HostRun : IAsyncDisposable
         }
 
         return run;
+    }
+
+    /// <summary>Sets a process variable for this run; disposing the run puts the first value back.</summary>
+    public void SetVariable(string variable, string? value)
+    {
+        savedVariables.TryAdd(variable, Environment.GetEnvironmentVariable(variable));
+        Environment.SetEnvironmentVariable(variable, value);
     }
 
     public ClientRuntimeHost CreateHost() => new ClientRuntimeBootstrap(Overrides).CreateHost();

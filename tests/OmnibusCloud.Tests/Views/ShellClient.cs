@@ -28,12 +28,8 @@ public sealed class ShellCollection
 /// </summary>
 internal sealed class ShellClient : IAsyncDisposable
 {
-    private static readonly string[] EnvironmentNames = ["DESKTOP_SESSION", "PATH"];
-
     /// <summary>Every window opened since the tests started (the lifetime tracks none unless it runs).</summary>
     private static readonly List<Window> OpenedWindows = [];
-
-    private readonly Dictionary<string, string?> savedEnvironment = new();
 
     static ShellClient()
     {
@@ -44,20 +40,13 @@ internal sealed class ShellClient : IAsyncDisposable
     {
         Run = run;
 
-        // The user folders must exist: .NET gives an empty path for a missing one.
-        Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")!);
-        Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!);
-
-        foreach (var name in EnvironmentNames)
-            savedEnvironment[name] = Environment.GetEnvironmentVariable(name);
-
         string bin = Directory.CreateDirectory(Path.Combine(run.Root, "bin")).FullName;
         string browser = Path.Combine(bin, "xdg-open");
         File.WriteAllText(browser, "#!/bin/sh\nexec curl -s -L -o /dev/null \"$1\"\n");
         File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
-        Environment.SetEnvironmentVariable("DESKTOP_SESSION", "test");
-        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + savedEnvironment["PATH"]);
+        run.SetVariable("DESKTOP_SESSION", "test");
+        run.SetVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         run.Overrides["--ShowAuthAdvancedOptions"] = "true";
 
         Desktop = new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown };
@@ -118,10 +107,6 @@ internal sealed class ShellClient : IAsyncDisposable
 
         await Host.StopRuntimeIfStartedAsync();
         WitEngineNode.Instance.Reload(moduleFolder: EngineFixture.ModuleFolder);
-
-        foreach (var (name, value) in savedEnvironment)
-            Environment.SetEnvironmentVariable(name, value);
-
         await Run.DisposeAsync();
     }
 }
