@@ -41,24 +41,11 @@ public sealed class GatewaySession
         {
             while (_socket.State == WebSocketState.Open)
             {
-                using var frame = new MemoryStream();
-                WebSocketReceiveResult received;
-
-                do
+                if (await _socket.ReceiveMessageAsync(buffer, cancellationToken) is not { } request)
                 {
-                    received = await _socket.ReceiveAsync(buffer, cancellationToken);
-
-                    if (received.MessageType == WebSocketMessageType.Close)
-                    {
-                        await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                        return;
-                    }
-
-                    frame.Write(buffer, 0, received.Count);
+                    await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                    return;
                 }
-                while (!received.EndOfMessage);
-
-                var request = WitMessageUtils.FromBytes(frame.GetBuffer().AsSpan(0, (int)frame.Length));
 
                 if (request.Kind == WitMessageKind.Request)
                 {

@@ -9,7 +9,6 @@ namespace ObneFen.Communication.Client
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Net;
     using System.Net.WebSockets;
@@ -314,25 +313,10 @@ namespace ObneFen.Communication.Client
 
             try
             {
-                while (socket.State == WebSocketState.Open)
+                while (socket.State == WebSocketState.Open
+                    && await socket.ReceiveMessageAsync(buffer, _lifetime.Token) is { } message)
                 {
-                    using MemoryStream frame = new MemoryStream();
-                    WebSocketReceiveResult received;
-
-                    do
-                    {
-                        received = await socket.ReceiveAsync(buffer, _lifetime.Token);
-
-                        if (received.MessageType == WebSocketMessageType.Close)
-                        {
-                            return;
-                        }
-
-                        frame.Write(buffer, 0, received.Count);
-                    }
-                    while (!received.EndOfMessage);
-
-                    Dispatch(WitMessageUtils.FromBytes(frame.GetBuffer().AsSpan(0, (int)frame.Length)));
+                    Dispatch(message);
                 }
             }
             catch

@@ -88,16 +88,6 @@ namespace ObneFen.Common.Proxy.Utils
                 return TypeName(type.GetElementType()!) + "[" + new string(',', type.GetArrayRank() - 1) + "]";
             }
 
-            if (type.IsByRef)
-            {
-                return TypeName(type.GetElementType()!) + "&";
-            }
-
-            if (type.IsPointer)
-            {
-                return TypeName(type.GetElementType()!) + "*";
-            }
-
             if (type.IsGenericParameter)
             {
                 return type.Name;
