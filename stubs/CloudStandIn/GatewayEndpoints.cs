@@ -65,7 +65,7 @@ public static class GatewayEndpoints
                 return Results.Conflict("No connected client");
             }
 
-            var delivery = Deliver(catalog, state, client, request, request.JobId ?? Guid.NewGuid(), request.BatchId ?? Guid.NewGuid());
+            var delivery = Deliver(catalog, state, client, request, request.JobId ?? Guid.NewGuid(), Guid.NewGuid());
             await client.Session!.Gateway.PushTaskAsync(delivery);
             return Results.Json(new { delivery.TaskId, delivery.JobId, delivery.BatchId }, GatewayJson.Options);
         });
@@ -174,7 +174,6 @@ public static class GatewayEndpoints
 public sealed record GatewayTaskRequest(
     Guid? ClientId,
     Guid? JobId,
-    Guid? BatchId,
     GatewayActivityRequest Activity,
     GatewayVariableRequest[]? Pool,
     string[]? ReturnVariables);
