@@ -12,10 +12,7 @@ public abstract class ResourcesManagerBase : IResourcesManager
 
     protected ResourcesManagerBase(IServiceProvider serviceProvider)
     {
-        ServiceProvider = serviceProvider;
     }
-
-    protected IServiceProvider ServiceProvider { get; }
 
     public IReadOnlyDictionary<int, string> Exceptions => _exceptions;
 

@@ -1,5 +1,6 @@
 using ObneFen.Common.Abstract;
 using ObneFen.Common.Collections;
+using ObneFen.Engine.Data.Utils;
 using ObneFen.Engine.Interfaces;
 
 namespace ObneFen.Engine.Data.Activities;
@@ -42,6 +43,6 @@ public class WitActivityCollection : ModelBase, IWitActivitiesCollection
     /// </summary>
     public override WitActivityCollection Clone()
     {
-        return new WitActivityCollection(m_items.Select(activity => (IWitActivity)activity.Clone()));
+        return new WitActivityCollection(m_items.Clone());
     }
 }

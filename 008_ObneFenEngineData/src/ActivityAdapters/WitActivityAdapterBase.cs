@@ -80,11 +80,6 @@ public abstract class WitActivityAdapterBase<TActivity> : IWitActivityAdapter, I
     protected abstract (TActivity activity, IWitVariablesCollection pool) CreateBenchmark(IWitBenchmarkOptions options);
 
     /// <summary>
-    /// The unit of the benchmark rate.
-    /// </summary>
-    protected virtual string BenchmarkUnit => "tasks/s";
-
-    /// <summary>
     /// Processes the benchmark activity, after the warm-up iterations, on <see cref="IWitBenchmarkOptions.DegreeOfParallelism"/>
     /// workers until <see cref="IWitBenchmarkOptions.MinDuration"/> has passed; the rate is the iterations per second.
     /// </summary>
@@ -113,7 +108,7 @@ public abstract class WitActivityAdapterBase<TActivity> : IWitActivityAdapter, I
         return new WitBenchmarkResult
         {
             Rate       = iterations / elapsed.TotalSeconds,
-            Unit       = BenchmarkUnit,
+            Unit       = "tasks/s",
             Elapsed    = elapsed,
             Iterations = iterations,
             DatasetId  = options.DatasetPath

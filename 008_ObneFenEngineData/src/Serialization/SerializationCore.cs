@@ -63,7 +63,7 @@ public static class SerializationCore
         {
             Type? found = null;
 
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Concat(AssemblyLoadContext.All.SelectMany(context => context.Assemblies)))
+            foreach (var assembly in AssemblyLoadContext.All.SelectMany(context => context.Assemblies))
             {
                 if (assembly.GetName().Name == key.Item2 && assembly.GetType(key.Item1) is { } type)
                     found = type;

@@ -1,6 +1,7 @@
 using ObneFen.Common.Abstract;
 using ObneFen.Common.Collections;
 using ObneFen.Common.Values;
+using ObneFen.Engine.Data.Utils;
 using ObneFen.Engine.Interfaces;
 
 namespace ObneFen.Engine.Data.Status;
@@ -53,7 +54,7 @@ public class WitProcessingStatus : ModelBase, IWitProcessingStatus
             Duration = Duration,
             Result   = Result,
             Message  = Message,
-            Children = Children.Select(child => (IWitProcessingStatus)child.Clone()).ToList()
+            Children = Children.ArrayClone()
         };
     }
 }

@@ -1,7 +1,6 @@
 using MemoryPack;
 using ObneFen.Cloud.Data.Processing;
 using ObneFen.Common.Values;
-using ObneFen.Engine.Data.Serialization;
 using ObneFen.Engine.Data.Variables;
 using ObneFen.Engine.Interfaces;
 using Xunit;
@@ -16,7 +15,6 @@ public class SerializationTests(EngineFixture engine)
     [Fact]
     public void PoolWithTheBuiltInVariablesAndAPluginActivity_RoundTrip()
     {
-        SerializationCore.EnsureRegistered();
         var pool = new WitVariableCollection();
         pool.Add(new WitVariableObject("object", 1.5));
         pool.Add(new WitVariableObject("empty", null!));
@@ -37,7 +35,6 @@ public class SerializationTests(EngineFixture engine)
     [Fact]
     public async Task NodeTaskResultWithReturnedVariables_RoundTrips()
     {
-        SerializationCore.EnsureRegistered();
         var pool = new WitVariableCollection();
         pool.Add(new WitVariableObject("a", 1));
         pool.Add(new WitVariableObject("b", 2));
