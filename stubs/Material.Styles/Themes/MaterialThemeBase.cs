@@ -1,8 +1,7 @@
 // Material.Styles stand-in: a small local replacement for the Material theme library the client names
-// (not obtainable here). The theme sits in Application.Styles; setting CurrentTheme publishes its colours
-// as resources (the accent colour the base theme reads and the Material brushes).
+// (not obtainable here). The theme sits in Application.Styles; setting CurrentTheme publishes its primary
+// colour as the accent colour the base theme reads.
 using Avalonia;
-using Avalonia.Media;
 using Avalonia.Styling;
 
 namespace Material.Styles.Themes;
@@ -31,12 +30,6 @@ public class MaterialThemeBase : Avalonia.Styling.Styles
     private void Apply(Theme theme)
     {
         Resources["SystemAccentColor"] = theme.Primary;
-        Resources["MaterialPrimaryColor"] = theme.Primary;
-        Resources["MaterialSecondaryColor"] = theme.Secondary;
-        Resources["MaterialPrimaryBrush"] = new SolidColorBrush(theme.Primary);
-        Resources["MaterialSecondaryBrush"] = new SolidColorBrush(theme.Secondary);
-        Resources["MaterialBackgroundBrush"] = new SolidColorBrush(theme.Background);
-        Resources["MaterialForegroundBrush"] = new SolidColorBrush(theme.Foreground);
     }
 }
 
