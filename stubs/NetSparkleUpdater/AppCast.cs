@@ -5,7 +5,7 @@
 // Appcast format (both ends of it live in this repository: this reader and the stand-in's feed folder):
 //   <rss><channel>
 //     <item>
-//       <title>...</title> <version>2.1.0</version> <channel>update</channel>  (channel optional)
+//       <version>2.1.0</version> <channel>update</channel>  (channel optional)
 //       <enclosure url="relative-or-absolute" length="bytes" signature="Base64 Ed25519 signature of the file" />
 //     </item> ...
 //   </channel></rss>
@@ -64,7 +64,6 @@ namespace NetSparkleUpdater.AppCastHandlers
 
                 items.Add(new AppCastItem
                 {
-                    Title = item.Element("title")?.Value,
                     Version = item.Element("version")?.Value?.Trim(),
                     Channel = item.Element("channel")?.Value,
                     DownloadLink = string.IsNullOrWhiteSpace(url) ? null : new Uri(appcastUri, url).ToString(),

@@ -41,9 +41,6 @@ namespace NetSparkleUpdater.SignatureVerifiers
 
         public SecurityMode SecurityMode { get; }
 
-        /// <summary>Whether a usable public key was given.</summary>
-        public bool HasValidKeyInformation => publicKey is not null;
-
         /// <summary>True when <paramref name="signature"/> (Base64) is a valid signature of the file by the key.</summary>
         public bool VerifyFile(string signature, string path)
         {

@@ -30,13 +30,13 @@ namespace NetSparkleUpdater
 
         public AppCastHelper AppCastHelper { get; } = new();
 
-        public ILogger LogWriter { get; set; } = new LogWriter();
+        public ILogger LogWriter { get; } = new LogWriter();
 
-        /// <summary>The installed version the appcast items are compared with (the entry assembly's by default).</summary>
-        public string InstalledVersion { get; set; } = ResolveInstalledVersion();
+        /// <summary>The installed version the appcast items are compared with: the entry assembly's.</summary>
+        private static readonly string InstalledVersion = ResolveInstalledVersion();
 
         /// <summary>Folder the downloads are written to.</summary>
-        public string TmpDownloadFilePath { get; set; } = Path.Combine(Path.GetTempPath(), "NetSparkleUpdater");
+        private static readonly string TmpDownloadFilePath = Path.Combine(Path.GetTempPath(), "NetSparkleUpdater");
 
         /// <summary>Reads the appcast and returns the items newer than <see cref="InstalledVersion"/>, newest first.</summary>
         /// <param name="ignoreSkippedVersions">Kept for callers; this updater keeps no skipped versions.</param>
@@ -105,7 +105,7 @@ namespace NetSparkleUpdater
                         if (percent != lastPercent)
                         {
                             lastPercent = percent;
-                            DownloadMadeProgress?.Invoke(this, item, new ItemDownloadProgressEventArgs(percent, received, total));
+                            DownloadMadeProgress?.Invoke(this, item, new ItemDownloadProgressEventArgs(percent));
                         }
                     }
                 }

@@ -38,16 +38,12 @@ namespace NetSparkleUpdater.Events
     /// <summary>Progress of a download.</summary>
     public sealed class ItemDownloadProgressEventArgs : EventArgs
     {
-        public ItemDownloadProgressEventArgs(int progressPercentage, long bytesReceived, long totalBytesToReceive)
+        public ItemDownloadProgressEventArgs(int progressPercentage)
         {
             ProgressPercentage = progressPercentage;
-            BytesReceived = bytesReceived;
-            TotalBytesToReceive = totalBytesToReceive;
         }
 
         public int ProgressPercentage { get; }
-        public long BytesReceived { get; }
-        public long TotalBytesToReceive { get; }
     }
 
     public delegate void DownloadProgressEvent(object sender, AppCastItem item, ItemDownloadProgressEventArgs args);
@@ -64,7 +60,6 @@ namespace NetSparkleUpdater
     /// <summary>One release listed in an appcast.</summary>
     public sealed class AppCastItem
     {
-        public string? Title { get; init; }
         public string? Version { get; init; }
         public string? Channel { get; init; }
         public string? DownloadLink { get; init; }

@@ -146,7 +146,7 @@ internal sealed class ClientRuntimeBootstrap
             updateLauncher.Launch,
             () => DateTime.UtcNow);
 
-        var applicationViewModel = new ApplicationViewModel(logger, settings, settingsManager, startupRegistration, PlatformSupportProfile.Detect(),
+        var applicationViewModel = new ApplicationViewModel(logger, settings, settingsManager, startupRegistration, new PlatformSupportProfile(platformKind),
             connection, updateCheckCoordinator);
         var host = new ClientRuntimeHost(
             applicationViewModel,

@@ -25,12 +25,12 @@ internal sealed class ClientSupervisorModeRunner
     private volatile bool _stopRequested;
 
     public ClientSupervisorModeRunner(string[] args, IReadOnlyDictionary<string, string> cliOverrides)
-        : this(args, cliOverrides, ResolveOwnCommand(out var leadingArguments), leadingArguments)
+        : this(args, ResolveOwnCommand(out var leadingArguments), leadingArguments)
     {
     }
 
     /// <summary>Supervises <paramref name="childFileName"/> started with <paramref name="childLeadingArguments"/> before the launch arguments.</summary>
-    internal ClientSupervisorModeRunner(string[] args, IReadOnlyDictionary<string, string> cliOverrides, string childFileName, IReadOnlyList<string> childLeadingArguments)
+    internal ClientSupervisorModeRunner(string[] args, string childFileName, IReadOnlyList<string> childLeadingArguments)
     {
         _args = args;
         _childFileName = childFileName;

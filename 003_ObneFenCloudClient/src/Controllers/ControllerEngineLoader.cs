@@ -42,9 +42,6 @@ internal sealed class ControllerEngineLoader
     {
         /// <summary>True when the engine reloaded; single controllers may still have failed.</summary>
         public bool IsLoaded { get; init; }
-
-        /// <summary>Activity names per controller folder name, as the engine registered them.</summary>
-        public IReadOnlyDictionary<string, IReadOnlyList<string>> ActivitiesByFolder { get; init; } = new Dictionary<string, IReadOnlyList<string>>();
     }
 
     /// <summary>
@@ -93,7 +90,7 @@ internal sealed class ControllerEngineLoader
         logger.Information("Controllers loaded: {Count} of {Installed}, activities {Activities}",
             installed.Count - loadErrors.Count, installed.Count, WitEngineNode.Instance.RegisteredActivities);
 
-        return new LoadResult { IsLoaded = true, ActivitiesByFolder = activities };
+        return new LoadResult { IsLoaded = true };
     }
 
     /// <summary>

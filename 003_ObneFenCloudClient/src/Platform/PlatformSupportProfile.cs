@@ -1,4 +1,4 @@
-using ObneFen.Cloud.Client.Bootstrap;
+using ObneFen.Common.Platform;
 
 namespace ObneFen.Cloud.Client.Platform;
 
@@ -7,26 +7,16 @@ namespace ObneFen.Cloud.Client.Platform;
 /// </summary>
 public sealed class PlatformSupportProfile
 {
-    internal PlatformSupportProfile(ClientPlatformKind kind)
+    internal PlatformSupportProfile(PlatformKind kind)
     {
         Kind = kind;
     }
 
-    internal ClientPlatformKind Kind { get; }
+    internal PlatformKind Kind { get; }
 
     /// <summary>Display name of the platform.</summary>
     public string PlatformName => Kind.ToString();
 
     /// <summary>Whether the runtime can run without any UI (background mode).</summary>
-    public bool SupportsHeadlessBackgroundMode => Kind != ClientPlatformKind.Unknown;
-
-    internal static PlatformSupportProfile Detect()
-    {
-        ClientPlatformKind kind = OperatingSystem.IsWindows() ? ClientPlatformKind.Windows
-            : OperatingSystem.IsLinux() ? ClientPlatformKind.Linux
-            : OperatingSystem.IsMacOS() ? ClientPlatformKind.MacOS
-            : ClientPlatformKind.Unknown;
-
-        return new PlatformSupportProfile(kind);
-    }
+    public bool SupportsHeadlessBackgroundMode => Kind != PlatformKind.Unknown;
 }

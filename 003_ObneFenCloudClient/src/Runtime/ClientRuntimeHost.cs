@@ -187,9 +187,6 @@ public sealed class ClientRuntimeHost
     /// <summary>True while the user has paused processing from the tray.</summary>
     public bool IsProcessingPaused => isProcessingPaused;
 
-    /// <summary>The identity the gateway issued to this client (empty before the first connect).</summary>
-    public Guid ClientId => clientId;
-
     #endregion
 
     #region Session

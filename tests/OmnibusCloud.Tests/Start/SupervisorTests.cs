@@ -15,7 +15,7 @@ public sealed class SupervisorTests : IDisposable
         string log = Path.Combine(folder, "runs");
         // Each run appends its arguments as one line; $n is the 1-based number of this run.
         string script = $"echo \"$*\" >> '{log}'; n=$(wc -l < '{log}'); {perRun}";
-        var runner = new ClientSupervisorModeRunner(["--launch-mode", "desktop"], new Dictionary<string, string>(), "/bin/sh", ["-c", script, "child"]);
+        var runner = new ClientSupervisorModeRunner(["--launch-mode", "desktop"], "/bin/sh", ["-c", script, "child"]);
 
         int exitCode = await runner.RunAsync().WaitAsync(TimeSpan.FromSeconds(30));
 
