@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using ObneFen.Common.Collections;
 using ObneFen.Common.Settings.Configuration;
 using ObneFen.Common.Settings.Interfaces;
 
@@ -137,7 +138,7 @@ public class SettingsManager : ISettingsManager
                     }
                 }
 
-                if (SameValues(store, current))
+                if (CollectionUtils.Is(store, current))
                     continue;
 
                 if (scope == SettingsScope.System)
@@ -184,20 +185,6 @@ public class SettingsManager : ISettingsManager
     }
 
     private static string Key(string group, string name) => string.IsNullOrEmpty(group) ? name : group + "." + name;
-
-    private static bool SameValues(Dictionary<string, string?> left, Dictionary<string, string?> right)
-    {
-        if (left.Count != right.Count)
-            return false;
-
-        foreach (var pair in left)
-        {
-            if (!right.TryGetValue(pair.Key, out var value) || !string.Equals(pair.Value, value, StringComparison.Ordinal))
-                return false;
-        }
-
-        return true;
-    }
 
     private static void SetValue(SettingsContainer container, PropertyInfo property, string? text)
     {
