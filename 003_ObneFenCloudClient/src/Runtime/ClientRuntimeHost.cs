@@ -98,8 +98,6 @@ public sealed class ClientRuntimeHost
         connection.NodeTaskBatchReceived += OnNodeTaskBatchReceived;
         connection.NodeCancelReceived += OnNodeCancelReceived;
         connectFailureUpdateCoordinator.UpdateInstallLaunched += update => UpdateInstallLaunched?.Invoke(update);
-        updateCheckCoordinator.UpdateAvailable += result =>
-            logger.Information("Client update {Version} is available", result.LatestVersion);
 
         if (WitEngineNode.Instance is WitEngineNode engineNode)
             engineNode.ActivityProgress += OnActivityProgress;
