@@ -36,6 +36,10 @@ public sealed class ShellTests
         await client.LoginAsync();
 
         await Until(() => Window<LoginWindow>() is null);
+        // The tray follows the host's events (posted to the UI thread): give it time to catch up with a status change.
+        await Until(() => client.App.TrayVm.Status == client.Host.ClientStatus
+            && client.App.TrayVm.StatusText == client.Host.ClientStatusText
+            && client.App.TrayVm.ConnectionStateText == client.Host.ConnectionStateText, seconds: 10);
         Assert.True(client.Shell.GetDiagnosticsState().HasTrayIcon);
         Assert.Equal(client.Host.ClientStatus, client.App.TrayVm.Status);
         Assert.Equal(client.Host.ClientStatusText, client.App.TrayVm.StatusText);
