@@ -33,7 +33,7 @@ public sealed class GatewayCatalog
     public ControllerInfo[] List() => Archives().Select(a => a.Info).ToArray();
 
     public byte[]? ReadArchive(Guid controllerId) =>
-        Archives().FirstOrDefault(a => a.Info.Id == controllerId) is { } archive ? File.ReadAllBytes(archive.Path) : null;
+        Archives().Where(a => a.Info.Id == controllerId).Select(a => File.ReadAllBytes(a.Path)).FirstOrDefault();
 
     /// <summary>Builds an activity of the named type (full or short name) with the given property values.</summary>
     public IWitActivity CreateActivity(string typeName, IReadOnlyDictionary<string, JsonElement>? properties)

@@ -14,9 +14,9 @@ public static class StandInServer
         builder.WebHost.UseUrls($"http://127.0.0.1:{options.Port}");
         var app = builder.Build();
         app.UseWebSockets();
-        SignInEndpoints.Map(app, options);      // issue 4
-        GatewayEndpoints.Map(app, options);     // issue 5
-        UpdateFeedEndpoints.Map(app, options);  // issue 8
+        SignInEndpoints.Map(app, options);
+        GatewayEndpoints.Map(app, options);
+        UpdateFeedEndpoints.Map(app, options);
         return app;
     }
 }

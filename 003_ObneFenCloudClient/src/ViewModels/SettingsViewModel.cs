@@ -32,12 +32,6 @@ public class SettingsViewModel : ViewModelBase<ApplicationViewModel>
 
     public SettingsViewModel(ApplicationViewModel applicationVm) : base(applicationVm)
     {
-        Sections =
-        [
-            GeneralSection, ConnectionSection, ScheduleSection, ControllersSection,
-            AdvancedSection, ClientUpdateSection, PermissionsSection
-        ];
-
         // One section edits the client's processing hours (ClientSchedule).
         Schedule = new ScheduleSectionViewModel(applicationVm, "Processing hours",
             "Tasks run only inside these windows; with none, at any time.",
@@ -212,8 +206,6 @@ public class SettingsViewModel : ViewModelBase<ApplicationViewModel>
     #endregion
 
     #region Bindable Properties
-
-    public IReadOnlyList<string> Sections { get; }
 
     [Notify] public string SelectedSection { get; set; } = GeneralSection;
 
