@@ -19,12 +19,6 @@ public class SettingsViewModel : ViewModelBase<ApplicationViewModel>
     #region Constants
 
     public const string GeneralSection = "General";
-    public const string ConnectionSection = "Connection";
-    public const string ScheduleSection = "Schedule";
-    public const string ControllersSection = "Controllers";
-    public const string AdvancedSection = "Advanced";
-    public const string ClientUpdateSection = "Client Update";
-    public const string PermissionsSection = "Permissions";
 
     #endregion
 
