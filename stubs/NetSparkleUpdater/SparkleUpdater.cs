@@ -1,7 +1,7 @@
 // NetSparkleUpdater stand-in: a small local replacement for the update-download library the client names
 // (not obtainable here), written from the client's calls only. This file: the updater: reads the appcast,
 // keeps the items newer than the running program, downloads one with progress and verifies its signature
-// before reporting it finished. Failures are reported through DownloadHadError.
+// before reporting it finished. Failures are reported through DownloadHadError; Dispose stops a running download.
 using System.Reflection;
 using NetSparkleUpdater.AppCastHandlers;
 using NetSparkleUpdater.Enums;
@@ -11,12 +11,13 @@ using NetSparkleUpdater.SignatureVerifiers;
 
 namespace NetSparkleUpdater
 {
-    public sealed class SparkleUpdater
+    public sealed class SparkleUpdater : IDisposable
     {
         private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromMinutes(10) };
 
         private readonly string appcastUrl;
         private readonly Ed25519Checker signatureVerifier;
+        private readonly CancellationTokenSource lifetime = new();
 
         public SparkleUpdater(string appcastUrl, Ed25519Checker signatureVerifier)
         {
@@ -84,19 +85,19 @@ namespace NetSparkleUpdater
                 string name = Path.GetFileName(new Uri(item.DownloadLink).LocalPath);
                 path = Path.Combine(TmpDownloadFilePath, string.IsNullOrEmpty(name) ? Guid.NewGuid().ToString("N") : name);
 
-                using (HttpResponseMessage response = await Http.GetAsync(item.DownloadLink, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false))
+                using (HttpResponseMessage response = await Http.GetAsync(item.DownloadLink, HttpCompletionOption.ResponseHeadersRead, lifetime.Token).ConfigureAwait(false))
                 {
                     response.EnsureSuccessStatusCode();
                     long total = response.Content.Headers.ContentLength ?? item.UpdateSize;
 
-                    await using Stream source = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
+                    await using Stream source = await response.Content.ReadAsStreamAsync(lifetime.Token).ConfigureAwait(false);
                     await using FileStream target = File.Create(path);
                     byte[] buffer = new byte[81920];
                     long received = 0;
                     int lastPercent = -1;
                     int read;
 
-                    while ((read = await source.ReadAsync(buffer).ConfigureAwait(false)) > 0)
+                    while ((read = await source.ReadAsync(buffer, lifetime.Token).ConfigureAwait(false)) > 0)
                     {
                         await target.WriteAsync(buffer.AsMemory(0, read)).ConfigureAwait(false);
                         received += read;
@@ -125,6 +126,8 @@ namespace NetSparkleUpdater
                 DownloadHadError?.Invoke(item, path, exception);
             }
         }
+
+        public void Dispose() => lifetime.Cancel();
 
         private static string ResolveInstalledVersion()
         {

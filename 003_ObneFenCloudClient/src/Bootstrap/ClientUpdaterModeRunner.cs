@@ -76,7 +76,11 @@ public sealed partial class ClientUpdaterModeRunner
 
         while (DateTime.UtcNow < deadline)
         {
-            if (ProcessesInInstallFolder().Count == 0)
+            // The handles are only counted here, so they are released before the next poll.
+            List<Process> running = ProcessesInInstallFolder();
+            running.ForEach(clientProcess => clientProcess.Dispose());
+
+            if (running.Count == 0)
             {
                 Trail(InstallStrings.UpdaterCallerClosed);
 
@@ -100,6 +104,10 @@ public sealed partial class ClientUpdaterModeRunner
             {
                 Trail(InstallStrings.UpdaterKillFailedFormat + e.Message);
             }
+            finally
+            {
+                clientProcess.Dispose();
+            }
         }
     }
 
@@ -115,8 +123,8 @@ public sealed partial class ClientUpdaterModeRunner
         {
             if (clientProcess.Id == selfId)
             {
-                // Processes not returned are disposed here; the returned ones are left for the
-                // caller, which never disposes them.
+                // Processes not returned are disposed here; the returned ones are disposed by the
+                // caller.
                 clientProcess.Dispose();
 
                 continue;
@@ -136,7 +144,7 @@ public sealed partial class ClientUpdaterModeRunner
             // Erring towards inclusion means an unreadable process is waited for or killed rather
             // than left holding files.
             if (_installFolder is null || processPath is null
-                || processPath.StartsWith(_installFolder, StringComparison.OrdinalIgnoreCase))
+                || processPath.StartsWith(_installFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 inside.Add(clientProcess);
             }

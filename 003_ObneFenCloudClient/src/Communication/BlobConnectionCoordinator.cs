@@ -105,6 +105,9 @@ sealed class BlobConnectionCoordinator
             // task.
             lock (_gate) { _connecting = null; }
 
+            // The failed client is disposed so its transport does not outlive the attempt.
+            await client.DisposeAsync();
+
             throw new InvalidOperationException("Could not connect to the cloud storage " + gatewayUrl);
         }
 

@@ -101,11 +101,12 @@ public static class ConnectionDiagnostics
             // leaves the top-level folder count in the result. Only immediate subdirectories are
             // counted, not nested ones.
             controllerCount = directory.GetDirectories().Length;
-            sizeBytes = directory.EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => SafeLength(f));
+            // Subfolders that cannot be read are skipped, so the rest still adds up.
+            sizeBytes = directory.EnumerateFiles("*", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true }).Sum(f => SafeLength(f));
         }
         catch
         {
-            // Unreadable subtree: report what was gathered so far rather than zero.
+            // Unreadable folder: report what was gathered so far.
         }
 
         long freeBytes = 0;

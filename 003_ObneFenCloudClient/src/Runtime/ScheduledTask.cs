@@ -16,6 +16,8 @@ internal class ScheduledTask : IDisposable
 
     private System.Threading.Timer?       mTimer;
     private CancellationTokenSource?      mCts;
+    private CancellationToken             mToken;
+    private readonly object               mRunGate = new();
     private volatile bool                 mIsRunning;
     private bool                          mIsDisposed;
     private readonly string               mName;
@@ -47,6 +49,9 @@ internal class ScheduledTask : IDisposable
 
         // Linked source lets either the caller's token or Stop cancel the action.
         mCts   = CancellationTokenSource.CreateLinkedTokenSource(externalToken);
+        // Kept apart from the source: a tick that races Stop reads this cancelled token instead of
+        // the disposed source's Token, which would throw.
+        mToken = mCts.Token;
         mTimer = new System.Threading.Timer(
             OnTimerTick,
             null,
@@ -94,12 +99,17 @@ internal class ScheduledTask : IDisposable
         if (mIsRunning) return; // Overlap protection
         if (mCanExecute is not null && !mCanExecute()) return;
 
-        await ExecuteAsync(mCts?.Token ?? CancellationToken.None);
+        await ExecuteAsync(mToken);
     }
 
     private async Task ExecuteAsync(CancellationToken cancellationToken)
     {
-        mIsRunning = true;
+        // Checked and set together, so a tick and a manual trigger arriving at once cannot both run.
+        lock (mRunGate)
+        {
+            if (mIsRunning) return;
+            mIsRunning = true;
+        }
 
         try
         {

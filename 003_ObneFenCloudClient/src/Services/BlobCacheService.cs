@@ -184,11 +184,12 @@ internal sealed partial class BlobCacheService
         finally
         {
             semaphore.Release();
-            // The semaphore is dropped from the map as soon as the holder releases it. A thread
-            // that then arrives gets a fresh semaphore, while a thread already waiting on the old
-            // one can still run. Both re-check the cache before downloading, so at worst two
-            // downloads of one blob overlap only when the first has not yet recorded its path.
-            downloadLocks.TryRemove(blobId, out _);
+            // The semaphore is dropped from the map only once the path is recorded. A thread that
+            // then arrives gets a fresh semaphore, while a thread already waiting on the old one
+            // can still run; both find the recorded path. After a failed download the semaphore
+            // stays, so a waiter and a newcomer never download the same blob at once.
+            if (blobFilePaths.ContainsKey(blobId))
+                downloadLocks.TryRemove(blobId, out _);
         }
     }
 

@@ -49,7 +49,8 @@ public sealed class UpdateApplier
                                          string.Empty,
                                          false,
                                          26214400);
-        var updater = new SparkleUpdater(appcastUrl, checker);
+        // Disposed on every exit, so a download still running after a cancellation is stopped.
+        using var updater = new SparkleUpdater(appcastUrl, checker);
 
         updater.AppCastHelper.AppCastFilter = new ChannelAppCastFilter(updater.LogWriter)
         {

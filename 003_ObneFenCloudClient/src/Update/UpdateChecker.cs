@@ -36,7 +36,7 @@ public sealed class UpdateChecker
     /// <param name="preferSelfContained">Whether to prefer the bundled-runtime build over the thin one.</param>
     public async Task<UpdateCheckResult> CheckAsync(string feedBaseUrl, string currentVersion, bool preferSelfContained, CancellationToken ct = default)
     {
-        // Every failure below ends up in the result, except cancellation, which is rethrown.
+        // Every failure below ends up in the result, except the caller's cancellation, which is rethrown.
         try
         {
             if (string.IsNullOrWhiteSpace(feedBaseUrl))
@@ -75,9 +75,10 @@ public sealed class UpdateChecker
                 Asset          = asset
             };
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
-            // Cancellation belongs to the caller and must not turn into a failed-check result.
+            // Cancellation belongs to the caller and must not turn into a failed-check result; a
+            // request timeout is not the caller's and falls through to the failed result below.
             throw;
         }
         catch (Exception ex)

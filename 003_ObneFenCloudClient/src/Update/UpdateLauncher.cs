@@ -55,9 +55,8 @@ public sealed class UpdateLauncher
                     return false;
                 }
 
-                // The helper path is the bundle-relative location Contents/Resources/<executable
-                // name>.
-                helper = Path.Combine(scratchDir, "Contents", "Resources", Path.GetFileName(executable));
+                // The helper is the executable at its own bundle-relative location in the copy.
+                helper = Path.Combine(scratchDir, Path.GetRelativePath(includingBundle, executable));
             }
             else
             {
@@ -141,7 +140,7 @@ public sealed class UpdateLauncher
     /// </summary>
     static bool UnzipBundle(string sourcePath, string destinationDir)
     {
-        var start = new ProcessStartInfo("/usr/bin/unzip")
+        var start = new ProcessStartInfo("/usr/bin/ditto")
         {
             UseShellExecute = false
         };

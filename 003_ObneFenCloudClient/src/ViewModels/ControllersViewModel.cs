@@ -412,6 +412,7 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
 
         return snapshot.BenchmarkState switch
         {
+            ClientControllerBenchmarkState.Pending when result is null => "Жду",
             ClientControllerBenchmarkState.WaitingForWindow => "Будет после окна",
             ClientControllerBenchmarkState.Running => "Выполняется",
             ClientControllerBenchmarkState.Failed => "Ошибка",

@@ -57,6 +57,20 @@ public sealed class UpdateTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task A_feed_that_stops_answering_fails_the_check_when_the_request_times_out()
+    {
+        // Takes the connection and never answers it.
+        var silentFeed = new TcpListener(IPAddress.Loopback, 0);
+        silentFeed.Start();
+
+        UpdateCheckResult result = await new UpdateChecker().CheckAsync(
+            $"http://127.0.0.1:{((IPEndPoint)silentFeed.LocalEndpoint).Port}", "1.0.0", preferSelfContained: true);
+        silentFeed.Stop();
+
+        Assert.False(result.Success);
+    }
+
+    [Fact]
     public async Task The_applier_refuses_a_download_whose_signature_does_not_verify()
     {
         var applier = new UpdateApplier(new LoggerConfiguration().CreateLogger());
