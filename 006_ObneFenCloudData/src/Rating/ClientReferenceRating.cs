@@ -54,11 +54,9 @@ public class ClientReferenceRating :
             return false;
         }
 
-        // The tolerance argument is not passed on to the score comparisons; the defaults of the Is
-        // extensions apply.
         return ClientId.Is(other.ClientId)
-            && CpuScore.Is(other.CpuScore)
-            && GpuScore.Is(other.GpuScore)
+            && CpuScore.Is(other.CpuScore, tolerance)
+            && GpuScore.Is(other.GpuScore, tolerance)
             && CpuConfidence.Is(other.CpuConfidence)
             && GpuConfidence.Is(other.GpuConfidence)
             && CpuModelRated.Is(other.CpuModelRated)
