@@ -36,7 +36,7 @@ public partial class ResultPaged<T> : ResultBase<ResultPaged<T>>
     /// <summary>
     /// Creates a successful paged result. Auth flags are pinned to false.
     /// </summary>
-    /// <param name="items">Page of items, stored as given.</param>
+    /// <param name="items">Page of items; null is stored as an empty page.</param>
     /// <param name="totalCount">Total number of matching rows.</param>
     /// <param name="message">Optional informational message.</param>
     public static ResultPaged<T> Success(IReadOnlyList<T>? items, int totalCount, string? message = null) =>
@@ -45,7 +45,7 @@ public partial class ResultPaged<T> : ResultBase<ResultPaged<T>>
             Status = ResultStatus.Success,
             ErrorMessage = message,
             ReauthRequired = false,
-            Items = items!,
+            Items = items ?? Array.Empty<T>(),
             TotalCount = totalCount
         };
 

@@ -8,6 +8,7 @@ using ObneFen.Engine.Data.Benchmark;
 using ObneFen.Engine.Data.Capabilities;
 using ObneFen.Engine.Interfaces;
 using ObneFen.Identity.Contracts.Shared.Passkey;
+using ObneFen.Identity.Contracts.Shared.Results;
 using Xunit;
 
 namespace OmnibusCloud.Tests.Common;
@@ -96,5 +97,11 @@ public class ModelRulesTests
         Assert.True(submission.Is(submissionCopy));
         Assert.IsType<int>(submissionCopy.Parameters!.Items[0].Value);
         Assert.Equal("\"required\"", System.Text.Json.JsonSerializer.Serialize(PasskeyResidentKey.Required));
+    }
+
+    [Fact]
+    public void PagedSuccessWithNullItemsClonesToAnEmptyPage()
+    {
+        Assert.Empty(ResultPaged<int>.Success(null, 0).Clone().Items);
     }
 }
