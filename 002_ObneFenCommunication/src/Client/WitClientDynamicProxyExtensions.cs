@@ -11,6 +11,13 @@ namespace ObneFen.Communication.Client
     /// </summary>
     public static class WitClientDynamicProxyExtensions
     {
+        #region FIELDS
+
+        /// <summary>Generator shared by all calls, so each proxy type is generated once and reused.</summary>
+        private static readonly ProxyGenerator PROXY_GENERATOR = new ProxyGenerator();
+
+        #endregion
+
         #region METHODS
 
         /// <summary>
@@ -40,9 +47,8 @@ namespace ObneFen.Communication.Client
         /// </example>
         public static TService GetService<TService>(this WitClient me, bool strongAssemblyMatch = true) where TService : class
         {
-            // A new generator is created on every call, so proxy types are not shared or cached
-            // between calls; each call pays the type-generation cost again.
-            ProxyGenerator proxyGenerator = new ProxyGenerator();
+            // The shared generator keeps the proxy types it has built, so later calls reuse them.
+            ProxyGenerator proxyGenerator = PROXY_GENERATOR;
             // The interceptor carries the client, the assembly-match flag and the contract type,
             // so every call on the proxy goes through this one client.
             RequestInterceptorDynamic requestInterceptorDynamic = new RequestInterceptorDynamic(me, strongAssemblyMatch, typeof(TService));
@@ -75,7 +81,7 @@ namespace ObneFen.Communication.Client
         {
             // Same steps as the WitClient overload, but accepts any IClient so other client
             // implementations can be used with the same proxy mechanism.
-            ProxyGenerator proxyGenerator = new ProxyGenerator();
+            ProxyGenerator proxyGenerator = PROXY_GENERATOR;
             RequestInterceptorDynamic requestInterceptorDynamic = new RequestInterceptorDynamic(me, strongAssemblyMatch, typeof(TService));
             // A non-interface TService is rejected by Castle at this point, not at compile time.
             TService proxy = proxyGenerator.CreateInterfaceProxyWithoutTarget<TService>(requestInterceptorDynamic);

@@ -102,14 +102,12 @@ namespace ObneFen.Communication.Interceptors
         /// <returns>
         /// A strongly-typed task with the result cast to type T.
         /// </returns>
-        private Task<T> CastTask<T>(Task<object> task)
+        private async Task<T> CastTask<T>(Task<object> task)
         {
-            // The cast runs when the task completes; a faulted source rethrows through Result, so
-            // the typed task faults too, and a result of the wrong type faults it with an
-            // InvalidCastException.
-            var continuation = task.ContinueWith(x => (T)x.Result);
-
-            return continuation;
+            // The cast runs when the task completes; awaiting passes on the source's own exception
+            // or cancellation unchanged, and a result of the wrong type faults the typed task with
+            // an InvalidCastException.
+            return (T)await task.ConfigureAwait(false);
         }
 
         #endregion
