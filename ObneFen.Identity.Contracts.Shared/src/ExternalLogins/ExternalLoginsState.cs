@@ -34,7 +34,7 @@ public sealed partial class ExternalLoginsState : ModelBase
     /// Equality is order-sensitive over both arrays and ignores tolerance, since no member is
     /// floating point.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not ExternalLoginsState target)
         {

@@ -29,7 +29,7 @@ public sealed partial class LinkedExternalLogin : ModelBase
     /// <summary>
     /// Compares all three fields; tolerance is unused because every field is a string.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not LinkedExternalLogin target)
         {

@@ -52,7 +52,7 @@ namespace ObneFen.Identity.Contracts.Shared.Passkey
         /// The byte arrays are compared by content, not by reference. Two separately deserialized
         /// credentials with equal bytes are therefore equal.
         /// </summary>
-        public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = 1E-07)
+        public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not PasskeyCredentialInfo typed)
                 return false;

@@ -72,7 +72,7 @@ namespace ObneFen.Identity.Contracts.Shared.Passkey
 
         #region ModelBase
 
-        public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = 1E-07)
+        public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not PasskeyCredentialOptions typed)
                 return false;

@@ -57,7 +57,7 @@ namespace ObneFen.Identity.Contracts.Shared.Passkey
         /// All seven properties take part. Two records with the same CredentialId stop being equal
         /// once SignCount or LastUsedAtUtc changes on one of them.
         /// </summary>
-        public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = 1E-07)
+        public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not PasskeyInfo typed)
                 return false;

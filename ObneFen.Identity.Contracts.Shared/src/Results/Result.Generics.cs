@@ -33,7 +33,7 @@ public partial class Result<T> : ResultBase<Result<T>>
             Data = data
         };
     
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         var typed = modelBase as Result<T>;
 

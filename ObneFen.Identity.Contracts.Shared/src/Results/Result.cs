@@ -13,7 +13,7 @@ public partial class Result : ResultBase<Result>
     /// Requires the other object to be a Result as well, so a Result&lt;T&gt; with the same status
     /// never compares equal to it.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         var typed = modelBase as Result;
 

@@ -31,7 +31,7 @@ public partial class ResultArray<T> : ResultBase<ResultArray<T>>
             Values = values
         };
     
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         var typed = modelBase as ResultArray<T>;
 

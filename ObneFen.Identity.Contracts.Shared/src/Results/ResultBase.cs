@@ -17,7 +17,7 @@ public abstract class ResultBase<T> : ModelBase, IResult, IProfileResult
     /// Compares only the shared status, message and re-login flag; derived types add their payload
     /// comparison on top.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         var typed = modelBase as ResultBase<T>;
 

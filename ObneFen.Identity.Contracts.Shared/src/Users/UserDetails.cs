@@ -40,7 +40,7 @@ public sealed partial class UserDetails : ModelBase
     /// Value comparison across all three fields; tolerance is unused because nothing here is
     /// floating point.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not UserDetails details)
             return false;

@@ -62,7 +62,7 @@ public sealed partial class UserProfile : ModelBase, IUserProfile
     /// Roles are compared element by element, so the same names in a different order make two
     /// profiles unequal.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not UserProfile profile)
             return false;

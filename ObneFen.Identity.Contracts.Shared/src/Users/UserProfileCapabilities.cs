@@ -44,7 +44,7 @@ public sealed partial class UserProfileCapabilities : ModelBase, IProfileCapabil
     /// Every flag takes part in equality; a new flag must be added here and in Clone, or two
     /// profiles differing only in it compare equal and clones silently drop it.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not UserProfileCapabilities capabilities)
             return false;

@@ -48,7 +48,7 @@ public sealed partial class UserSummary : ModelBase, IUserSummary
     /// Compares every field, including the confirmation flags and avatar, even though those are
     /// left out of the ToString output.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         var typed = modelBase as UserSummary;
 
