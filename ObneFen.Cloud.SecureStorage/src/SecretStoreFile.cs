@@ -186,8 +186,7 @@ namespace ObneFen.Cloud.SecureStorage
         private static bool IsThisPlatformKeystoreMarker(string payload)
         {
             string backend = SecretProtector.DescribeStored(payload);
-            // The literals match the BACKEND_LIBSECRET and BACKEND_KEYCHAIN values.
-            return (backend == "libsecret" && OperatingSystem.IsLinux()) || (backend == "keychain" && OperatingSystem.IsMacOS());
+            return (backend == SecretProtector.BACKEND_LIBSECRET && OperatingSystem.IsLinux()) || (backend == SecretProtector.BACKEND_KEYCHAIN && OperatingSystem.IsMacOS());
         }
 
         private string KeystoreLossMarkerPath => m_path + KEYSTORE_LOSS_MARKER_SUFFIX;
