@@ -208,10 +208,10 @@ public static class TokenProtector
 	/// These are the backend names the protector can report for a stored value. Only plaintext
 	/// means no OS keystore was involved.
 	/// </summary>
-	public const string BACKEND_DPAPI     = "dpapi";
-	public const string BACKEND_KEYCHAIN  = "keychain";
-	public const string BACKEND_LIBSECRET = "libsecret";
-	public const string BACKEND_PLAINTEXT = "plaintext";
+	public const string BACKEND_DPAPI     = SecretProtector.BACKEND_DPAPI;
+	public const string BACKEND_KEYCHAIN  = SecretProtector.BACKEND_KEYCHAIN;
+	public const string BACKEND_LIBSECRET = SecretProtector.BACKEND_LIBSECRET;
+	public const string BACKEND_PLAINTEXT = SecretProtector.BACKEND_PLAINTEXT;
 
 	/// <summary>
 	/// Gets whether <paramref name="stored"/> is a protected (non-plaintext) value.
