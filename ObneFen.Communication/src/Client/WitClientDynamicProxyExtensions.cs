@@ -47,16 +47,13 @@ namespace ObneFen.Communication.Client
         /// </example>
         public static TService GetService<TService>(this WitClient me, bool strongAssemblyMatch = true) where TService : class
         {
-            // The shared generator keeps the proxy types it has built, so later calls reuse them.
-            ProxyGenerator proxyGenerator = PROXY_GENERATOR;
             // The interceptor carries the client, the assembly-match flag and the contract type,
             // so every call on the proxy goes through this one client.
             RequestInterceptorDynamic requestInterceptorDynamic = new RequestInterceptorDynamic(me, strongAssemblyMatch, typeof(TService));
             // Without a target there is no local implementation: every member of TService,
             // including property accessors, is routed to the interceptor. Castle requires TService
             // to be an interface here, which the class constraint alone does not enforce.
-            TService proxy = proxyGenerator.CreateInterfaceProxyWithoutTarget<TService>(requestInterceptorDynamic);
-            return proxy;
+            return PROXY_GENERATOR.CreateInterfaceProxyWithoutTarget<TService>(requestInterceptorDynamic);
         }
 
         /// <summary>
@@ -81,11 +78,9 @@ namespace ObneFen.Communication.Client
         {
             // Same steps as the WitClient overload, but accepts any IClient so other client
             // implementations can be used with the same proxy mechanism.
-            ProxyGenerator proxyGenerator = PROXY_GENERATOR;
             RequestInterceptorDynamic requestInterceptorDynamic = new RequestInterceptorDynamic(me, strongAssemblyMatch, typeof(TService));
             // A non-interface TService is rejected by Castle at this point, not at compile time.
-            TService proxy = proxyGenerator.CreateInterfaceProxyWithoutTarget<TService>(requestInterceptorDynamic);
-            return proxy;
+            return PROXY_GENERATOR.CreateInterfaceProxyWithoutTarget<TService>(requestInterceptorDynamic);
         }
 
         #endregion
