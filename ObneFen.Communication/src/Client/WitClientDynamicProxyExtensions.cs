@@ -7,7 +7,6 @@ namespace ObneFen.Communication.Client
 
     /// <summary>
     /// Provides extension methods for WitClient to enable dynamic proxy generation.
-    /// These extensions are available when ObneFen.Communication.Client.DynamicProxy package is installed.
     /// </summary>
     public static class WitClientDynamicProxyExtensions
     {
@@ -40,7 +39,8 @@ namespace ObneFen.Communication.Client
         /// </returns>
         /// <example>
         /// <code>
-        /// var client = new WitClient("localhost", 9698).Connect();
+        /// var client = WitClientBuilder.Build(o => o.DefaultServer("localhost", s => s.Url("ws://localhost:9698")));
+        /// await client.ConnectAsync(TimeSpan.FromSeconds(10), CancellationToken.None);
         /// var service = client.GetService&lt;IServicePerson&gt;();
         /// var person = await service.Get(id);
         /// </code>
