@@ -127,8 +127,8 @@ namespace ObneFen.Cloud.SecureStorage
 
             // A Keychain marker read on any host but macOS cannot be resolved and yields empty.
             if (stored == KEYCHAIN_MARKER)
-                return OperatingSystem.IsMacOS() && SecretProtectorKeychain.TryLoad(ScopeAccount(scope)) is { } chained
-                    ? Encoding.UTF8.GetString(chained)
+                return OperatingSystem.IsMacOS() && SecretProtectorKeychain.TryLoad(ScopeAccount(scope)) is { } secretBytes
+                    ? Encoding.UTF8.GetString(secretBytes)
                     : string.Empty;
 
             if (stored == LIBSECRET_MARKER)
