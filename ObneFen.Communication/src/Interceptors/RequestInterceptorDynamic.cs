@@ -1,5 +1,6 @@
 namespace ObneFen.Communication.Interceptors
 {
+    using ObneFen.Common.Proxy.Interfaces;
     using ObneFen.Communication.Interfaces;
     using ObneFen.Communication.Utils;
     using ObneFen.Common.Proxy.Utils;
@@ -51,7 +52,7 @@ namespace ObneFen.Communication.Interceptors
         {
             // The Castle invocation is converted first so the base interceptor works only with the
             // transport-neutral invocation format.
-            ObneFen.Common.Proxy.Interfaces.IProxyInvocation proxyInvocation = invocation.ToProxyInvocation();
+            IProxyInvocation proxyInvocation = invocation.ToProxyInvocation();
             // The return type is read before the remote call so the generic argument of Task<T> is
             // known when the typed result is built.
             Type returnType = proxyInvocation.GetReturnType();
