@@ -212,7 +212,7 @@ namespace ObneFen.Cloud.SecureStorage
         {
             // With no extra entropy and CurrentUser scope, only the same Windows user account can
             // unprotect the bytes.
-            return System.Security.Cryptography.ProtectedData.Protect(data, null, DataProtectionScope.CurrentUser);
+            return ProtectedData.Protect(data, null, DataProtectionScope.CurrentUser);
         }
 
         /// <summary>Recovers a DPAPI-protected value under the current user.</summary>
@@ -221,7 +221,7 @@ namespace ObneFen.Cloud.SecureStorage
         [SupportedOSPlatform("windows")]
         private static byte[] UnprotectWindows(byte[] data)
         {
-            return System.Security.Cryptography.ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
+            return ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
         }
     }
 
