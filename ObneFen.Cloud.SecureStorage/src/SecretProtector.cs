@@ -127,8 +127,8 @@ namespace ObneFen.Cloud.SecureStorage
 
             // A Keychain marker read on any host but macOS cannot be resolved and yields empty.
             if (stored == KEYCHAIN_MARKER)
-                return OperatingSystem.IsMacOS() && SecretProtectorKeychain.TryLoad(ScopeAccount(scope)) is { } chained
-                    ? Encoding.UTF8.GetString(chained)
+                return OperatingSystem.IsMacOS() && SecretProtectorKeychain.TryLoad(ScopeAccount(scope)) is { } secretBytes
+                    ? Encoding.UTF8.GetString(secretBytes)
                     : string.Empty;
 
             if (stored == LIBSECRET_MARKER)
@@ -212,7 +212,7 @@ namespace ObneFen.Cloud.SecureStorage
         {
             // With no extra entropy and CurrentUser scope, only the same Windows user account can
             // unprotect the bytes.
-            return System.Security.Cryptography.ProtectedData.Protect(data, null, DataProtectionScope.CurrentUser);
+            return ProtectedData.Protect(data, null, DataProtectionScope.CurrentUser);
         }
 
         /// <summary>Recovers a DPAPI-protected value under the current user.</summary>
@@ -221,7 +221,7 @@ namespace ObneFen.Cloud.SecureStorage
         [SupportedOSPlatform("windows")]
         private static byte[] UnprotectWindows(byte[] data)
         {
-            return System.Security.Cryptography.ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
+            return ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser);
         }
     }
 
