@@ -29,7 +29,7 @@ namespace ObneFen.Cloud.Contracts
         /// <returns>The current job information including status.</returns>
         Task<Result<ProcessingJobInfo>> GetJobStatusAsync(Guid jobId);
 
-        /// <summary>P/PG-034: Returns execution scope choices visible to the current service or user, including default group ids.</summary>
+        /// <summary>Returns execution scope choices visible to the current service or user, including default group ids.</summary>
         Task<Result<ExecutionScopeOptions>> GetExecutionScopeOptionsAsync();
 
         /// <summary>
