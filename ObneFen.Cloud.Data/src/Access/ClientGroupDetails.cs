@@ -11,7 +11,7 @@ namespace ObneFen.Cloud.Data.Access
     [MemoryPackable]
     public partial class ClientGroupDetails : ModelBase
     {
-        public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ClientGroupDetails model)
                 return false;

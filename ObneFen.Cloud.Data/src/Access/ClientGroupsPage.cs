@@ -10,7 +10,7 @@ namespace ObneFen.Cloud.Data.Access
     [MemoryPackable]
     public partial class ClientGroupsPage : ModelBase
     {
-        public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ClientGroupsPage model)
                 return false;

@@ -40,7 +40,7 @@ public partial class ComputeUsageCounterpartySummaryItem : ModelBase
     public int TaskCount { get; set; }
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // As in the list row, only this exact type can match and null returns false; tolerance
         // goes unused since all five fields are exact values.

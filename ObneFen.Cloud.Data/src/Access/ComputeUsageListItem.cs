@@ -77,7 +77,7 @@ public partial class ComputeUsageListItem : ModelBase
     public bool Success { get; set; }
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // A different concrete type, including a subclass or base ModelBase, never matches; null
         // also fails this pattern and returns false rather than throwing. The tolerance parameter

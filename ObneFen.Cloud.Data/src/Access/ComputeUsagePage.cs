@@ -86,7 +86,7 @@ public partial class ComputeUsagePage : ModelBase
     /// matching elements in the same order. The tolerance is only forwarded to the element
     /// comparisons, since the totals here are integers.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
                 // A null or any other model type is never equal, so a mismatched type returns
                 // false instead of throwing.

@@ -46,7 +46,7 @@ public partial class ComputeUsageProjectSummaryItem : ModelBase
     /// Field-by-field equality. Every field is an id, text or an integer, so tolerance is accepted
     /// only to match the base signature and is not used here.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
                 // Any other model type is never equal, including the page that carries this row.
                 if (modelBase is not ComputeUsageProjectSummaryItem other)

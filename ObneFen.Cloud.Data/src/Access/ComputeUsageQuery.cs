@@ -38,7 +38,7 @@ namespace ObneFen.Cloud.Data.Access
         /// The tolerance is not used here, as no member is floating point; any other model type
         /// compares unequal.
         /// </summary>
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ComputeUsageQuery other)
                 return false;

@@ -34,7 +34,7 @@ namespace ObneFen.Cloud.Data.Access
         /// A ComputeUsageQuery never equals an admin query, even with matching filters, because the
         /// type check fails.
         /// </summary>
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ComputeUsageQueryAdmin other)
                 return false;

@@ -72,7 +72,7 @@ public partial class ComputeUsageSummaryAdmin : ModelBase
     #region ModelBase
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Only another ComputeUsageSummaryAdmin can be equal, so a different ModelBase type gives
         // false rather than an exception.

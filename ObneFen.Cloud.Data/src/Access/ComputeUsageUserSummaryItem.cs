@@ -53,7 +53,7 @@ public partial class ComputeUsageUserSummaryItem : ModelBase
     #region ModelBase
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7) =>
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE) =>
         modelBase is ComputeUsageUserSummaryItem other
         && ValueUtils.Is(UserId, other.UserId)
         && ValueUtils.Is(EntryCount, other.EntryCount)

@@ -42,7 +42,7 @@ public partial class ContributionUsageConsumerSummaryItem : ModelBase
     #region ModelBase
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7) =>
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE) =>
         modelBase is ContributionUsageConsumerSummaryItem other
         && ValueUtils.Is(ConsumerUserId, other.ConsumerUserId)
         && ValueUtils.Is(EntryCount, other.EntryCount)

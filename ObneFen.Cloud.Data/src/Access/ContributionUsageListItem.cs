@@ -65,7 +65,7 @@ namespace ObneFen.Cloud.Data.Access
         /// The tolerance is not passed to any comparison, since no member is floating point;
         /// DurationMs and UsageCount compare exactly.
         /// </summary>
-        public override bool Is(ModelBase? modelBase, double tolerance = 1E-07)
+        public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
         {
             // A null or a different ModelBase type never matches, even when every shared field is
             // equal.

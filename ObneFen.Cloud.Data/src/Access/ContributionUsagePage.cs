@@ -53,7 +53,7 @@ public partial class ContributionUsagePage : ModelBase
     #region ModelBase
 
     /// <inheritdoc />
-    public override bool Is(ModelBase? modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
     {
         // Only another ContributionUsagePage can match; null or any other ModelBase type yields
         // false.
@@ -134,7 +134,7 @@ public partial class ContributionUsageProviderSummaryItem : ModelBase
     #region ModelBase
 
     /// <inheritdoc />
-    public override bool Is(ModelBase? modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
     {
         // Only another provider summary can match; null or any other ModelBase type yields false.
         if (modelBase is not ContributionUsageProviderSummaryItem other)

@@ -32,7 +32,7 @@ public partial class ContributionUsageQuery : ModelBase
     public Guid? ClientGroupId { get; set; }
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Only another ContributionUsageQuery can match. An admin query with identical values
         // returns false, because its serialized field order differs.

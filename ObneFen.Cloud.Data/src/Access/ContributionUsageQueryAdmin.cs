@@ -32,7 +32,7 @@ public partial class ContributionUsageQueryAdmin : ModelBase
     public ContributionUsageKind? Kind { get; set; }
 
     /// <inheritdoc />
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // A ContributionUsageQuery with the same values does not match here, so results from the
         // two filter sets are never treated as equal.

@@ -22,7 +22,7 @@ public partial class ExecutionScopeOptions : ModelBase
     [MemoryPackOrder(1)] public ExecutionGroupOption[]     Groups             { get; set; } = System.Array.Empty<ExecutionGroupOption>();
     [MemoryPackOrder(2)] public ExecutionProjectOption[]   Projects           { get; set; } = System.Array.Empty<ExecutionProjectOption>();
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not ExecutionScopeOptions other)
             return false;
@@ -68,7 +68,7 @@ public partial class ExecutionGroupOption : ModelBase
     [MemoryPackOrder(1)] public string? Name { get; set; }
     [MemoryPackOrder(2)] public string? Description { get; set; }
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not ExecutionGroupOption other)
             return false;
@@ -102,7 +102,7 @@ public partial class ExecutionProjectOption : ModelBase
     [MemoryPackOrder(4)] public Guid? AssignedGroupId { get; set; }
     [MemoryPackOrder(5)] public string? AssignedGroupName { get; set; }
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not ExecutionProjectOption other)
             return false;

@@ -29,7 +29,7 @@ namespace ObneFen.Cloud.Data.Access
         /// <summary>
         /// Returns false for null or for any other model type.
         /// </summary>
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ExecutionUserAdminItem other)
                 return false;

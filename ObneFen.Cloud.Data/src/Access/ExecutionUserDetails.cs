@@ -25,7 +25,7 @@ namespace ObneFen.Cloud.Data.Access
         [MemoryPackOrder(3)]
         public CloudClient[] Clients { get; set; } = Array.Empty<CloudClient>();
 
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ExecutionUserDetails other)
                 return false;

@@ -13,7 +13,7 @@ namespace ObneFen.Cloud.Data.Access
         [MemoryPackOrder(1)]
         public int TotalCount { get; set; }
 
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ExecutionUsersPage other)
                 return false;

@@ -22,7 +22,7 @@ public partial class UsageFilterOption : ModelBase
     [MemoryPackOrder(1)]
     public string Name { get; set; } = string.Empty;
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07) =>
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE) =>
         modelBase is UsageFilterOption other &&
         Id.Is(other.Id) &&
         Name.Is(other.Name);

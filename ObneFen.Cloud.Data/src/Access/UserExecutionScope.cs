@@ -63,7 +63,7 @@ namespace ObneFen.Cloud.Data.Access
         // Model contract
         // ------------------------------------------------------------
 
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             // Null or any other type compares as unequal.
             if (modelBase is not UserExecutionScope other)

@@ -63,7 +63,7 @@ namespace ObneFen.Cloud.Data.Access
         // Model contract
         // ------------------------------------------------------------
 
-        public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             // Null or an object of another type is never equal.
             if (modelBase is not UserExecutionScopeGroup other)

@@ -72,7 +72,7 @@ public partial class ComputeUsage : ModelBase
     public override bool Is
     (
         ModelBase modelBase,
-        double tolerance = 1e-07
+        double tolerance = TOLERANCE
     )
     {
         // A record of any other type, including another ModelBase subclass with the same fields,

@@ -77,7 +77,7 @@ public partial class ContributionUsage : ModelBase
     public override bool Is
     (
         ModelBase modelBase,
-        double tolerance = 1e-07
+        double tolerance = TOLERANCE
     )
     {
         // This returns false for anything that is not a ContributionUsage, including a

@@ -11,7 +11,7 @@ namespace ObneFen.Cloud.Data.Accounting
         /// Only another ProjectContributorInfo can match; any other model type gives false rather
         /// than an exception.
         /// </summary>
-        public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ProjectContributorInfo model)
                 return false;

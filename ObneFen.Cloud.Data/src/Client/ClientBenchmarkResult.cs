@@ -89,7 +89,7 @@ public partial class ClientBenchmarkResult : ModelBase
     /// <param name="modelBase">Model to compare with.</param>
     /// <param name="tolerance">Floating-point comparison tolerance.</param>
     /// <returns><see langword="true" /> when equal; otherwise <see langword="false" />.</returns>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // A model of any other type, including a base or sibling model, never compares equal, so
         // the result is false rather than an exception.

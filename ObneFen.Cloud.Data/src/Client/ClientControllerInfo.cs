@@ -59,7 +59,7 @@ public partial class ClientControllerInfo : ModelBase
     /// <param name="modelBase">Model to compare with.</param>
     /// <param name="tolerance">Floating-point comparison tolerance.</param>
     /// <returns><see langword="true" /> when equal; otherwise <see langword="false" />.</returns>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Any model that is not a ClientControllerInfo compares unequal instead of throwing.
         if (modelBase is not ClientControllerInfo other)

@@ -23,7 +23,7 @@ public partial class ClientSchedule : ModelBase
     [MemoryPackOrder(1)]
     public int UtcOffsetMinutes { get; set; }
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07) =>
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE) =>
         modelBase is ClientSchedule other &&
         UtcOffsetMinutes.Is(other.UtcOffsetMinutes) &&
         Windows.Is(other.Windows);
