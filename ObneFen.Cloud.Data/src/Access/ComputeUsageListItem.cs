@@ -9,7 +9,7 @@ namespace ObneFen.Cloud.Data.Access;
 /// Calling-user-relative summary row for the usage list grid (<c>ListComputeUsages</c>).
 /// The four dimension names are resolved server-side per caller vantage: from a Provider's
 /// vantage the opposite party is a User (so <see cref="ClientGroupName"/> is the client's
-/// <see cref="IClientIdentity.Label"/> and the two ids are <c>null</c>); from a Consumer's
+/// label and the two ids are <c>null</c>); from a Consumer's
 /// vantage a real <c>ClientGroup</c> exists (so <see cref="ClientGroupId"/> /
 /// <see cref="ClientGroupName"/> are the group and <see cref="ProviderUserId"/> is the
 /// executing node).
@@ -56,7 +56,7 @@ public partial class ComputeUsageListItem : ModelBase
     /// <summary>
     /// The grid's <b>second "Client" dimension column</b>, resolved relative to the
     /// <i>calling user's</i> vantage:
-    /// Provider's vantage — the client's <see cref="IClientIdentity.Label"/> (the
+    /// Provider's vantage — the client's label (the
     /// calling Provider has no client group, so the grid shows the client and
     /// <see cref="ClientGroupId"/> stays <c>null</c>);
     /// Consumer's vantage — the client group name.

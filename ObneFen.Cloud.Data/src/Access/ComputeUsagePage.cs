@@ -69,10 +69,7 @@ public partial class ComputeUsagePage : ModelBase
     /// Per-counterparty rollups over the full filter scope, mirroring
     /// <see cref="ProjectSummaries"/> but keyed by counterparty id from the
     /// <c>Counterparty</c> table so the card paints a name without an
-    /// extra round trip. Carries work-unit-grain highlights
-    /// (<see cref="ComputeUsageCounterpartySummaryItem.LongestDurationMs"/>
-    /// and <see cref="ComputeUsageCounterpartySummaryItem.LastUsedTimeUtc"/>)
-    /// because the counterparty audit card shows them.
+    /// extra round trip.
     /// </summary>
     [MemoryPackOrder(8)]
     public ComputeUsageCounterpartySummaryItem[] CounterpartySummaries { get; set; } = [];

@@ -14,15 +14,15 @@ namespace ObneFen.Cloud.Data.Access;
 [MemoryPackable]
 public partial class ContributionUsagePage : ModelBase
 {
-    /// <summary>Total contribution uploads matching the architect filters.</summary>
+    /// <summary>Total contribution usage entries matching the filters.</summary>
     [MemoryPackOrder(0)]
     public int TotalCount { get; set; }
 
-    /// <summary>Sum of reported player durations across the whole filtered scope.</summary>
+    /// <summary>Sum of usage durations across the whole filtered scope.</summary>
     [MemoryPackOrder(1)]
     public long TotalDurationMs { get; set; }
 
-    /// <summary>Sum of reported player usages across the whole filtered scope.</summary>
+    /// <summary>Sum of usage counts across the whole filtered scope.</summary>
     [MemoryPackOrder(2)]
     public int TotalUsageCount { get; set; }
 
@@ -42,11 +42,11 @@ public partial class ContributionUsagePage : ModelBase
     [MemoryPackOrder(6)]
     public ContributionUsageConsumerSummaryItem[] ConsumerSummaries { get; set; } = [];
 
-    /// <summary>Aggregated usage per providing architect (local developer).</summary>
+    /// <summary>Aggregated usage per provider user.</summary>
     [MemoryPackOrder(7)]
     public ContributionUsageProviderSummaryItem[] ProviderSummaries { get; set; } = [];
 
-    /// <summary>One page of contribution uploads.</summary>
+    /// <summary>One page of contribution usage entries.</summary>
     [MemoryPackOrder(8)]
     public ContributionUsageListItem[] Items { get; set; } = [];
 
@@ -109,25 +109,25 @@ public partial class ContributionUsagePage : ModelBase
 }
 
 /// <summary>
-/// Usage of contributions provided by one architect, aggregated across all
-/// their uploads.
+/// Contribution usage of one provider user, aggregated across all
+/// their usage entries.
 /// </summary>
 [MemoryPackable]
 public partial class ContributionUsageProviderSummaryItem : ModelBase
 {
-    /// <summary>Architect (local developer) user ID.</summary>
+    /// <summary>Provider user ID.</summary>
     [MemoryPackOrder(0)]
     public string ProviderUserId { get; set; }
 
-    /// <summary>Number of their contribution uploads that were encountered.</summary>
+    /// <summary>Number of their contribution usage entries.</summary>
     [MemoryPackOrder(1)]
     public int EntryCount { get; set; }
 
-    /// <summary>Sum of reported player durations across those uploads.</summary>
+    /// <summary>Sum of usage durations across those entries.</summary>
     [MemoryPackOrder(2)]
     public long TotalDurationMs { get; set; }
 
-    /// <summary>Sum of reported player usages across those uploads.</summary>
+    /// <summary>Sum of usage counts across those entries.</summary>
     [MemoryPackOrder(3)]
     public int TotalUsageCount { get; set; }
 
