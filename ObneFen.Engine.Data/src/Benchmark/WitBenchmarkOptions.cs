@@ -46,7 +46,7 @@ public partial class WitBenchmarkOptions : ModelBase, IWitBenchmarkOptions
    /// </summary>
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitBenchmarkOptions p      &&
          MinDuration        .Is(p.MinDuration)   &&
          WarmupIterations   .Is(p.WarmupIterations) &&

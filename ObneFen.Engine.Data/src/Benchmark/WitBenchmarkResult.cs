@@ -53,7 +53,7 @@ public partial class WitBenchmarkResult : ModelBase, IWitBenchmarkResult
    /// </summary>
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitBenchmarkResult p      &&
          Rate       .Is(p.Rate, tolerance)      &&
          Unit       .Is(p.Unit)                 &&

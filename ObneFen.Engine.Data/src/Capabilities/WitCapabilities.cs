@@ -57,7 +57,7 @@ public partial class WitCapabilities : ModelBase, IWitCapabilities
     public Dictionary<string, string> CustomProperties { get; init; } = [];
     
     /// <inheritdoc />
-    public override bool Is(ModelBase? modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
     {
         // A null or any other model type never matches.
         if (modelBase is not WitCapabilities properties)

@@ -30,7 +30,7 @@ public partial class WitCapabilitiesCpu : ModelBase, IWitCapabilitiesCpu
     public string ModelName { get; init; } = string.Empty;
     
     /// <inheritdoc />
-    public override bool Is(ModelBase? modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
     {
         // A null or any other model type never matches.
         if (modelBase is not WitCapabilitiesCpu cpu)

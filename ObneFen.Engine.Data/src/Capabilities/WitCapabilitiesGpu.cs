@@ -27,7 +27,7 @@ public partial class WitCapabilitiesGpu : ModelBase, IWitCapabilitiesGpu
 
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitCapabilitiesGpu p                 &&
          ((Enum)GpuType).Is((Enum)p.GpuType)               &&
          ModelName      .Is(p.ModelName)                   &&

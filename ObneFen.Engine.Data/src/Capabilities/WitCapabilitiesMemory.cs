@@ -17,7 +17,7 @@ public partial class WitCapabilitiesMemory : ModelBase, IWitCapabilitiesMemory
     public long TotalRamMb { get; init; }
     
     /// <inheritdoc />
-    public override bool Is(ModelBase? modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
     {
         // A null or any other model type never matches.
         if (modelBase is not WitCapabilitiesMemory memory)

@@ -28,7 +28,7 @@ public partial class WitCapabilitiesOs : ModelBase, IWitCapabilitiesOs
    /// </summary>
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitCapabilitiesOs p &&
          Platform.Equals(p.Platform)      &&
          Version.Is(p.Version);

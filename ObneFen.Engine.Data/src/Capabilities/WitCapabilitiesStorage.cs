@@ -28,7 +28,7 @@ public partial class WitCapabilitiesStorage : ModelBase, IWitCapabilitiesStorage
 
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitCapabilitiesStorage p       &&
          AvailableSpaceMb   .Is(p.AvailableSpaceMb)  &&
          ((Enum)StorageType).Is((Enum)p.StorageType) &&

@@ -122,7 +122,7 @@ public abstract class WitVariable<TValue> : ModelBase, IWitVariable
 	/// <summary>
 	/// Equality here is by name only; subclasses compare values on top of this.
 	/// </summary>
-	public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		if (modelBase is not WitVariable<TValue> variable)
 			return false;

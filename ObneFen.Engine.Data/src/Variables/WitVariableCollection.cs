@@ -35,7 +35,7 @@ public partial class WitVariableCollection : ModelBase, IWitVariablesCollection
 	/// <param name="modelBase">ModelBase to compare with current ModelBase</param>
 	/// <param name="tolerance">Maximum percentage variation to be tolerated on floating point values</param>
 	/// <returns>True if both object are the same, false otherwise</returns>
-	public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// check completely wrong cast
 		if (modelBase is not WitVariableCollection witVariableCollection)

@@ -20,7 +20,7 @@ public class WitVariableObject : WitVariable<object>, IWitVariableFactory<WitVar
 	}
 
 	/// <inheritdoc />
-	public override bool Is(Common.Abstract.ModelBase modelBase, double tolerance = 0.0000001)
+	public override bool Is(Common.Abstract.ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// check completely wrong cast
 		if (modelBase is not WitVariableObject witVariableObject)

@@ -19,7 +19,7 @@ public partial class WitVariableObjectCollection : WitCollection<object?>, IWitV
 	#region Methods
 
 	/// <inheritdoc />
-	public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// check completely wrong cast
 		if (modelBase is not WitVariableObjectCollection witVariableTuple)

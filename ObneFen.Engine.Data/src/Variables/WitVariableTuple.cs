@@ -20,7 +20,7 @@ public partial class WitVariableTuple : WitCollection<object?>, IWitVariableFact
 	#region Methods
 
 	/// <inheritdoc />
-	public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// check completely wrong cast
 		if (modelBase is not WitVariableTuple witVariableTuple)

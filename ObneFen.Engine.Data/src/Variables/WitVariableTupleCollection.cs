@@ -54,7 +54,7 @@ public partial class WitVariableTupleCollection : WitCollection<object[]>, IWitV
     
     public override bool Is(
         ModelBase                  modelBase,
-        double                     tolerance = 0.0000001)
+        double                     tolerance = TOLERANCE)
     {
         // Comparison with any other model type is always false, even when the base fields match.
         if(modelBase is not WitVariableTupleCollection right)
