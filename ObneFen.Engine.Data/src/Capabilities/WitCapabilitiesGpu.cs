@@ -29,10 +29,10 @@ public partial class WitCapabilitiesGpu : ModelBase, IWitCapabilitiesGpu
       ModelBase modelBase,
       double    tolerance = TOLERANCE)
       => modelBase is WitCapabilitiesGpu p                 &&
-         ((Enum)GpuType).Is((Enum)p.GpuType)               &&
+         GpuType        .Is(p.GpuType)                     &&
          ModelName      .Is(p.ModelName)                   &&
          VRamMb         .Is(p.VRamMb)                      &&
-         ((Enum)SupportedFeatures).Is((Enum)p.SupportedFeatures);
+         SupportedFeatures.Is(p.SupportedFeatures);
 
    public override WitCapabilitiesGpu Clone()
       => new()

@@ -31,7 +31,7 @@ public partial class WitCapabilitiesStorage : ModelBase, IWitCapabilitiesStorage
       double    tolerance = TOLERANCE)
       => modelBase is WitCapabilitiesStorage p       &&
          AvailableSpaceMb   .Is(p.AvailableSpaceMb)  &&
-         ((Enum)StorageType).Is((Enum)p.StorageType) &&
+         StorageType        .Is(p.StorageType)        &&
          IsLocalAccessAllowed.Is(p.IsLocalAccessAllowed);
 
    /// <summary>

@@ -64,9 +64,9 @@ public partial class WitVariableCollection : ModelBase, IWitVariablesCollection
 	/// <inheritdoc />
 	public override WitVariableCollection Clone()
 	{
-		// duplicate items (ICloneable is implemented explicitly)
+		// duplicate items
 		return new WitVariableCollection(m_items.ToDictionary(pair => pair.Key,
-		                                                      pair => (IWitVariable) ((ICloneable) pair.Value).Clone()));
+		                                                      pair => (IWitVariable) pair.Value.Clone()));
 	}
 
 	/// <summary>
