@@ -22,7 +22,7 @@ public partial class WitVariableObjectCollection : WitCollection<object?>, IWitV
 	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// check completely wrong cast
-		if (modelBase is not WitVariableObjectCollection witVariableTuple)
+		if (modelBase is not WitVariableObjectCollection witVariableObjectCollection)
 			return false;
 
 		// check parent object
@@ -30,7 +30,7 @@ public partial class WitVariableObjectCollection : WitCollection<object?>, IWitV
 			return false;
 
 		// compare values
-		return Value.Is(witVariableTuple.Value);
+		return Value.Is(witVariableObjectCollection.Value);
 	}
 
 	/// <inheritdoc />
