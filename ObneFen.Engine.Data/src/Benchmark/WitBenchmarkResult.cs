@@ -32,9 +32,7 @@ public partial class WitBenchmarkResult : ModelBase, IWitBenchmarkResult
    [ToString(Format = "0.00")]
    public double                              Rate          { get; set; }
 
-   #pragma warning disable MA0016
    public string                              Unit          { get; set; }
-   #pragma warning restore MA0016
 
    [ToString]
    public TimeSpan                            Elapsed       { get; set; }
