@@ -226,14 +226,14 @@ internal sealed class ClientDesktopShell : IDisposable
         _applicationVm.Logger.Information(
             "Supervisor process {SupervisorPid} has exited; shutting this client down so the supervisor's next restart can take the single-instance slot.", supervisorPid);
         // Exit code 0 is written as a requested exit rather than a controller update.
-        RequestShutdownCore(0);
+        RequestShutdownCore(ClientExitCodes.CleanQuit);
     }
 
     /// <summary>Requests shutdown after this client received a graceful-stop signal.</summary>
     internal void RequestExitOnSignal(string signal)
     {
         _applicationVm.Logger.Information("Client received a {Signal} signal; shutting down to honour the supervisor's stop request.", signal);
-        RequestShutdownCore(0);
+        RequestShutdownCore(ClientExitCodes.CleanQuit);
     }
 
     /// <summary>Requests shutdown so the supervisor relaunches the client to pick up a controller-only update. Exit
@@ -242,14 +242,14 @@ internal sealed class ClientDesktopShell : IDisposable
     {
         _applicationVm.Logger.Information("Client application update installed; restarting to apply it.");
         // 10 is the one code RequestShutdownCore records as a controller update.
-        RequestShutdownCore(10);
+        RequestShutdownCore(ClientExitCodes.RestartToApplyUpdate);
     }
 
     /// <summary>Requests shutdown so the supervisor relaunches the newly installed client.</summary>
     internal void RequestExitToApplyClientUpdate(string version)
     {
         _applicationVm.Logger.Information("Client application update {Version} installed; handing over to the supervisor to relaunch.", version);
-        RequestShutdownCore(0);
+        RequestShutdownCore(ClientExitCodes.CleanQuit);
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ internal sealed class ClientDesktopShell : IDisposable
         // watchdog kills the process.
         ClientExitIntent.Write(
             ClientExitIntent.ParseSupervisorPid(Program.CliOverrides),
-            exitCode == 10
+            exitCode == ClientExitCodes.RestartToApplyUpdate
                 ? ClientExitIntentReasons.ControllerUpdate
                 : ClientExitIntentReasons.Requested);
 
@@ -484,7 +484,7 @@ internal sealed class ClientDesktopShell : IDisposable
 
         if (ShouldShutdownOnLoginWindowClose(_isDisposed, _runtimeHost.State))
         {
-            RequestShutdownCore(0);
+            RequestShutdownCore(ClientExitCodes.CleanQuit);
         }
     }
 
@@ -498,7 +498,7 @@ internal sealed class ClientDesktopShell : IDisposable
 
         if (ShouldShutdownOnLoginWindowClose(_isDisposed, _runtimeHost.State))
         {
-            RequestShutdownCore(0);
+            RequestShutdownCore(ClientExitCodes.CleanQuit);
         }
     }
 
@@ -774,6 +774,6 @@ internal sealed class ClientDesktopShell : IDisposable
 
     private void HandleShellExitRequested()
     {
-        RequestShutdownCore(0);
+        RequestShutdownCore(ClientExitCodes.CleanQuit);
     }
 }
