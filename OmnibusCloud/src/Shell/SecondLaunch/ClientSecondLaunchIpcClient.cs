@@ -27,7 +27,7 @@ internal static class ClientSecondLaunchIpcClient
             using var timeoutSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             // Caps the connect wait at 1000 ms; with no running copy listening, the connect is
             // cancelled and false is returned.
-            timeoutSource.CancelAfter(1000);
+            timeoutSource.CancelAfter(ClientSecondLaunchIpcConstants.CONNECT_TIMEOUT_MS);
 
             await client.ConnectAsync(timeoutSource.Token);
 
