@@ -50,7 +50,7 @@ internal sealed partial class BlobCacheService
 
     /// <summary>
     /// Downloads one range of a blob. The channel is resolved again for every attempt; a lost
-    /// channel is retried after each of <see cref="CHUNKED_UPLOAD_RECONNECT_DELAYS"/>, while a
+    /// channel is retried after each of <see cref="CHUNK_DOWNLOAD_RECONNECT_DELAYS"/>, while a
     /// refusal from the server fails at once.
     /// </summary>
     async Task<byte[]> DownloadBlobChunkAsync(Guid blobId, long offset, int length)
@@ -64,12 +64,12 @@ internal sealed partial class BlobCacheService
                 IBlobChannel channel = await channelFactory();
                 result = await channel.DownloadBlobChunkAsync(blobId, offset, length);
             }
-            catch (Exception ex) when (attempt < CHUNKED_UPLOAD_RECONNECT_DELAYS.Length)
+            catch (Exception ex) when (attempt < CHUNK_DOWNLOAD_RECONNECT_DELAYS.Length)
             {
                 logger.LogWarning(ex,
                     "Blob chunk request for {BlobId} at offset {Offset:N0} failed — retrying in {Delay}",
-                    blobId, offset, CHUNKED_UPLOAD_RECONNECT_DELAYS[attempt]);
-                await Task.Delay(CHUNKED_UPLOAD_RECONNECT_DELAYS[attempt]);
+                    blobId, offset, CHUNK_DOWNLOAD_RECONNECT_DELAYS[attempt]);
+                await Task.Delay(CHUNK_DOWNLOAD_RECONNECT_DELAYS[attempt]);
                 continue;
             }
 

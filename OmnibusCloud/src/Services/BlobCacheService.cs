@@ -44,7 +44,7 @@ internal sealed partial class BlobCacheService
     /// Backoff schedule between consecutive retries of a blob operation after a
     /// transient channel loss.
     /// </summary>
-    static readonly TimeSpan[] CHUNKED_UPLOAD_RECONNECT_DELAYS =
+    static readonly TimeSpan[] CHUNK_DOWNLOAD_RECONNECT_DELAYS =
     {
         TimeSpan.FromSeconds(1),
         TimeSpan.FromSeconds(3),
@@ -85,8 +85,8 @@ internal sealed partial class BlobCacheService
         BlobTransferActivityTracker activityTracker = null)
     {
         this.channelFactory = channelFactory;
-        this.cacheDir = cacheDir!;
-        this.logger = logger!;
+        this.cacheDir = cacheDir;
+        this.logger = logger;
         this.chunkedTransferThresholdBytes = chunkedTransferThresholdBytes;
         // Zero or a negative value selects 4 MB. Example: passing 0 gives 4,194,304 bytes per
         // chunk request.
