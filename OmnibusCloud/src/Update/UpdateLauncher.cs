@@ -43,20 +43,20 @@ public sealed class UpdateLauncher
 
             // Without an enclosing .app directory, macOS falls through to the plain directory
             // copy.
-            if (OperatingSystem.IsMacOS() && TryFindBundleRoot(executable, out var includingBundle))
+            if (OperatingSystem.IsMacOS() && TryFindBundleRoot(executable, out var bundleRoot))
             {
                 Directory.CreateDirectory(workDir);
 
-                var scratchDir = Path.Combine(workDir, Path.GetFileName(includingBundle));
+                var scratchDir = Path.Combine(workDir, Path.GetFileName(bundleRoot));
 
-                if (!UnzipBundle(includingBundle, scratchDir))
+                if (!CopyBundle(bundleRoot, scratchDir))
                 {
                     _logger.Warning("Update extraction did not produce a bundle: {ScratchDir}", scratchDir);
                     return false;
                 }
 
                 // The helper is the executable at its own bundle-relative location in the copy.
-                helper = Path.Combine(scratchDir, Path.GetRelativePath(includingBundle, executable));
+                helper = Path.Combine(scratchDir, Path.GetRelativePath(bundleRoot, executable));
             }
             else
             {
@@ -138,7 +138,7 @@ public sealed class UpdateLauncher
     /// <summary>
     /// Reproduces the bundle at <paramref name="destinationDir"/> with an external system tool.
     /// </summary>
-    static bool UnzipBundle(string sourcePath, string destinationDir)
+    static bool CopyBundle(string sourcePath, string destinationDir)
     {
         var start = new ProcessStartInfo("/usr/bin/ditto")
         {
