@@ -102,7 +102,7 @@ public sealed partial class ClientUpdaterModeRunner
             }
             catch (Exception e)
             {
-                Trail(InstallStrings.UpdaterKillFailedFormat + e.Message);
+                Trail(InstallStrings.UpdaterKillFailed + e.Message);
             }
             finally
             {
@@ -264,7 +264,7 @@ public sealed partial class ClientUpdaterModeRunner
         }
         catch (Exception e)
         {
-            Trail(InstallStrings.UpdaterRelaunchFailedFormat + e.Message);
+            Trail(InstallStrings.UpdaterRelaunchFailed + e.Message);
         }
     }
 

@@ -14,11 +14,11 @@ internal static class InstallStrings
     /// <summary>{0} the application bundle that was opened.</summary>
     public static readonly string UpdaterReopenedBundle = "Reopened {0}.";
 
-    public static readonly string UpdaterKillFailedFormat = "Could not end a client process: ";
+    public static readonly string UpdaterKillFailed = "Could not end a client process: ";
     public static readonly string UpdaterRenamed = "Installer renamed to ";
     public static readonly string UpdaterRenameFailed = "Could not give the installer its extension: ";
     public static readonly string UpdaterInstallFailed = "Installer could not run: ";
-    public static readonly string UpdaterRelaunchFailedFormat = "Could not relaunch the client: ";
+    public static readonly string UpdaterRelaunchFailed = "Could not relaunch the client: ";
 
     public static readonly string UpdaterNoInstaller = "No installer was given or it does not exist.";
     public static readonly string UpdaterCallerClosed = "The client processes have exited.";
