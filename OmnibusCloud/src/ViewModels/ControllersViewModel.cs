@@ -137,11 +137,10 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
             {
                 foreach (var activityName in snapshot.ActivityNames)
                 {
-                    // A missing entry leaves rawResult null. The activity row then gets HasResult
+                    // A missing entry leaves result null. The activity row then gets HasResult
                     // false and zero or default values for time, rate, elapsed and iterations.
-                    snapshot.BenchmarkResultsByActivity.TryGetValue(activityName, out var rawResult);
+                    snapshot.BenchmarkResultsByActivity.TryGetValue(activityName, out var result);
 
-                    var result = rawResult;
                     var hasMeaningfulBenchmark = HasMeaningfulBenchmark(result);
 
                     controller.Activities.Add(new ActivityBenchmarkViewModel
@@ -277,7 +276,7 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
     private void ApplyFilters()
     {
         VisibleControllers.Clear();
-        foreach (var controller in Controllers.Where(ApplyFilter))
+        foreach (var controller in Controllers.Where(MatchesFilter))
             VisibleControllers.Add(controller);
 
         // The not-applicable list ignores both search text and status filter. It always shows
@@ -300,7 +299,7 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
         };
     }
 
-    private bool ApplyFilter(ControllerItemViewModel controller)
+    private bool MatchesFilter(ControllerItemViewModel controller)
     {
         // Non-benchmarkable controllers never appear in the visible list, whatever filter or
         // search is set. They are shown only through the not-applicable list.
@@ -340,7 +339,7 @@ public class ControllersViewModel : ViewModelBase<ApplicationViewModel>
     {
         ReadyCount = Controllers.Count(c => c.Status == BenchmarkStatus.Completed);
         RunningCount = Controllers.Count(c => c.Status == BenchmarkStatus.Running);
-        // These buckets mirror the filter cases in ApplyFilter, so each count matches what its
+        // These buckets mirror the filter cases in MatchesFilter, so each count matches what its
         // filter shows.
         WaitingCount = Controllers.Count(c => c.Status is BenchmarkStatus.Pending or BenchmarkStatus.WaitingForWindow);
         FailedCount = Controllers.Count(c => c.Status == BenchmarkStatus.Failed);
