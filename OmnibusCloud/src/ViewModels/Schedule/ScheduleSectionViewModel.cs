@@ -59,7 +59,7 @@ namespace ObneFen.Cloud.Client.ViewModels.Schedule
         public string Description => mDescription;
         public IBrush TileBackground => mTileBackground;
         public IBrush TileForeground => mTileForeground;
-        public Avalonia.Media.StreamGeometry Icon => mPalette.Icon;
+        public StreamGeometry Icon => mPalette.Icon;
 
         public ObservableCollection<ScheduleWindowViewModel> Windows => mWindows;
         public ObservableCollection<ScheduleDayCellViewModel> Heatmap => mHeatmap;

@@ -14,7 +14,7 @@ namespace ObneFen.Cloud.Client.ViewModels.Schedule
         /// An end at or after 23:58 counts as end of day, because midnight cannot be entered as an
         /// end time when the model stores 23:59.
         /// </summary>
-        private static readonly TimeSpan WarnThreshold = new(23, 58, 0);
+        private static readonly TimeSpan EndOfDayThreshold = new(23, 58, 0);
 
         private readonly Action mOnChanged;
         private readonly Action<ScheduleWindowViewModel> mOnDelete;
@@ -101,7 +101,7 @@ namespace ObneFen.Cloud.Client.ViewModels.Schedule
                 return;
             }
 
-            if (start == TimeSpan.Zero && end >= WarnThreshold)
+            if (start == TimeSpan.Zero && end >= EndOfDayThreshold)
             {
                 RangeLabel = "All day";
                 return;
