@@ -14,7 +14,7 @@ namespace ObneFen.Cloud.Client.Update;
 /// <list type="bullet">
 /// <item>
 ///   <description><term>Enabled</term> the
-///   <see cref="UpdateSettingsCategory.EnableUpdates"/> flag is
+///   <see cref="Configuration.CloudClientSettings.AutoUpdateOnConnectFailure"/> flag is
 ///   respected. Off → skip.</description>
 /// </item>
 /// <item>

@@ -170,8 +170,8 @@ namespace ObneFen.Cloud.Client.ViewModels
         public event Action? RequestOpenSettings;
 
         /// <summary>
-        /// Called by <see cref="IdentityAdvancedWindow"/> after a temporary URL override has
-        /// been written to <see cref="Settings.ClientSettings"/> so this view-model can refresh
+        /// Called by <see cref="AdvancedAuthDialog"/> after a temporary URL override has
+        /// been written to <see cref="Configuration.CloudClientSettings"/> so this view-model can refresh
         /// <see cref="IdentityHost"/> and re-evaluate <see cref="CanLogin"/> without losing
         /// in-flight state.
         /// </summary>
@@ -360,7 +360,7 @@ namespace ObneFen.Cloud.Client.ViewModels
         [Notify] public bool ShowAuthAdvancedOptions { get; private set; }
 
         /// <summary>
-        /// Hostname of the configured Identity service (derived from <see cref="ClientSettings.IdentityUrl"/>).
+        /// Hostname of the configured Identity service (derived from <see cref="Configuration.CloudClientSettings.IdentityUrl"/>).
         /// Rendered read-only in the "Advanced identity options" dialog so the user can see
         /// which authentication server will be contacted. Empty when the identity URL is empty
         /// or cannot be parsed as an absolute URI.
