@@ -32,9 +32,7 @@ public partial class WitBenchmarkResult : ModelBase, IWitBenchmarkResult
    [ToString(Format = "0.00")]
    public double                              Rate          { get; set; }
 
-   #pragma warning disable MA0016
    public string                              Unit          { get; set; }
-   #pragma warning restore MA0016
 
    [ToString]
    public TimeSpan                            Elapsed       { get; set; }
@@ -53,7 +51,7 @@ public partial class WitBenchmarkResult : ModelBase, IWitBenchmarkResult
    /// </summary>
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitBenchmarkResult p      &&
          Rate       .Is(p.Rate, tolerance)      &&
          Unit       .Is(p.Unit)                 &&

@@ -27,12 +27,12 @@ public partial class WitCapabilitiesGpu : ModelBase, IWitCapabilitiesGpu
 
    public override bool Is(
       ModelBase modelBase,
-      double    tolerance = 1E-07)
+      double    tolerance = TOLERANCE)
       => modelBase is WitCapabilitiesGpu p                 &&
-         ((Enum)GpuType).Is((Enum)p.GpuType)               &&
+         GpuType        .Is(p.GpuType)                     &&
          ModelName      .Is(p.ModelName)                   &&
          VRamMb         .Is(p.VRamMb)                      &&
-         ((Enum)SupportedFeatures).Is((Enum)p.SupportedFeatures);
+         SupportedFeatures.Is(p.SupportedFeatures);
 
    public override WitCapabilitiesGpu Clone()
       => new()
