@@ -62,21 +62,21 @@ public sealed class WitEngineNode : IWitEngineNode
         UseIsolatedContext = useIsolatedContext;
         // A new service collection is created first, so client services from configureServices
         // land in the fresh collection and precede any plugin registrations.
-        BuildNode(logger);
+        CreateServiceCollection(logger);
         configureServices?.Invoke(ServiceCollection);
         // Plugins see the collection after client infrastructure is registered, so controller
         // Initialize calls can rely on those services being present.
-        BuildNode(moduleFolder);
+        LoadPlugins(moduleFolder);
 
         // The provider is built only after every plugin has registered, because registrations
         // added later would not reach a provider that already exists.
-        BuildNode();
+        BuildProvider();
         // Variables are registered before activities so activity registration can already see the
         // variable types.
-        BuildNodeVariablesActivities();
+        RegisterVariablesAndActivities();
         // This step reads ControllerManager.RegisteredActivities, so it must follow activity
         // registration or every plugin mapping would come out empty.
-        BuildNodeActivities();
+        BuildActivitiesByPlugin();
 
         SerializationCore.EnsureRegistered();
     }
@@ -206,7 +206,7 @@ public sealed class WitEngineNode : IWitEngineNode
 
     #region private methods
 
-    private void BuildNode(Microsoft.Extensions.Logging.ILogger? logger)
+    private void CreateServiceCollection(ILogger? logger)
     {
         ServiceCollection = new ServiceCollection();
         ServiceCollection.AddLogging();
@@ -219,7 +219,7 @@ public sealed class WitEngineNode : IWitEngineNode
         ServiceCollection.AddSingleton<IWitProcessingManager, ProcessingManager>();
     }
 
-    private void BuildNode(string? moduleFolder)
+    private void LoadPlugins(string? moduleFolder)
     {
         if (string.IsNullOrEmpty(moduleFolder))
         {
@@ -257,7 +257,7 @@ public sealed class WitEngineNode : IWitEngineNode
         }
     }
 
-    private void BuildNode()
+    private void BuildProvider()
     {
         ServiceProvider = ServiceCollection.BuildServiceProvider();
         ResourcesManager = (EngineResourcesManager)ServiceProvider.GetRequiredService<IResourcesManager>();
@@ -269,7 +269,7 @@ public sealed class WitEngineNode : IWitEngineNode
         ProcessingManager.ActivityProgressReported += OnActivityProgress;
     }
 
-    private void BuildNodeVariablesActivities()
+    private void RegisterVariablesAndActivities()
     {
         ControllerManager.RegisterVariables(ServicesUtils.GetAllTypes<IWitVariableAdapter>(ServiceCollection));
         ControllerManager.RegisterActivities(ServicesUtils.GetAllTypes<IWitActivityAdapter>(ServiceCollection));
@@ -277,7 +277,7 @@ public sealed class WitEngineNode : IWitEngineNode
         ResourcesManager.Register(ServicesUtils.GetAllInstances<IResources>(ServiceCollection));
     }
 
-    private void BuildNodeActivities()
+    private void BuildActivitiesByPlugin()
     {
         Dictionary<string, IReadOnlyList<string>> mapping = [];
 
