@@ -190,9 +190,9 @@ public sealed class ControllerManager : IWitControllerManager
         return AttributeUtils.GetOperatorType<Data.Attributes.OperatorAttribute>(typeof(TOperator));
     }
     
-    private string OperatorType(Type oporatorType)
+    private string OperatorType(Type operatorType)
     {
-        return AttributeUtils.GetOperatorType<Data.Attributes.OperatorAttribute>(oporatorType);
+        return AttributeUtils.GetOperatorType<Data.Attributes.OperatorAttribute>(operatorType);
     }   
 
     #endregion
