@@ -2,7 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 using ObneFen.Engine.Shared.Managers;
 
-
+namespace ObneFen.Engine;
 
 /// <summary>
 /// Concrete resources manager for the engine node, resolved as the IResourcesManager singleton.
