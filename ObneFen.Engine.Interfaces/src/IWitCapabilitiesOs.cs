@@ -11,7 +11,7 @@ public interface IWitCapabilitiesOs: ICloneable
     /// <summary>
     /// Gets the OS platform.
     /// </summary>
-    System.Runtime.InteropServices.OSPlatform? Platform { get; }
+    OSPlatform? Platform { get; }
     /// <summary>
     /// Gets the OS version.
     /// </summary>
