@@ -1,6 +1,6 @@
 namespace ObneFen.Cloud.Data.Projects;
 
-/// <summary>P/PG-035: Project/test execution mode without a Project foreign key.</summary>
+/// <summary>Project/test execution mode without a Project foreign key.</summary>
 public enum ProjectExecutionMode
 {
     /// <summary>
