@@ -1,5 +1,3 @@
-using ObneFen.Cloud.Data.Processing;
-
 namespace ObneFen.Cloud.Data.Processing;
 
 /// <summary>

@@ -30,7 +30,7 @@ public partial class ProcessingJobsPage : ModelBase
             return false;
 
         return TotalCount.Is( to.TotalCount )
-            && ((System.Collections.Generic.IEnumerable<ProcessingJob>)Items).Is( to.Items );
+            && Items.Is( to.Items );
     }
 
     /// <summary>
