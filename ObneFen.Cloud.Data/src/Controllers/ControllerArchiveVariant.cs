@@ -46,7 +46,7 @@ namespace ObneFen.Cloud.Data.Controllers
         public bool IsDefault { get; set; }
 
         /// <inheritdoc />
-        public override bool Is(ModelBase? modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
         {
             // Only another ControllerArchiveVariant can compare equal. Any other type or null
             // gives false.

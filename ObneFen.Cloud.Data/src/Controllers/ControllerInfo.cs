@@ -48,7 +48,7 @@ namespace ObneFen.Cloud.Data.Controllers
         public WitControllerType ControllerType { get; set; }
 
         /// <inheritdoc />
-        public override bool Is(ModelBase? modelBase, double tolerance = 0.0000001)
+        public override bool Is(ModelBase? modelBase, double tolerance = TOLERANCE)
         {
             // Only another ControllerInfo can compare equal. Any other type or null gives false.
             if (modelBase is not ControllerInfo other)

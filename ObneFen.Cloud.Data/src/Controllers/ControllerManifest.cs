@@ -23,7 +23,7 @@ public class ControllerManifest : ModelBase
     /// Equality depends only on the Is overloads for strings, lists and dictionaries from
     /// ObneFen.Common.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Any other type, including null, is never equal, so comparing across model types returns
         // false.
@@ -183,7 +183,7 @@ public class ControllerManifestRuntimeTarget : ModelBase
     /// The tolerance is never used here either, because all four members are strings or string
     /// maps.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // This type check also rejects a null argument.
         if(modelBase is not ControllerManifestRuntimeTarget other) return false;

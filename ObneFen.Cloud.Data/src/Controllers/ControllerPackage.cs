@@ -29,7 +29,7 @@ public partial class ControllerPackage : ModelBase
     [MemoryPackOrder(5)]
     public ControllerArchiveVariant[] Variants { get; set; } = [];
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07) =>
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE) =>
         modelBase is ControllerPackage other &&
         Id.Is(other.Id) &&
         Name.Is(other.Name) &&

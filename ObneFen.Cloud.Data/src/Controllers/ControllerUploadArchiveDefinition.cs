@@ -28,7 +28,7 @@ public partial class ControllerUploadArchiveDefinition : ModelBase
     /// <param name="modelBase">Model to compare against.</param>
     /// <param name="tolerance">Floating-point comparison tolerance.</param>
     /// <returns><see langword="true" /> when equal; otherwise <see langword="false" />.</returns>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Only another upload definition can match; any other model type yields false.
         if (modelBase is not ControllerUploadArchiveDefinition other)

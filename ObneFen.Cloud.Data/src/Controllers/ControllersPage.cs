@@ -31,7 +31,7 @@ public partial class ControllersPage : ModelBase
     /// <param name="modelBase">Model to compare against.</param>
     /// <param name="tolerance">Floating-point comparison tolerance.</param>
     /// <returns><see langword="true" /> when equal; otherwise <see langword="false" />.</returns>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Any model that is not a ControllersPage is never equal to this page.
         if (modelBase is not ControllersPage other)

@@ -34,7 +34,7 @@ public partial class ComponentStatus : ModelBase
     /// Only another ComponentStatus can match. The tolerance applies to ResponseTimeMs alone, and
     /// the strings and time must match exactly.
     /// </summary>
-    public override bool Is( ModelBase? modelBase, double tolerance = 0.0000001 )
+    public override bool Is( ModelBase? modelBase, double tolerance = TOLERANCE )
     {
         if( modelBase is not ComponentStatus to )
             return false;

@@ -35,7 +35,7 @@ public partial class ComputeCapacity : ModelBase
     /// The tolerance covers only the two GFlops totals, because they are floating-point sums. The
     /// node counts must match exactly.
     /// </summary>
-    public override bool Is( ModelBase? modelBase, double tolerance = 0.0000001 )
+    public override bool Is( ModelBase? modelBase, double tolerance = TOLERANCE )
     {
         if( modelBase is not ComputeCapacity to )
             return false;

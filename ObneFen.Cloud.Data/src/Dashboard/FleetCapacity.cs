@@ -125,7 +125,7 @@ public partial class FleetCapacity : ModelBase
     /// Scores and GFLOPS are compared within the tolerance. Counts, RAM, cores and the fetch time
     /// are compared exactly, so the tolerance never loosens them.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // A null argument, or any object that isn't a FleetCapacity or a subclass of it, returns
         // false rather than throwing.

@@ -41,7 +41,7 @@ public partial class SystemStatus : ModelBase
     /// Every field is compared exactly. The tolerance goes unused because there are no
     /// floating-point members.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1E-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // A null argument or another type returns false.
         if (modelBase is not SystemStatus m)

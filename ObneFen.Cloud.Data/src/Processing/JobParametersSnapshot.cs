@@ -12,7 +12,7 @@ public partial class JobParametersSnapshot : ModelBase
     [MemoryPackOrder(0)]
     public JobValueSnapshot[] Items { get; set; } = Array.Empty<JobValueSnapshot>();
 
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not JobParametersSnapshot other || Items.Length != other.Items.Length)
             return false;

@@ -47,7 +47,7 @@ public sealed class JobResultSnapshot : ModelBase
     public object? GetValue(string name) =>
         Items.FirstOrDefault(item => string.Equals(item.Name, name, StringComparison.Ordinal))?.Value;
 
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if(modelBase is not JobResultSnapshot other)
             return false;

@@ -25,7 +25,7 @@ public partial class JobValueSnapshot : ModelBase
     [TypedValueFormatter]
     public object Value { get; set; }
 
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not JobValueSnapshot other || !Name.Is(other.Name))
             return false;

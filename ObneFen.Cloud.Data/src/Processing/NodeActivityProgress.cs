@@ -20,7 +20,7 @@ public partial class NodeActivityProgress : ModelBase
     [MemoryPackOrder(2)] public double Progress { get; set; }
     [MemoryPackOrder(3)] public string? Stage { get; set; }
 
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if(modelBase is not NodeActivityProgress other)
             return false;

@@ -13,7 +13,7 @@ public partial class NodeAssignment : ModelBase
     /// Compares every persisted field one by one; a field added to the class must be added here too
     /// or two records differing only in it compare as equal.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // A null or any other ModelBase subtype is never equal to an assignment, so the result is
         // false rather than an exception.

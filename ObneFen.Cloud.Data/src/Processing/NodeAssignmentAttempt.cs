@@ -13,7 +13,7 @@ public partial class NodeAssignmentAttempt : ModelBase
     /// Equality covers every field including AttemptNumber and Reason; keep this list in step with
     /// the properties.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not NodeAssignmentAttempt model)
         {

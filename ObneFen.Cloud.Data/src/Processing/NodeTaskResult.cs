@@ -15,7 +15,7 @@ public partial class NodeTaskResult : ModelBase
     /// <summary>
     /// The tolerance is not passed down to any of these comparisons.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not NodeTaskResult other) return false;
 

@@ -10,7 +10,7 @@ namespace ObneFen.Cloud.Data.Processing;
 [MemoryPackable]
 public partial class ProcessingJob : ModelBase
 {
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-07)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not ProcessingJob other) return false;
 

@@ -72,7 +72,7 @@ namespace ObneFen.Cloud.Data.Processing
 
         #region Overrides
 
-        public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             // Any other ModelBase type, or null, is never equal to a job.
             if (modelBase is not ProcessingJobInfo other)

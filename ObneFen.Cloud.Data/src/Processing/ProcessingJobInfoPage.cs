@@ -17,7 +17,7 @@ namespace ObneFen.Cloud.Data.Processing
 
         #region Overrides
 
-        public override bool Is(ModelBase modelBase, double tolerance = 1E-07)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             if (modelBase is not ProcessingJobInfoPage other)
                 return false;

@@ -24,7 +24,7 @@ public partial class ProcessingJobsPage : ModelBase
     /// <summary>
     /// Two pages match only if the total counts and the item sequences both match.
     /// </summary>
-    public override bool Is( ModelBase? modelBase, double tolerance = 0.0000001 )
+    public override bool Is( ModelBase? modelBase, double tolerance = TOLERANCE )
     {
         if( modelBase is not ProcessingJobsPage to )
             return false;

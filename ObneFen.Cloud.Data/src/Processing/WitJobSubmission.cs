@@ -44,7 +44,7 @@ public partial class WitJobSubmission : ModelBase
         ScheduledForUtc  = scheduledForUtc;
     }
 
-    public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not WitJobSubmission other)
             return false;

@@ -13,7 +13,7 @@ public partial class ClientGroup : ModelBase
 	#region Object
 
 	/// <inheritdoc />
-	public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// Any other model type, including another ModelBase subclass or null, is never equal; the
 		// tolerance argument is not used because no member here is floating point.

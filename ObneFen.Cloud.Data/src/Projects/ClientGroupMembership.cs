@@ -13,7 +13,7 @@ public partial class ClientGroupMembership : ModelBase
 	#region Object
 
 	/// <inheritdoc />
-	public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+	public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// A group or other model with the same Id never matches; the tolerance is unused since no
 		// member is floating point.

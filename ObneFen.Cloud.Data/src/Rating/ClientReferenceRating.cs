@@ -46,7 +46,7 @@ public class ClientReferenceRating :
     #region Methods
 
     /// <inheritdoc />
-    public override bool Is( ModelBase modelBase, double tolerance = 1e-7 )
+    public override bool Is( ModelBase modelBase, double tolerance = TOLERANCE )
     {
         // Any other type, or a null argument, compares unequal.
         if (modelBase is not ClientReferenceRating other)

@@ -97,7 +97,7 @@ namespace ObneFen.Cloud.Data.Scripts
         /// Compares every serialized field, so a new property must be added here and in Clone or
         /// equality will ignore it.
         /// </summary>
-        public override bool Is(ModelBase modelBase, double tolerance = 1e-7)
+        public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
         {
             // A null or any other ModelBase type is never equal, even when the shared fields
             // match.

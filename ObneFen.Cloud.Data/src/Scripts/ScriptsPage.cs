@@ -32,7 +32,7 @@ public partial class ScriptsPage :
     #region Methods
 
     /// <inheritdoc />
-    public override bool Is( ModelBase modelBase, double tolerance = 1e-7 )
+    public override bool Is( ModelBase modelBase, double tolerance = TOLERANCE )
     {
         // Any other model type, including a null argument, compares unequal rather than throwing.
         if (modelBase is not ScriptsPage page)

@@ -13,7 +13,7 @@ public sealed class BlobUploadSessionEntry : ModelBase
 {
     #region implementation of IModel
 
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Any other model type, including null, is never equal to a session entry.
         if (modelBase is not BlobUploadSessionEntry o)
