@@ -15,7 +15,7 @@ public static class ComputeCapacityCalculator
         // Parsing uses the invariant culture, so "12.5" reads the same on every machine locale. A
         // missing dictionary, a missing key or unparsable text all give null.
         if( client.Capabilities?.CustomProperties is { } props
-            && props.TryGetValue( "cpu-benchmark-gflops", out var raw )
+            && props.TryGetValue( CapabilityKeys.CpuBenchmarkGflops, out var raw )
             && double.TryParse( raw, NumberStyles.Float, CultureInfo.InvariantCulture, out var v ) )
         {
             return v;
