@@ -38,8 +38,7 @@ public static class ComputeCapacityCalculator
         double online = 0;
         foreach( var client in onlineClients )
         {
-            var g = TryGetCpuGflops( client );
-            if( g is { } v )
+            if( TryGetCpuGflops( client ) is { } v )
                 online += v;
         }
 
@@ -49,8 +48,7 @@ public static class ComputeCapacityCalculator
         // MeasuredNodes 2 and RegisteredNodes 3.
         foreach( var client in allClients )
         {
-            var g = TryGetCpuGflops( client );
-            if( g is { } v )
+            if( TryGetCpuGflops( client ) is { } v )
             {
                 registered += v;
                 measured++;
