@@ -11,7 +11,7 @@ namespace ObneFen.Cloud.Data.Storage;
 /// </summary>
 public sealed class BlobUploadSessionEntry : ModelBase
 {
-    #region implementation of IModel
+    #region implementation of ModelBase
 
     public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
