@@ -15,7 +15,7 @@ public static class ComputeCapacityCalculator
         // Parsing uses the invariant culture, so "12.5" reads the same on every machine locale. A
         // missing dictionary, a missing key or unparsable text all give null.
         if( client.Capabilities?.CustomProperties is { } props
-            && props.TryGetValue( "cpu-benchmark-gflops", out var raw )
+            && props.TryGetValue( CapabilityKeys.CpuBenchmarkGflops, out var raw )
             && double.TryParse( raw, NumberStyles.Float, CultureInfo.InvariantCulture, out var v ) )
         {
             return v;
@@ -38,8 +38,7 @@ public static class ComputeCapacityCalculator
         double online = 0;
         foreach( var client in onlineClients )
         {
-            var g = TryGetCpuGflops( client );
-            if( g is { } v )
+            if( TryGetCpuGflops( client ) is { } v )
                 online += v;
         }
 
@@ -49,8 +48,7 @@ public static class ComputeCapacityCalculator
         // MeasuredNodes 2 and RegisteredNodes 3.
         foreach( var client in allClients )
         {
-            var g = TryGetCpuGflops( client );
-            if( g is { } v )
+            if( TryGetCpuGflops( client ) is { } v )
             {
                 registered += v;
                 measured++;

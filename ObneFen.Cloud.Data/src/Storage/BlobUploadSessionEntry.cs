@@ -11,9 +11,9 @@ namespace ObneFen.Cloud.Data.Storage;
 /// </summary>
 public sealed class BlobUploadSessionEntry : ModelBase
 {
-    #region implementation of IModel
+    #region implementation of ModelBase
 
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         // Any other model type, including null, is never equal to a session entry.
         if (modelBase is not BlobUploadSessionEntry o)
