@@ -25,13 +25,13 @@ internal sealed class Program
         // Parsed first because every mode below reads these overrides.
         cliOverrides = ParseSimpleOverrides(args);
 
-        global::ObneFen.Cloud.Client.Bootstrap.ClientUserFolders.EnsureExist();
+        ClientUserFolders.EnsureExist();
 
         if (CliOverrides.ContainsKey("--agent"))
         {
-            var dispatcher = new ClientProcessModeRunner(CliOverrides);
+            var agentRunner = new ClientProcessModeRunner(CliOverrides);
 
-            Environment.Exit(dispatcher.RunAsync().GetAwaiter().GetResult());
+            Environment.Exit(agentRunner.RunAsync().GetAwaiter().GetResult());
             return;
         }
 
@@ -77,7 +77,7 @@ internal sealed class Program
 
                 if (intent != ClientSecondLaunchIntent.None)
                 {
-                    var delivered = global::ObneFen.Cloud.Client.Shell.SecondLaunch.ClientSecondLaunchIpcClient.TrySendAsync(
+                    var delivered = ClientSecondLaunchIpcClient.TrySendAsync(
                         intent,
                         CancellationToken.None).GetAwaiter().GetResult();
 
