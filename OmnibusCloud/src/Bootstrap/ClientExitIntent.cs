@@ -66,8 +66,8 @@ namespace ObneFen.Cloud.Client.Bootstrap
 
 		public static int? ParseSupervisorPid(System.Collections.Generic.IReadOnlyDictionary<string, string> cliOverrides)
 		{
-			// The PID is read from the overrides dictionary under the supervisor's env key name.
-			return cliOverrides.TryGetValue(ClientLaunchSupervisor.EXIT_INTENT_SUPERVISOR_PID_ENV, out string? raw)
+			// The PID is read from the overrides dictionary under the supervisor's option name.
+			return cliOverrides.TryGetValue(ClientLaunchSupervisor.EXIT_INTENT_SUPERVISOR_PID_ARG, out string? raw)
 				&& int.TryParse(raw, out int pid)
 				&& pid > 0
 					? pid

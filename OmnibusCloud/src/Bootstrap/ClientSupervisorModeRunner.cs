@@ -98,7 +98,7 @@ internal sealed class ClientSupervisorModeRunner
 
         start.ArgumentList.Add(ClientBootstrapOptions.SUPERVISOR_MODE);
         start.ArgumentList.Add(SUPERVISOR_MODE_VALUE);
-        start.ArgumentList.Add(ClientLaunchSupervisor.EXIT_INTENT_SUPERVISOR_PID_ENV);
+        start.ArgumentList.Add(ClientLaunchSupervisor.EXIT_INTENT_SUPERVISOR_PID_ARG);
         start.ArgumentList.Add(supervisorPid.ToString());
 
         return Process.Start(start) ?? throw new InvalidOperationException($"Could not start {_childFileName}.");
