@@ -22,8 +22,8 @@ namespace ObneFen.Cloud.Client.Bootstrap
 			try
 			{
 				string path = ResolvePath(supervisorPid.Value);
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path)!);
-				System.IO.File.WriteAllText(path, intent);
+				Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+				File.WriteAllText(path, intent);
 			}
 			catch
 			{
@@ -39,11 +39,11 @@ namespace ObneFen.Cloud.Client.Bootstrap
 			try
 			{
 				string path = ResolvePath(supervisorPid);
-				if (!System.IO.File.Exists(path))
+				if (!File.Exists(path))
 					return null;
 
-				string value = System.IO.File.ReadAllText(path).Trim();
-				System.IO.File.Delete(path);
+				string value = File.ReadAllText(path).Trim();
+				File.Delete(path);
 				return string.IsNullOrEmpty(value) ? null : value;
 			}
 			catch
@@ -64,7 +64,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 				_ => rawExitCode
 			};
 
-		public static int? ParseSupervisorPid(System.Collections.Generic.IReadOnlyDictionary<string, string> cliOverrides)
+		public static int? ParseSupervisorPid(IReadOnlyDictionary<string, string> cliOverrides)
 		{
 			// The PID is read from the overrides dictionary under the supervisor's option name.
 			return cliOverrides.TryGetValue(ClientLaunchSupervisor.EXIT_INTENT_SUPERVISOR_PID_ARG, out string? raw)
@@ -75,8 +75,8 @@ namespace ObneFen.Cloud.Client.Bootstrap
 		}
 
 		internal static string ResolvePath(int supervisorPid) =>
-			System.IO.Path.Combine(
-				System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+			Path.Combine(
+				Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
 				"ObneFen.Cloud.Client",
 				$"exit-intent-{supervisorPid}");
 	}
