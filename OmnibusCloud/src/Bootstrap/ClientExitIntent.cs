@@ -59,8 +59,8 @@ namespace ObneFen.Cloud.Client.Bootstrap
 		public static int ResolveExitCode(int rawExitCode, string? intent) =>
 			intent switch
 			{
-				QUIT => 0,
-				RESTART => 10,
+				QUIT => ClientExitCodes.CleanQuit,
+				RESTART => ClientExitCodes.RestartToApplyUpdate,
 				_ => rawExitCode
 			};
 
