@@ -10,7 +10,7 @@ internal static class ClientUpdaterMode
     public const string InstallerPathArgument = "--update-installer";
 
     /// <summary>The client executable that started the update, relaunched after an in-place install.</summary>
-    public const string CallerPlatformArgument = "--update-target";
+    public const string CallerPathArgument = "--update-target";
 
     public const string WindowsInstallerExtension = ".exe";
     public const string WindowsInstallerArguments = "/S";

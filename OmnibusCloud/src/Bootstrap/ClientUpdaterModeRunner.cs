@@ -19,7 +19,7 @@ public sealed partial class ClientUpdaterModeRunner
         // A missing argument leaves this null despite the non-nullable field, which the emptiness
         // check in RunAsync relies on.
         _installerPath = args.GetValueOrDefault(ClientUpdaterMode.InstallerPathArgument);
-        _caller = args.GetValueOrDefault(ClientUpdaterMode.CallerPlatformArgument);
+        _caller = args.GetValueOrDefault(ClientUpdaterMode.CallerPathArgument);
         // Without a caller path there is no folder to match, so every client process counts as
         // inside it.
         _installFolder = string.IsNullOrEmpty(_caller) ? null : Path.GetDirectoryName(_caller);
@@ -49,7 +49,7 @@ public sealed partial class ClientUpdaterModeRunner
         // merely opened reports UpdatedInstallation false.
         if (result.Succeeded && result.UpdatedInstallation && !string.IsNullOrEmpty(_caller) && File.Exists(_caller))
         {
-            RelaunchPlatform(_caller);
+            RelaunchCaller(_caller);
         }
 
         // Exit codes: 0 installed, 2 installer failed or could not start, 1 returned earlier for a
@@ -240,14 +240,14 @@ public sealed partial class ClientUpdaterModeRunner
         }
     }
 
-    /// <summary>Relaunches the platform. On macOS the enclosing <c>.app</c> bundle is opened instead of starting the binary.</summary>
-    private void RelaunchPlatform(string platformPath)
+    /// <summary>Relaunches the caller. On macOS the enclosing <c>.app</c> bundle is opened instead of starting the binary.</summary>
+    private void RelaunchCaller(string callerPath)
     {
         try
         {
             if (OperatingSystem.IsMacOS())
             {
-                string? bundlePath = FindAppBundle(platformPath);
+                string? bundlePath = FindAppBundle(callerPath);
 
                 if (bundlePath is not null)
                 {
@@ -258,7 +258,7 @@ public sealed partial class ClientUpdaterModeRunner
                 }
             }
 
-            Process.Start(new ProcessStartInfo(platformPath) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(callerPath) { UseShellExecute = true });
 
             Trail(InstallStrings.UpdaterRelaunched);
         }

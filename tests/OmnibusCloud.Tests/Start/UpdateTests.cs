@@ -98,7 +98,7 @@ public sealed class UpdateTests : IAsyncLifetime
         var runner = new ClientUpdaterModeRunner(new Dictionary<string, string>
         {
             [ClientUpdaterMode.InstallerPathArgument] = installer,
-            [ClientUpdaterMode.CallerPlatformArgument] = target,
+            [ClientUpdaterMode.CallerPathArgument] = target,
         });
 
         Assert.Equal(0, await runner.RunAsync());
