@@ -6,6 +6,9 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using ObneFen.Cloud.Client.Runtime;
+using ObneFen.Cloud.Client.Update;
+using ObneFen.Cloud.Data.Client;
+using ObneFen.Communication.Client.Reconnection;
 
 namespace ObneFen.Cloud.Client.Bootstrap
 {
@@ -15,17 +18,17 @@ namespace ObneFen.Cloud.Client.Bootstrap
 	/// </summary>
 	internal sealed class ClientBackgroundModeRunner
 	{
-		private static readonly System.TimeSpan BackgroundShutdownTimeout = System.TimeSpan.FromSeconds(15);
-		private readonly System.Collections.Generic.IReadOnlyDictionary<string, string> _cliOverrides;
+		private static readonly TimeSpan BackgroundShutdownTimeout = TimeSpan.FromSeconds(15);
+		private readonly IReadOnlyDictionary<string, string> _cliOverrides;
 
-		public ClientBackgroundModeRunner(System.Collections.Generic.IReadOnlyDictionary<string, string> cliOverrides)
+		public ClientBackgroundModeRunner(IReadOnlyDictionary<string, string> cliOverrides)
 		{
 			_cliOverrides = cliOverrides;
 		}
 
-		public System.Threading.Tasks.Task<int> RunAsync()
+		public Task<int> RunAsync()
 		{
-			async System.Threading.Tasks.Task<int> RunInternalAsync()
+			async Task<int> RunInternalAsync()
 			{
 				ClientRuntimeHost host = new ClientRuntimeBootstrap(_cliOverrides).CreateHost();
 				string? diagnosticsFilePath = ResolveDiagnosticsFilePath(_cliOverrides);
@@ -34,14 +37,14 @@ namespace ObneFen.Cloud.Client.Bootstrap
 				CancellationTokenSource? shutdownTriggerCancellation = null;
 				// Continuations run asynchronously so that a signal or console callback completing
 				// this source never runs the shutdown path inline on its own thread.
-				System.Threading.Tasks.TaskCompletionSource<string> shutdownReasonCompletion = new System.Threading.Tasks.TaskCompletionSource<string>(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
+				TaskCompletionSource<string> shutdownReasonCompletion = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
 				string shutdownReason = string.Empty;
 				// Each handler captures shutdownReason by closure, so snapshots written after the
 				// await see the reason that was received.
-				System.Action<ClientRuntimeHostState> stateHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
-				System.Action<ObneFen.Communication.Client.Reconnection.ReconnectionState> connectionStateHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
-				System.Action<ObneFen.Cloud.Data.Client.ClientStatus> clientStatusHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
-				System.Action<ObneFen.Cloud.Client.Update.DownloadedUpdate> updateInstallHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
+				Action<ClientRuntimeHostState> stateHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
+				Action<ReconnectionState> connectionStateHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
+				Action<ClientStatus> clientStatusHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
+				Action<DownloadedUpdate> updateInstallHandler = _ => WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
 				// TrySetResult keeps only the first reason; later signals, such as ProcessExit
 				// after SIGTERM, are ignored and cannot throw.
 				void RequestShutdown(string reason)
@@ -49,20 +52,20 @@ namespace ObneFen.Cloud.Client.Bootstrap
 					shutdownReasonCompletion.TrySetResult(reason);
 				}
 
-				System.ConsoleCancelEventHandler consoleCancelHandler = (_, args) =>
+				ConsoleCancelEventHandler consoleCancelHandler = (_, args) =>
 				{
 					// Cancelling the event keeps Ctrl+C from killing the process at once, so the
 					// host still gets a graceful stop.
 					args.Cancel = true;
 					RequestShutdown("SIGINT");
 				};
-				System.EventHandler processExitHandler = (_, __) => RequestShutdown("Process exit");
+				EventHandler processExitHandler = (_, __) => RequestShutdown("Process exit");
 				PosixSignalRegistration? sigtermRegistration = null;
 				PosixSignalRegistration? sighupRegistration = null;
 				int exitCode;
 
-				System.Console.WriteLine($"Mode: {ClientLaunchMode.Background}");
-				System.Console.WriteLine($"Background platform: {host.ApplicationViewModel.PlatformSupportProfile.PlatformName}");
+				Console.WriteLine($"Mode: {ClientLaunchMode.Background}");
+				Console.WriteLine($"Background platform: {host.ApplicationViewModel.PlatformSupportProfile.PlatformName}");
 
 				host.StateChanged += stateHandler;
 				host.ConnectionStateChanged += connectionStateHandler;
@@ -77,7 +80,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 					ClientRuntimeStartupResult startupResult;
 					try
 					{
-						startupResult = await host.StartInitialSessionAsync(System.Threading.CancellationToken.None);
+						startupResult = await host.StartInitialSessionAsync(CancellationToken.None);
 					}
 					catch (Exception) when (host.IsUpdateInstallPending)
 					{
@@ -101,16 +104,16 @@ namespace ObneFen.Cloud.Client.Bootstrap
 							? "Background client startup ended without an authenticated session."
 							: host.LastFailureText;
 						WriteDiagnostics(host, diagnosticsFilePath, ref lastIssue, shutdownReason);
-						System.Console.Error.WriteLine(errorText);
+						Console.Error.WriteLine(errorText);
 						return 1;
 					}
 
 					// Shutdown sources are hooked only after an authenticated start, so a signal
 					// during startup does not complete the reason source early.
-					System.Console.CancelKeyPress += consoleCancelHandler;
-					System.AppDomain.CurrentDomain.ProcessExit += processExitHandler;
+					Console.CancelKeyPress += consoleCancelHandler;
+					AppDomain.CurrentDomain.ProcessExit += processExitHandler;
 
-					if (System.OperatingSystem.IsLinux() || System.OperatingSystem.IsMacOS())
+					if (OperatingSystem.IsLinux() || OperatingSystem.IsMacOS())
 					{
 						sigtermRegistration = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; RequestShutdown("SIGTERM"); });
 						sighupRegistration = PosixSignalRegistration.Create(PosixSignal.SIGHUP, context => { context.Cancel = true; RequestShutdown("SIGHUP"); });
@@ -118,10 +121,10 @@ namespace ObneFen.Cloud.Client.Bootstrap
 
 					if (!string.IsNullOrWhiteSpace(shutdownTriggerFilePath))
 					{
-						shutdownTriggerCancellation = new System.Threading.CancellationTokenSource();
+						shutdownTriggerCancellation = new CancellationTokenSource();
 						// The monitor is fire-and-forget; the finally block cancels it and it
 						// returns quietly on cancellation.
-						_ = System.Threading.Tasks.Task.Run(() => MonitorShutdownTriggerFileAsync(shutdownTriggerFilePath, shutdownTriggerCancellation.Token, RequestShutdown));
+						_ = Task.Run(() => MonitorShutdownTriggerFileAsync(shutdownTriggerFilePath, shutdownTriggerCancellation.Token, RequestShutdown));
 					}
 
 					shutdownReason = await shutdownReasonCompletion.Task;
@@ -132,9 +135,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 						// running after the timeout, and the run reports exit code 1.
 						await host.StopRuntimeIfStartedAsync().WaitAsync(BackgroundShutdownTimeout);
 					}
-					catch (System.TimeoutException exception)
+					catch (TimeoutException exception)
 					{
-						System.Console.Error.WriteLine($"Background host stop exceeded {BackgroundShutdownTimeout.TotalSeconds:0.#} seconds during shutdown.");
+						Console.Error.WriteLine($"Background host stop exceeded {BackgroundShutdownTimeout.TotalSeconds:0.#} seconds during shutdown.");
 						host.ApplicationViewModel.Logger.Error(exception,
 							"Background host stop exceeded {TimeoutSeconds} seconds during shutdown.",
 							BackgroundShutdownTimeout.TotalSeconds);
@@ -164,9 +167,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 					if (clientStatusHandler != null)
 						host.ClientStatusChanged -= clientStatusHandler;
 					if (consoleCancelHandler != null)
-						System.Console.CancelKeyPress -= consoleCancelHandler;
+						Console.CancelKeyPress -= consoleCancelHandler;
 					if (processExitHandler != null)
-						System.AppDomain.CurrentDomain.ProcessExit -= processExitHandler;
+						AppDomain.CurrentDomain.ProcessExit -= processExitHandler;
 					sigtermRegistration?.Dispose();
 					sighupRegistration?.Dispose();
 					shutdownTriggerCancellation?.Cancel();
@@ -180,7 +183,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 		/// <summary>
 		/// Returns null when the option is missing or blank, which turns off file output.
 		/// </summary>
-		internal static string? ResolveDiagnosticsFilePath(System.Collections.Generic.IReadOnlyDictionary<string, string> cliOverrides)
+		internal static string? ResolveDiagnosticsFilePath(IReadOnlyDictionary<string, string> cliOverrides)
 		{
 			if (!cliOverrides.TryGetValue(ClientRuntimeBootstrap.DIAGNOSTICS_FILE_OPTION, out string? diagnosticsFilePath)
 				|| string.IsNullOrWhiteSpace(diagnosticsFilePath))
@@ -191,7 +194,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 			return diagnosticsFilePath;
 		}
 
-		internal static string? ResolveShutdownTriggerFilePath(System.Collections.Generic.IReadOnlyDictionary<string, string> cliOverrides)
+		internal static string? ResolveShutdownTriggerFilePath(IReadOnlyDictionary<string, string> cliOverrides)
 		{
 			if (!cliOverrides.TryGetValue(ClientRuntimeBootstrap.SHUTDOWN_TRIGGER_OPTION, out string? shutdownTriggerFilePath)
 				|| string.IsNullOrWhiteSpace(shutdownTriggerFilePath))
@@ -212,9 +215,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 			{
 				ClientBackgroundDiagnosticsSnapshot snapshot = CreateDiagnosticsSnapshot(host, shutdownReason);
 				// Uses ordinal comparison, so a change in casing alone counts as a new issue.
-				if (!string.IsNullOrWhiteSpace(snapshot.LastIssue) && !string.Equals(lastIssue, snapshot.LastIssue, System.StringComparison.Ordinal))
+				if (!string.IsNullOrWhiteSpace(snapshot.LastIssue) && !string.Equals(lastIssue, snapshot.LastIssue, StringComparison.Ordinal))
 				{
-					System.Console.Error.WriteLine($"Background host issue: {snapshot.LastIssue}");
+					Console.Error.WriteLine($"Background host issue: {snapshot.LastIssue}");
 					lastIssue = snapshot.LastIssue;
 				}
 				else if (string.IsNullOrWhiteSpace(snapshot.LastIssue))
@@ -225,22 +228,22 @@ namespace ObneFen.Cloud.Client.Bootstrap
 				if (string.IsNullOrWhiteSpace(diagnosticsFilePath))
 					return;
 
-				string? directoryPath = System.IO.Path.GetDirectoryName(diagnosticsFilePath);
+				string? directoryPath = Path.GetDirectoryName(diagnosticsFilePath);
 				if (!string.IsNullOrWhiteSpace(directoryPath))
-					System.IO.Directory.CreateDirectory(directoryPath);
+					Directory.CreateDirectory(directoryPath);
 
-				string json = System.Text.Json.JsonSerializer.Serialize(snapshot, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
-				using System.IO.FileStream stream = new System.IO.FileStream(diagnosticsFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
-				using System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
+				string json = JsonSerializer.Serialize(snapshot, new JsonSerializerOptions { WriteIndented = true });
+				using FileStream stream = new FileStream(diagnosticsFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+				using StreamWriter writer = new StreamWriter(stream);
 				writer.Write(json);
 				writer.Flush();
 				// Flushing to disk keeps the last snapshot durable if the process is killed soon
 				// after.
 				stream.Flush(flushToDisk: true);
 			}
-			catch (System.Exception exception)
+			catch (Exception exception)
 			{
-				System.Console.Error.WriteLine($"Failed to write background diagnostics file: {exception.Message}");
+				Console.Error.WriteLine($"Failed to write background diagnostics file: {exception.Message}");
 				host.ApplicationViewModel.Logger.Warning(exception, "Failed to write background diagnostics file.");
 			}
 		}
@@ -248,7 +251,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 		internal static ClientBackgroundDiagnosticsSnapshot CreateDiagnosticsSnapshot(ClientRuntimeHost host, string shutdownReason) =>
 			new()
 			{
-				TimestampUtc = System.DateTime.UtcNow,
+				TimestampUtc = DateTime.UtcNow,
 				PlatformName = host.ApplicationViewModel.PlatformSupportProfile.PlatformName,
 				LaunchMode = ClientLaunchMode.Background.ToString(),
 				RuntimeState = host.State.ToString(),
@@ -263,16 +266,16 @@ namespace ObneFen.Cloud.Client.Bootstrap
 				ShutdownReason = shutdownReason,
 			};
 
-		private static async System.Threading.Tasks.Task MonitorShutdownTriggerFileAsync(
+		private static async Task MonitorShutdownTriggerFileAsync(
 			string filePath,
 			CancellationToken cancellationToken,
-			System.Action<string> onShutdownRequested)
+			Action<string> onShutdownRequested)
 		{
 			// Polls every 100 ms; the file's existence alone triggers shutdown, and its contents
 			// are never read.
 			while (!cancellationToken.IsCancellationRequested)
 			{
-				if (System.IO.File.Exists(filePath))
+				if (File.Exists(filePath))
 				{
 					onShutdownRequested($"Shutdown trigger file detected: {filePath}");
 					return;
@@ -280,9 +283,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 
 				try
 				{
-					await System.Threading.Tasks.Task.Delay(100, cancellationToken);
+					await Task.Delay(100, cancellationToken);
 				}
-				catch (System.OperationCanceledException)
+				catch (OperationCanceledException)
 				{
 					return;
 				}

@@ -4,6 +4,8 @@ using System.IO;
 using System.Text.Json;
 using ObneFen.Cloud.Client.Runtime;
 using ObneFen.Cloud.Client.Shell;
+using ObneFen.Cloud.Data.Client;
+using ObneFen.Communication.Client.Reconnection;
 
 namespace ObneFen.Cloud.Client.Bootstrap
 {
@@ -11,7 +13,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 	/// Mirrors host and shell state to an optional JSON file and, when enabled, to console
 	/// transition lines; Dispose detaches every handler it attached.
 	/// </summary>
-	internal sealed class ClientDesktopDiagnosticsObserver : System.IDisposable
+	internal sealed class ClientDesktopDiagnosticsObserver : IDisposable
 	{
 		private readonly string? _diagnosticsFilePath;
 		private readonly bool _emitConsoleDiagnostics;
@@ -66,7 +68,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 		internal static ClientDesktopDiagnosticsSnapshot CreateSnapshot(ClientRuntimeHost host, ClientDesktopShellDiagnosticsState shellState) =>
 			new()
 			{
-				TimestampUtc = System.DateTime.UtcNow,
+				TimestampUtc = DateTime.UtcNow,
 				PlatformName = host.ApplicationViewModel.PlatformSupportProfile.PlatformName,
 				LaunchMode = ClientLaunchMode.DesktopShell.ToString(),
 				RuntimeState = host.State.ToString(),
@@ -86,9 +88,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 
 		private void OnHostStateChanged(ClientRuntimeHostState _) => Write();
 
-		private void OnConnectionStateChanged(ObneFen.Communication.Client.Reconnection.ReconnectionState _) => Write();
+		private void OnConnectionStateChanged(ReconnectionState _) => Write();
 
-		private void OnClientStatusChanged(ObneFen.Cloud.Data.Client.ClientStatus _) => Write();
+		private void OnClientStatusChanged(ClientStatus _) => Write();
 
 		private void OnShellStateChanged() => Write();
 
@@ -102,9 +104,9 @@ namespace ObneFen.Cloud.Client.Bootstrap
 			if (_emitConsoleDiagnostics)
 				LogConsoleTransition(snapshot);
 
-			if (!string.IsNullOrWhiteSpace(snapshot.LastIssue) && !string.Equals(snapshot.LastIssue, _lastLoggedIssue, System.StringComparison.Ordinal))
+			if (!string.IsNullOrWhiteSpace(snapshot.LastIssue) && !string.Equals(snapshot.LastIssue, _lastLoggedIssue, StringComparison.Ordinal))
 			{
-				System.Console.Error.WriteLine($"Desktop client issue: {snapshot.LastIssue}");
+				Console.Error.WriteLine($"Desktop client issue: {snapshot.LastIssue}");
 				_lastLoggedIssue = snapshot.LastIssue;
 			}
 			else if (string.IsNullOrWhiteSpace(snapshot.LastIssue))
@@ -115,13 +117,13 @@ namespace ObneFen.Cloud.Client.Bootstrap
 			if (string.IsNullOrWhiteSpace(_diagnosticsFilePath))
 				return;
 
-			string? directoryPath = System.IO.Path.GetDirectoryName(_diagnosticsFilePath);
+			string? directoryPath = Path.GetDirectoryName(_diagnosticsFilePath);
 			if (!string.IsNullOrWhiteSpace(directoryPath))
-				System.IO.Directory.CreateDirectory(directoryPath);
+				Directory.CreateDirectory(directoryPath);
 
-			string json = System.Text.Json.JsonSerializer.Serialize(snapshot, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
+			string json = JsonSerializer.Serialize(snapshot, new JsonSerializerOptions { WriteIndented = true });
 			// WriteAllText replaces the file whole on every change with no sharing options set.
-			System.IO.File.WriteAllText(_diagnosticsFilePath, json);
+			File.WriteAllText(_diagnosticsFilePath, json);
 		}
 
 		/// <summary>
@@ -130,28 +132,28 @@ namespace ObneFen.Cloud.Client.Bootstrap
 		/// </summary>
 		private void LogConsoleTransition(ClientDesktopDiagnosticsSnapshot snapshot)
 		{
-			if (!string.Equals(_lastLoggedRuntimeState, snapshot.RuntimeState, System.StringComparison.Ordinal))
+			if (!string.Equals(_lastLoggedRuntimeState, snapshot.RuntimeState, StringComparison.Ordinal))
 			{
-				System.Console.WriteLine($"Desktop runtime state: {snapshot.RuntimeState}");
+				Console.WriteLine($"Desktop runtime state: {snapshot.RuntimeState}");
 				_lastLoggedRuntimeState = snapshot.RuntimeState;
 			}
 
-			if (!string.Equals(_lastLoggedConnectionState, snapshot.ConnectionState, System.StringComparison.Ordinal))
+			if (!string.Equals(_lastLoggedConnectionState, snapshot.ConnectionState, StringComparison.Ordinal))
 			{
-				System.Console.WriteLine($"Desktop connection state: {snapshot.ConnectionState}");
+				Console.WriteLine($"Desktop connection state: {snapshot.ConnectionState}");
 				_lastLoggedConnectionState = snapshot.ConnectionState;
 			}
 
-			if (!string.Equals(_lastLoggedStatus, snapshot.ClientStatus, System.StringComparison.Ordinal))
+			if (!string.Equals(_lastLoggedStatus, snapshot.ClientStatus, StringComparison.Ordinal))
 			{
-				System.Console.WriteLine($"Desktop status: {snapshot.ClientStatus}");
+				Console.WriteLine($"Desktop status: {snapshot.ClientStatus}");
 				_lastLoggedStatus = snapshot.ClientStatus;
 			}
 
 			string shellSummary = $"tray={snapshot.HasTrayIcon}, login={snapshot.IsLoginWindowVisible}, settings={snapshot.IsSettingsWindowVisible}, controllers={snapshot.IsControllersWindowVisible}";
-			if (!string.Equals(_lastLoggedShellState, shellSummary, System.StringComparison.Ordinal))
+			if (!string.Equals(_lastLoggedShellState, shellSummary, StringComparison.Ordinal))
 			{
-				System.Console.WriteLine($"Desktop shell state: {shellSummary}");
+				Console.WriteLine($"Desktop shell state: {shellSummary}");
 				_lastLoggedShellState = shellSummary;
 			}
 		}

@@ -8,7 +8,7 @@ namespace ObneFen.Cloud.Client.Bootstrap
 	/// </summary>
 	internal sealed class ClientDesktopDiagnosticsSnapshot
 	{
-		public System.DateTime TimestampUtc { get; init; }
+		public DateTime TimestampUtc { get; init; }
 
 		public string PlatformName { get; init; } = string.Empty;
 
