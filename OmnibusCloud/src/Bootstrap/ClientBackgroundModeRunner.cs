@@ -158,18 +158,12 @@ namespace ObneFen.Cloud.Client.Bootstrap
 				{
 					// Unsubscribing keeps late host events and process-wide handlers from touching
 					// this run after it returns.
-					if (stateHandler != null)
-						host.StateChanged -= stateHandler;
-					if (updateInstallHandler != null)
-						host.UpdateInstallLaunched -= updateInstallHandler;
-					if (connectionStateHandler != null)
-						host.ConnectionStateChanged -= connectionStateHandler;
-					if (clientStatusHandler != null)
-						host.ClientStatusChanged -= clientStatusHandler;
-					if (consoleCancelHandler != null)
-						Console.CancelKeyPress -= consoleCancelHandler;
-					if (processExitHandler != null)
-						AppDomain.CurrentDomain.ProcessExit -= processExitHandler;
+					host.StateChanged -= stateHandler;
+					host.UpdateInstallLaunched -= updateInstallHandler;
+					host.ConnectionStateChanged -= connectionStateHandler;
+					host.ClientStatusChanged -= clientStatusHandler;
+					Console.CancelKeyPress -= consoleCancelHandler;
+					AppDomain.CurrentDomain.ProcessExit -= processExitHandler;
 					sigtermRegistration?.Dispose();
 					sighupRegistration?.Dispose();
 					shutdownTriggerCancellation?.Cancel();
