@@ -253,7 +253,7 @@ internal class ConnectionService
     /// Retrieves the gateway catalog of active controllers. Returns an empty
     /// array when the request fails.
     /// </summary>
-    public async Task<ObneFen.Cloud.Data.Controllers.ControllerInfo[]> GetAvailableControllersAsync()
+    public async Task<ControllerInfo[]> GetAvailableControllersAsync()
     {
         Result<ControllerInfo[]> result = await _cloudCoordinator.EnsureChannel().GetAvailableControllersAsync();
 
@@ -352,7 +352,7 @@ internal class ConnectionService
     /// </summary>
     public async Task ReportNodeActivityProgressAsync(NodeActivityProgress progress)
     {
-        if (System.Threading.Interlocked.CompareExchange(ref _segmentReportingDisabled, 0, 0) != 0)
+        if (Interlocked.CompareExchange(ref _segmentReportingDisabled, 0, 0) != 0)
         {
             return;
         }
@@ -360,15 +360,15 @@ internal class ConnectionService
         try
         {
             await _cloudCoordinator.EnsureChannel().ReportNodeActivityProgress(progress);
-            System.Threading.Interlocked.Exchange(ref _consecutiveReportFailures, 0);
+            Interlocked.Exchange(ref _consecutiveReportFailures, 0);
         }
         catch (Exception ex)
         {
-            int consecutiveFailures = System.Threading.Interlocked.Increment(ref _consecutiveReportFailures);
+            int consecutiveFailures = Interlocked.Increment(ref _consecutiveReportFailures);
 
             if (consecutiveFailures >= 3)
             {
-                System.Threading.Interlocked.Exchange(ref _segmentReportingDisabled, 1);
+                Interlocked.Exchange(ref _segmentReportingDisabled, 1);
                 _logger.Information(
                     "Segment reporting disabled — gateway unreachable on a segment-only channel after {Failures} consecutive attempts ({Error})",
                     consecutiveFailures, ex.Message);

@@ -24,7 +24,7 @@ public class InstalledControllerRecord
     /// Blob id of the controller archive at the time this controller was installed.
     /// Manifests written before this field existed deserialise to <c>null</c>.
     /// </summary>
-    public System.Guid? ArchiveBlobId { get; set; }
+    public Guid? ArchiveBlobId { get; set; }
 
     /// <summary>
     /// Runtime archive identifier the server selected when this controller was installed.
