@@ -8,7 +8,7 @@ internal static class CloudClientPathResolver
 {
     public static string ResolveControllerStoragePath(CloudClientSettings settings)
     {
-        string storageRoot = PathWithFallback(
+        return PathWithFallback(
             !string.IsNullOrWhiteSpace(settings.ControllerStoragePath)
                 ? settings.ControllerStoragePath
                 : Path.Combine(
@@ -19,12 +19,11 @@ internal static class CloudClientPathResolver
                 Path.GetTempPath(),
                 OmnibusCloudClient.CompanyName,
                 OmnibusCloudClient.ControllerStorageDirectoryName));
-        return storageRoot;
     }
 
     public static string ResolveActivityTempDirectory(CloudClientSettings settings)
     {
-        string activityTempRoot = PathWithFallback(
+        return PathWithFallback(
             !string.IsNullOrWhiteSpace(settings.ActivityTempDirectory)
                 ? settings.ActivityTempDirectory
                 : Path.Combine(
@@ -35,7 +34,6 @@ internal static class CloudClientPathResolver
                 Path.GetTempPath(),
                 OmnibusCloudClient.CompanyName,
                 OmnibusCloudClient.ControllerImageCacheDirectoryName));
-        return activityTempRoot;
     }
 
     public static string ResolveMachineIdFile()
