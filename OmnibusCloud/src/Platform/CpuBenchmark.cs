@@ -15,13 +15,13 @@ namespace ObneFen.Cloud.Client.Platform;
 /// </summary>
 internal static class CpuBenchmark
 {
-    // Length of the warm-up pass and of each measured attempt.
-    private static readonly TimeSpan MinimumAttempt = TimeSpan.FromMilliseconds(150);
+    // Length of the warm-up pass.
+    private static readonly TimeSpan WarmUpDuration = TimeSpan.FromMilliseconds(150);
     /// <summary>
     /// Each measured pass runs longer than the warm-up so that thread start-up cost takes up a
     /// smaller share of the elapsed time.
     /// </summary>
-    private static readonly TimeSpan MinimumResult = TimeSpan.FromMilliseconds(250);
+    private static readonly TimeSpan MeasuredPassDuration = TimeSpan.FromMilliseconds(250);
 
     /// <summary>
     /// Best-effort throughput measurement: one warm-up pass, then the best
@@ -32,14 +32,14 @@ internal static class CpuBenchmark
     {
         // The warm-up result is thrown away. It lets the JIT and clock ramp-up settle before any
         // pass is counted.
-        Run(MinimumAttempt);
+        Run(WarmUpDuration);
 
         var best = 0.0;
         for (var i = 0; i < 4; i++)
         {
             // The fastest pass is kept rather than the mean, so a pass slowed by other load on the
             // machine does not pull the figure down.
-            best = Math.Max(best, Run(MinimumResult));
+            best = Math.Max(best, Run(MeasuredPassDuration));
         }
 
         return best;
