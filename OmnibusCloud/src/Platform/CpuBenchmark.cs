@@ -57,7 +57,7 @@ internal static class CpuBenchmark
 
         var vectorWidth = Vector<float>.Count;
 
-        var perThreadTicks = new long[threads];
+        var perThreadMultiplyAdds = new long[threads];
 
         var sw = Stopwatch.StartNew();
 
@@ -76,7 +76,7 @@ internal static class CpuBenchmark
             var accB1 = new Vector<float>(1f);
             var mul = new Vector<float>(0.9999999f);
             var add = new Vector<float>(0.0000001f);
-            long localTicks = 0;
+            long localMultiplyAdds = 0;
 
             const int burstIterations = 2048;
 
@@ -94,12 +94,12 @@ internal static class CpuBenchmark
                 }
 
                 // Four vector multiply-adds per iteration.
-                localTicks += 4L * burstIterations;
+                localMultiplyAdds += 4L * burstIterations;
             }
 
             // Every thread writes only its own slot, so the array needs no locking. The totals are
             // summed only after Parallel.For returns.
-            perThreadTicks[threadIndex] = localTicks;
+            perThreadMultiplyAdds[threadIndex] = localMultiplyAdds;
 
             // Publish the accumulators so the JIT can't drop the chains.
             _sink = (accA0 + accB0 + accA1 + accB1)[0];
@@ -115,7 +115,7 @@ internal static class CpuBenchmark
         }
 
         // SIMD-FLOPs = vector multiply-adds × vectorWidth × 2 (multiply + add).
-        var totalFlops = (double)perThreadTicks.Sum() * vectorWidth * 2.0;
+        var totalFlops = (double)perThreadMultiplyAdds.Sum() * vectorWidth * 2.0;
 
         // Worked example: 8 threads each doing 1e9 multiply-adds, at a width of 8 floats, comes to
         // 8e9 × 8 × 2 = 1.28e11 FLOPs. Over 0.25 s that is 512 GFLOPS.
