@@ -29,7 +29,7 @@ internal sealed class Program
 
         if (CliOverrides.ContainsKey("--agent"))
         {
-            var agentRunner = new ClientProcessModeRunner(CliOverrides);
+            var agentRunner = new ClientAgentModeRunner(CliOverrides);
 
             Environment.Exit(agentRunner.RunAsync().GetAwaiter().GetResult());
             return;

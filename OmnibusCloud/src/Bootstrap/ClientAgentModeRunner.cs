@@ -4,11 +4,11 @@ namespace ObneFen.Cloud.Client.Bootstrap;
 /// The agent launch (<c>--agent &lt;value&gt;</c>): a headless run of the client runtime, as the background mode runs it,
 /// outside the supervisor and the single-instance lock.
 /// </summary>
-internal sealed class ClientProcessModeRunner
+internal sealed class ClientAgentModeRunner
 {
     private readonly IReadOnlyDictionary<string, string> _cliOverrides;
 
-    public ClientProcessModeRunner(IReadOnlyDictionary<string, string> cliOverrides)
+    public ClientAgentModeRunner(IReadOnlyDictionary<string, string> cliOverrides)
     {
         _cliOverrides = cliOverrides;
     }
