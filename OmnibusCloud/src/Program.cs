@@ -1,268 +1,163 @@
 using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Markup.Xaml;
-using Material.Styles.Themes;
+
 using ObneFen.Cloud.Client.Bootstrap;
-using ObneFen.Cloud.Client.Runtime;
-using ObneFen.Cloud.Client.Shell;
 using ObneFen.Cloud.Client.Shell.SecondLaunch;
-using ObneFen.Cloud.Client.Update;
-using Avalonia.Media;
-using Avalonia.Threading;
-using Serilog;
-using System;
-using System.Collections.Generic;
-using System.Runtime.InteropServices;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace ObneFen.Cloud.Client;
 
-/// <summary>
-/// Represents the Avalonia application.
-/// </summary>
-public class App : Application
+internal sealed class Program
 {
-    private readonly List<PosixSignalRegistration> signalRegistrations = new();
-    private ClientDesktopShell? shell;
-    private ClientDesktopDiagnosticsObserver? diagnosticsObserver;
-    private ClientSecondLaunchIpcServer? secondLaunchIpcServer;
-    private ClientSupervisorWatch? supervisorWatch;
-    private ClientRuntimeHost? runtimeHost;
-    
     /// <summary>
-    /// Initializes the desktop application.
+    /// Every launch uses this same name, which is how instances detect each other.
     /// </summary>
-    public override void Initialize()
+    internal const string MUTEX_NAME = "ObneFen.Cloud.Client";
+    private static Dictionary<string, string> cliOverrides = new();
+
+    public static bool IsDuplicateInstance { get; private set; }
+
+    internal static Dictionary<string, string> CliOverrides => cliOverrides;
+
+    internal static int RequestedExitCode { get; set; }
+
+    [STAThread]
+    public static void Main(string[] args)
     {
-        AvaloniaXamlLoader.Load(this);
-    }
-    
-    /// <summary>
-    /// Finalizes Avalonia framework initialization.
-    /// </summary>
-    public override void OnFrameworkInitializationCompleted()
-    {
-        this.LocateMaterialTheme<MaterialThemeBase>().CurrentTheme = Theme.Create(
-            Theme.Light,
-            Color.Parse("#FF101010"),
-            Color.Parse("#FF3CAFFE"));
-        
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        // Parsed first because every mode below reads these overrides.
+        cliOverrides = ParseSimpleOverrides(args);
+
+        ClientUserFolders.EnsureExist();
+
+        if (CliOverrides.ContainsKey("--agent"))
         {
-            // A second copy only shows a dialog and returns before any host, signal handler or IPC
-            // server is created, so it never competes with the running instance.
-            if (Program.IsDuplicateInstance)
+            var agentRunner = new ClientAgentModeRunner(CliOverrides);
+
+            Environment.Exit(agentRunner.RunAsync().GetAwaiter().GetResult());
+            return;
+        }
+
+        if (CliOverrides.TryGetValue(ClientBootstrapOptions.MODE, out var updaterMode)
+            && string.Equals(updaterMode, ClientUpdaterModeRunner.MODE_VALUE, StringComparison.OrdinalIgnoreCase))
+        {
+            var updaterRunner = new ClientUpdaterModeRunner(CliOverrides);
+
+            Environment.Exit(updaterRunner.RunAsync().GetAwaiter().GetResult());
+            return;
+        }
+
+        // Agent and updater runs are checked first so they never go through the supervisor, and
+        // the supervisor runs before the mutex is taken.
+        if (ShouldDispatchThroughSupervisor(CliOverrides))
+        {
+            var supervisorRunner = new ClientSupervisorModeRunner(args, CliOverrides);
+
+            Environment.Exit(supervisorRunner.RunAsync().GetAwaiter().GetResult());
+            return;
+        }
+
+        var launchMode = ClientRuntimeBootstrap.ResolveRequestedLaunchMode(CliOverrides);
+        // The mutex is held until Main returns, so a later launch sees isNewInstance false while
+        // this one runs.
+        var mutex = ClientInstanceMutex.Create(MUTEX_NAME, out var isNewInstance);
+
+        try
+        {
+            if (isNewInstance == false)
             {
-                ClientSecondLaunchIntent intent = ClientRuntimeBootstrap.ResolveSecondLaunchIntent(Program.CliOverrides);
-                ClientDesktopShell.ShowDuplicateInstanceDialog(desktop, intent);
-                
-                base.OnFrameworkInitializationCompleted();
+                // A second background launch exits with an error; any other
+                // second launch forwards its intent to the running instance.
+                if (launchMode == ClientLaunchMode.Background)
+                {
+                    Console.Error.WriteLine(
+                        $"Another instance of {MUTEX_NAME} is already running. Shutting down.");
+                    Environment.Exit(1);
+                    return;
+                }
+
+                var intent = ClientRuntimeBootstrap.ResolveSecondLaunchIntent(CliOverrides);
+
+                if (intent != ClientSecondLaunchIntent.None)
+                {
+                    var delivered = ClientSecondLaunchIpcClient.TrySendAsync(
+                        intent,
+                        CancellationToken.None).GetAwaiter().GetResult();
+
+                    // Delivered to the running instance, so this process exits without opening a
+                    // window.
+                    if (delivered)
+                    {
+                        return;
+                    }
+
+                    // Fall through if delivery failed.
+                }
+
+                // Reached when there is no intent or delivery failed, and the window still opens
+                // as a duplicate.
+                IsDuplicateInstance = true;
+            }
+
+            if (launchMode == ClientLaunchMode.Background)
+            {
+                var backgroundRunner = new ClientBackgroundModeRunner(CliOverrides);
+
+                Environment.Exit(backgroundRunner.RunAsync().GetAwaiter().GetResult());
                 return;
             }
-            
-            // Without this, closing the last window would end the process; the app lives in the
-            // tray, so only an explicit shutdown through the shell ends it.
-            desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-            
-            ClientRuntimeBootstrap bootstrap = new(Program.CliOverrides);
-            
-            runtimeHost = bootstrap.CreateHost();
-            shell = new ClientDesktopShell(desktop, runtimeHost);
-            supervisorWatch = ClientSupervisorWatch.TryStart(Program.CliOverrides, OnSupervisorStopped);
 
-            signalRegistrations.Add(RegisterSignalHandler(PosixSignal.SIGTERM));
-            signalRegistrations.Add(RegisterSignalHandler(PosixSignal.SIGINT));
-
-            // SIGHUP is registered only off Windows; SIGTERM and SIGINT are registered on every
-            // platform.
-            if (!OperatingSystem.IsWindows())
-            {
-                signalRegistrations.Add(RegisterSignalHandler(PosixSignal.SIGHUP));
-            }
-
-            string? diagnosticsFilePath = ClientDesktopDiagnosticsObserver.ResolveDiagnosticsFilePath(Program.CliOverrides);
-            bool consoleDiagnosticsEnabled = ClientDesktopDiagnosticsObserver.ResolveConsoleDiagnosticsEnabled(Program.CliOverrides);
-            
-            if (!string.IsNullOrWhiteSpace(diagnosticsFilePath) || consoleDiagnosticsEnabled)
-            {
-                diagnosticsObserver = new ClientDesktopDiagnosticsObserver(
-                    runtimeHost,
-                    shell,
-                    diagnosticsFilePath,
-                    consoleDiagnosticsEnabled);
-            }
-            
-            // Intents from a later launch are marshalled to the UI thread and routed to the window
-            // they ask for.
-            secondLaunchIpcServer = new ClientSecondLaunchIpcServer(OnSecondLaunchIntentReceivedAsync);
-            runtimeHost.RestartRequested += OnRestartRequested;
-            runtimeHost.UpdateInstallLaunched += OnUpdateInstallLaunched;
-            desktop.Exit += OnDesktopExit;
-            AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
-            Dispatcher.UIThread.UnhandledException += OnUnhandledDispatcherException;
-            // Fire-and-forget: startup runs after all handlers are wired, so a restart or update
-            // event raised during the first session is not missed.
-            StartRuntimeAsync();
+            BuildAvaloniaApp()
+                .StartWithClassicDesktopLifetime(args);
         }
-        
-        base.OnFrameworkInitializationCompleted();
-    }
-
-    /// <summary>
-    /// async void is used because nothing awaits startup; every exception is caught here, since an
-    /// escaping one would reach the unhandled-exception handlers.
-    /// </summary>
-    private async void StartRuntimeAsync()
-    {
-        try
+        finally
         {
-            await runtimeHost!.StartInitialSessionAsync(CancellationToken.None);
-        }
-        catch (Exception exception)
-        {
-            runtimeHost!.ApplicationViewModel.Logger.Error(exception, "[ClientDesktop#StartRuntimeAsync] Runtime startup failed.");
+            // Releases the mutex so the next launch can become the primary instance.
+            mutex?.Dispose();
         }
     }
 
-    private void OnUnhandledDispatcherException(object? sender, DispatcherUnhandledExceptionEventArgs e)
+    public static AppBuilder BuildAvaloniaApp()
     {
-        // Only the known tray exception is marked handled; any other dispatcher exception is left
-        // to propagate.
-        if (!AvaloniaTrayWatchException.IsKnown(e.Exception))
-            return;
-
-        runtimeHost?.ApplicationViewModel.Logger.Warning(
-            "[ClientDesktop#OnUnhandledDispatcherException] Ignoring known Avalonia tray WatchAsync exception. ShutdownRequested={ShutdownRequested}",
-            shell?.IsShutdownRequested ?? false);
-
-        e.Handled = true;
+        return AppBuilder.Configure<App>()
+            .UsePlatformDetect()
+            .WithInterFont()
+            .LogToTrace();
     }
 
-    private void OnUnhandledException(object? sender, UnhandledExceptionEventArgs e)
+    // Dispatch through the supervisor unless this process already runs in
+    // supervisor mode or was started by the supervisor.
+    private static bool ShouldDispatchThroughSupervisor(IReadOnlyDictionary<string, string> overrides)
     {
-        // Captured before logging so a failure inside the try block cannot change whether the
-        // process exits.
-        bool shutdownRequested = shell?.IsShutdownRequested ?? false;
-        Exception? exception = e.ExceptionObject as Exception;
-
-        try
+        if (overrides.TryGetValue(ClientBootstrapOptions.MODE, out var mode)
+            && string.Equals(mode, ClientSupervisorModeRunner.MODE_VALUE, StringComparison.OrdinalIgnoreCase))
         {
-            ILogger? logger = runtimeHost?.ApplicationViewModel.Logger;
+            return false;
+        }
 
-            if (logger is not null)
+        if (overrides.TryGetValue(ClientBootstrapOptions.SUPERVISOR_MODE, out var supervisorMode)
+            && string.Equals(supervisorMode, ClientSupervisorModeRunner.SUPERVISOR_MODE_VALUE, StringComparison.OrdinalIgnoreCase))
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    private static Dictionary<string, string> ParseSimpleOverrides(string[] args)
+    {
+        // Lightweight parse used by Main to collect the flag/value pairs
+        // the orchestration above depends on.
+        var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        // A flag is kept only when the next argument does not start with "--", so a trailing or
+        // value-less flag is dropped, and a repeated flag keeps its last value. For example,
+        // ["--mode", "x", "--y"] gives {"--mode": "x"}.
+        for (var i = 0; i < args.Length - 1; i++)
+        {
+            if (args[i].StartsWith("--") && !args[i + 1].StartsWith("--"))
             {
-                logger.Fatal(
-                    exception,
-                    "[ClientDesktop#OnUnhandledException] Unhandled managed exception. ThreadName={ThreadName} ShutdownRequested={ShutdownRequested} IsTerminating={IsTerminating} Exception={Exception}",
-                    Thread.CurrentThread.Name ?? Thread.CurrentThread.ManagedThreadId.ToString(),
-                    shutdownRequested,
-                    e.IsTerminating,
-                    exception?.ToString() ?? e.ExceptionObject?.ToString() ?? "(null)");
-            }
-            else
-            {
-                Console.Error.WriteLine(
-                    $"[ClientDesktop#OnUnhandledException] Unhandled managed exception. ShutdownRequested={shutdownRequested} Exception={e.ExceptionObject}");
+                result[args[i]] = args[i + 1];
             }
         }
-        catch
-        {
-        }
 
-        // Outside a requested shutdown the runtime's default crash handling proceeds; during
-        // shutdown the process exits with the requested code instead.
-        if (!shutdownRequested)
-            return;
-
-        Environment.Exit(Program.RequestedExitCode);
-    }
-
-    private PosixSignalRegistration RegisterSignalHandler(PosixSignal signal)
-    {
-        // Signal callbacks run off the UI thread, so the shutdown request is posted to the
-        // dispatcher; the default handling is cancelled so the process lives until the shell exits.
-        return PosixSignalRegistration.Create(
-            signal,
-            context =>
-            {
-                context.Cancel = true;
-                Dispatcher.UIThread.Post(() => shell?.RequestExitOnSignal(signal.ToString()));
-            });
-    }
-
-    private void OnRestartRequested()
-    {
-        Dispatcher.UIThread.Post(() => shell?.RequestRestartToApplyControllerUpdate());
-    }
-
-    /// <summary>
-    /// Handles a downloaded release once its installer has been launched.
-    /// </summary>
-    private void OnUpdateInstallLaunched(DownloadedUpdate installer)
-    {
-        Dispatcher.UIThread.Post(() => shell?.RequestExitToApplyClientUpdate(installer.Version));
-    }
-
-    private void OnDesktopExit(object? sender, ControlledApplicationLifetimeExitEventArgs e)
-    {
-        runtimeHost?.ApplicationViewModel.Logger.Information(
-            "[ClientDesktop#OnDesktopExit] Exit observed. ApplicationExitCode={ApplicationExitCode} RequestedExitCode={RequestedExitCode}",
-            e.ApplicationExitCode,
-            Program.RequestedExitCode);
-
-        // Started first, so if disposal below hangs, the process still exits about 2 seconds later
-        // with the requested code.
-        ForceProcessExitWatchdog(TimeSpan.FromSeconds(2));
-
-        supervisorWatch?.Dispose();
-        supervisorWatch = null;
-        
-        foreach (PosixSignalRegistration registration in signalRegistrations)
-        {
-            registration.Dispose();
-        }
-        
-        signalRegistrations.Clear();
-        
-        secondLaunchIpcServer?.Dispose();
-        secondLaunchIpcServer = null;
-        diagnosticsObserver?.Dispose();
-        diagnosticsObserver = null;
-        shell?.Dispose();
-        shell = null;
-    }
-
-    private static void ForceProcessExitWatchdog(TimeSpan delay)
-    {
-        Thread watchdogThread = new(
-            () =>
-            {
-                Thread.Sleep(delay);
-                Environment.Exit(Program.RequestedExitCode);
-            });
-        
-        // Background, so it does not keep the process alive once a normal exit finishes first.
-        watchdogThread.IsBackground = true;
-        watchdogThread.Name = "ClientDesktopExitWatchdog";
-        watchdogThread.Start();
-    }
-
-    private void OnSupervisorStopped()
-    {
-        // A PID of 0 is passed when no supervisor watch was started.
-        Dispatcher.UIThread.Post(() => shell?.RequestExitAfterSupervisorLoss(supervisorWatch?.SupervisorPid ?? 0));
-    }
-
-    private Task OnSecondLaunchIntentReceivedAsync(ClientSecondLaunchIntent intent)
-    {
-        Dispatcher.UIThread.Post(
-            () =>
-            {
-                shell?.HandleSecondLaunchIntent(intent);
-            });
-        
-        return Task.CompletedTask;
+        return result;
     }
 }

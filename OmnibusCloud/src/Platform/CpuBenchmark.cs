@@ -15,13 +15,13 @@ namespace ObneFen.Cloud.Client.Platform;
 /// </summary>
 internal static class CpuBenchmark
 {
-    // Length of the warm-up pass and of each measured attempt.
-    private static readonly TimeSpan MinimumAttempt = TimeSpan.FromMilliseconds(150);
+    // Length of the warm-up pass.
+    private static readonly TimeSpan WarmUpDuration = TimeSpan.FromMilliseconds(150);
     /// <summary>
     /// Each measured pass runs longer than the warm-up so that thread start-up cost takes up a
     /// smaller share of the elapsed time.
     /// </summary>
-    private static readonly TimeSpan MinimumResult = TimeSpan.FromMilliseconds(250);
+    private static readonly TimeSpan MeasuredPassDuration = TimeSpan.FromMilliseconds(250);
 
     /// <summary>
     /// Best-effort throughput measurement: one warm-up pass, then the best
@@ -32,14 +32,14 @@ internal static class CpuBenchmark
     {
         // The warm-up result is thrown away. It lets the JIT and clock ramp-up settle before any
         // pass is counted.
-        Run(MinimumAttempt);
+        Run(WarmUpDuration);
 
         var best = 0.0;
         for (var i = 0; i < 4; i++)
         {
             // The fastest pass is kept rather than the mean, so a pass slowed by other load on the
             // machine does not pull the figure down.
-            best = Math.Max(best, Run(MinimumResult));
+            best = Math.Max(best, Run(MeasuredPassDuration));
         }
 
         return best;
@@ -57,7 +57,7 @@ internal static class CpuBenchmark
 
         var vectorWidth = Vector<float>.Count;
 
-        var perThreadTicks = new long[threads];
+        var perThreadMultiplyAdds = new long[threads];
 
         var sw = Stopwatch.StartNew();
 
@@ -76,7 +76,7 @@ internal static class CpuBenchmark
             var accB1 = new Vector<float>(1f);
             var mul = new Vector<float>(0.9999999f);
             var add = new Vector<float>(0.0000001f);
-            long localTicks = 0;
+            long localMultiplyAdds = 0;
 
             const int burstIterations = 2048;
 
@@ -94,12 +94,12 @@ internal static class CpuBenchmark
                 }
 
                 // Four vector multiply-adds per iteration.
-                localTicks += 4L * burstIterations;
+                localMultiplyAdds += 4L * burstIterations;
             }
 
             // Every thread writes only its own slot, so the array needs no locking. The totals are
             // summed only after Parallel.For returns.
-            perThreadTicks[threadIndex] = localTicks;
+            perThreadMultiplyAdds[threadIndex] = localMultiplyAdds;
 
             // Publish the accumulators so the JIT can't drop the chains.
             _sink = (accA0 + accB0 + accA1 + accB1)[0];
@@ -115,7 +115,7 @@ internal static class CpuBenchmark
         }
 
         // SIMD-FLOPs = vector multiply-adds × vectorWidth × 2 (multiply + add).
-        var totalFlops = (double)perThreadTicks.Sum() * vectorWidth * 2.0;
+        var totalFlops = (double)perThreadMultiplyAdds.Sum() * vectorWidth * 2.0;
 
         // Worked example: 8 threads each doing 1e9 multiply-adds, at a width of 8 floats, comes to
         // 8e9 × 8 × 2 = 1.28e11 FLOPs. Over 0.25 s that is 512 GFLOPS.
