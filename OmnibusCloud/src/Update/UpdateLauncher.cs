@@ -1,5 +1,7 @@
 using System.Diagnostics;
 
+using ObneFen.Cloud.Client.Bootstrap;
+
 namespace ObneFen.Cloud.Client.Update;
 
 /// <summary>
@@ -90,13 +92,13 @@ public sealed class UpdateLauncher
             };
 
             // Everything the helper needs to finish unattended.
-            start.ArgumentList.Add("--mode");
+            start.ArgumentList.Add(ClientBootstrapOptions.MODE);
             // ArgumentList passes each value as one argument, so paths with spaces need no
             // quoting.
-            start.ArgumentList.Add("update");
-            start.ArgumentList.Add("--update-installer");
+            start.ArgumentList.Add(ClientUpdaterModeRunner.MODE_VALUE);
+            start.ArgumentList.Add(ClientUpdaterMode.InstallerPathArgument);
             start.ArgumentList.Add(installerPath);
-            start.ArgumentList.Add("--update-target");
+            start.ArgumentList.Add(ClientUpdaterMode.CallerPathArgument);
             start.ArgumentList.Add(executable);
 
             // Launch does not wait for the helper; it returns true once the process has been
