@@ -179,7 +179,7 @@ public sealed class StoredSession : ObneFen.Common.Abstract.ModelBase
 	}
 
 	/// <inheritdoc/>
-	public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = 1e-07)
+	public override bool Is(ObneFen.Common.Abstract.ModelBase modelBase, double tolerance = TOLERANCE)
 	{
 		// Any other ModelBase subtype never equals a StoredSession, whatever its values.
 		if (modelBase is not StoredSession other)

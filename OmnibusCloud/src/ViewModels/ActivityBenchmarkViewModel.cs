@@ -13,7 +13,7 @@ public class ActivityBenchmarkViewModel : ModelBase
     /// Identity is the activity name alone (ordinal), so a fresh result for the same activity
     /// matches the existing row. The tolerance is ignored.
     /// </summary>
-    public override bool Is(ModelBase modelBase, double tolerance = 0.0000001)
+    public override bool Is(ModelBase modelBase, double tolerance = TOLERANCE)
     {
         if (modelBase is not ActivityBenchmarkViewModel other)
             return false;
